@@ -19,7 +19,7 @@ namespace dalsavan
     // Image 2D en memoire
     public struct IMAGE
     {
-        public int[,] pic;
+        public int[] pic;
         public int imax, jmax;
         public string date;
         public double jd;

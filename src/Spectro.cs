@@ -5,7 +5,7 @@ using dalsavan;
 
 namespace dalsavan
 {
-	class Spectro
+	partial class Spectro
     {
         public bool process_quicklook(string path,
                                      string entree,

@@ -1,6 +1,6 @@
 namespace dalsavan
 {
-    class Processing2
+    partial class Processing2
     {
         // =============================================================================
         // Conversion du flux en magnitude AB

@@ -1,13 +1,12 @@
 using System;
 using System.Windows.Forms;
 
-using dalsavan.math;
 
 namespace dalsavan
 {
     partial class Processing
     {
-        public bool Add_clip(string path, string generique, int nombre, string result, int seuil, ref Global.FITS_2D header, System.Windows.Forms.TextBox txtOut)
+        public bool Add_clip(string path, string generique, int nombre, string result, int seuil, ref FITS_2D header, System.Windows.Forms.TextBox txtOut)
         {
 
             try
@@ -15,10 +14,10 @@ namespace dalsavan
                 FileIO FileIO2 = new FileIO();
 
                 string nom;
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
-                Global.IMAGE pict_sum = new Global.IMAGE { sh = 4095 };
-                Global.IMAGE pict_out = new Global.IMAGE { sh = 4095 };
-                Global.IMAGE pict_info = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
+                IMAGE pict_sum = new IMAGE { sh = 4095 };
+                IMAGE pict_out = new IMAGE { sh = 4095 };
+                IMAGE pict_info = new IMAGE { sh = 4095 };
 
                 if (Global.LANGUE == "FR") {
                     txtOut.Text = "Addition avec rejection...\r\n";
@@ -136,7 +135,7 @@ namespace dalsavan
         }
 
 
-        public bool Soust2(string path, string entree, string operande, string sortie, int nombre, ref Global.FITS_2D header,System.Windows.Forms.TextBox txtOut)
+        public bool Soust2(string path, string entree, string operande, string sortie, int nombre, ref FITS_2D header,System.Windows.Forms.TextBox txtOut)
         {
 
             try
@@ -160,7 +159,7 @@ namespace dalsavan
         }
 
         
-        public bool DivImg(string path, string image1, string image2, string result, double coef,ref Global.FITS_2D header, System.Windows.Forms.TextBox txtOut)
+        public bool DivImg(string path, string image1, string image2, string result, double coef,ref FITS_2D header, System.Windows.Forms.TextBox txtOut)
         {
             try
             {
@@ -173,12 +172,12 @@ namespace dalsavan
                 txtOut.ScrollToCaret();
                 Application.DoEvents();
 
-                Global.IMAGE pict_img2 = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_img2 = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(image2_entree, ref pict_img2, ref header) == false)
                 {
                     return false;
                 }
-                Global.IMAGE pict_img1 = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_img1 = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(image1_entree, ref pict_img1, ref header) == false)
                 {
                     return false;
@@ -228,7 +227,7 @@ namespace dalsavan
             }
         }
 
-        public bool DivImg(string path, string image1, string image2, string result, double coef, ref Global.FITS_2D header)
+        public bool DivImg(string path, string image1, string image2, string result, double coef, ref FITS_2D header)
         {
             try
             {
@@ -237,11 +236,11 @@ namespace dalsavan
                 string image1_entree = path + image1 + Global.FITS;
                 string image2_entree = path + image2 + Global.FITS;
 
-                Global.IMAGE pict_img2 = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_img2 = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(image2_entree, ref pict_img2, ref header) == false)
                     return false;
 
-                Global.IMAGE pict_img1 = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_img1 = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(image1_entree, ref pict_img1, ref header) == false)
                     return false;
 
@@ -277,7 +276,7 @@ namespace dalsavan
         }
 
 
-        public bool ProdImg(string path, string image1, string image2, string result, double coef, ref Global.FITS_2D header)
+        public bool ProdImg(string path, string image1, string image2, string result, double coef, ref FITS_2D header)
         {
             try
             {
@@ -286,11 +285,11 @@ namespace dalsavan
                 string image1_entree = path + image1 + Global.FITS;
                 string image2_entree = path + image2 + Global.FITS;
 
-                Global.IMAGE pict_img2 = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_img2 = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(image2_entree, ref pict_img2, ref header) == false)
                     return false;
 
-                Global.IMAGE pict_img1 = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_img1 = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(image1_entree, ref pict_img1, ref header) == false)
                     return false;
 
@@ -326,7 +325,7 @@ namespace dalsavan
         }
 
 
-        public bool CoefMult(string path, string image, double coef, string result, ref Global.FITS_2D header, System.Windows.Forms.TextBox txtOut)
+        public bool CoefMult(string path, string image, double coef, string result, ref FITS_2D header, System.Windows.Forms.TextBox txtOut)
         {
 
             try
@@ -338,7 +337,7 @@ namespace dalsavan
                 txtOut.ScrollToCaret();
                 Application.DoEvents();
                
-                Global.IMAGE pict_in=new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in=new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(chemin, ref pict_in, ref header) == false)
                     return false;
 
@@ -373,7 +372,7 @@ namespace dalsavan
         }
 
 
-        public bool CoefMult(string path, string image, double coef, string result, ref Global.FITS_2D header)
+        public bool CoefMult(string path, string image, double coef, string result, ref FITS_2D header)
         {
 
             try
@@ -383,7 +382,7 @@ namespace dalsavan
                 string chemin = path + image + Global.FITS;
 
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(chemin, ref pict_in, ref header) == false)
                     return false;
 
@@ -405,7 +404,7 @@ namespace dalsavan
             return true;
         }
 
-        public bool ImageFill(string path, string image, int x1, int y1, int x2, int y2, int value, string result, ref Global.FITS_2D header)
+        public bool ImageFill(string path, string image, int x1, int y1, int x2, int y2, int value, string result, ref FITS_2D header)
         {
 
             try
@@ -428,7 +427,7 @@ namespace dalsavan
 
                 string chemin = path + image + Global.FITS;
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
 
                 if (FileIO2.LoadImage(chemin, ref pict_in, ref header) == false)
                     return false;
@@ -480,7 +479,7 @@ namespace dalsavan
             return true;
         }
 
-        public bool ImageFillLeft(string path, string image, int x, int value, string result, ref Global.FITS_2D header)
+        public bool ImageFillLeft(string path, string image, int x, int value, string result, ref FITS_2D header)
         {
 
             try
@@ -490,7 +489,7 @@ namespace dalsavan
 
                 string chemin = path + image + Global.FITS;
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
 
                 if (FileIO2.LoadImage(chemin, ref pict_in, ref header) == false)
                     return false;
@@ -533,7 +532,7 @@ namespace dalsavan
             return true;
         }
 
-        public bool ImageFillRight(string path, string image, int x, int value, string result, ref Global.FITS_2D header)
+        public bool ImageFillRight(string path, string image, int x, int value, string result, ref FITS_2D header)
         {
 
             try
@@ -543,7 +542,7 @@ namespace dalsavan
 
                 string chemin = path + image + Global.FITS;
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
 
                 if (FileIO2.LoadImage(chemin, ref pict_in, ref header) == false)
                     return false;
@@ -588,7 +587,7 @@ namespace dalsavan
         }
 
 
-        public bool Shift(string path, string image, string result, int shift, ref Global.FITS_2D header)
+        public bool Shift(string path, string image, string result, int shift, ref FITS_2D header)
         {
 
             try
@@ -597,7 +596,7 @@ namespace dalsavan
 
                 string chemin = path + image + Global.FITS;
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
 
                 if (FileIO2.LoadImage(chemin, ref pict_in, ref header) == false)
                     return false;
@@ -620,7 +619,7 @@ namespace dalsavan
             return true;
         }
 
-        public bool Offset(string path, string image, int constante, string result, ref Global.FITS_2D header, System.Windows.Forms.TextBox txtOut)
+        public bool Offset(string path, string image, int constante, string result, ref FITS_2D header, System.Windows.Forms.TextBox txtOut)
         {
 
             try
@@ -640,7 +639,7 @@ namespace dalsavan
                 txtOut.ScrollToCaret();
                 Application.DoEvents();
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(nom, ref pict_in, ref header) == false)
                     return false;
 
@@ -678,7 +677,7 @@ namespace dalsavan
             return true;
         }
 
-        public bool Offset(string path, string image, int constante, string result, ref Global.FITS_2D header)
+        public bool Offset(string path, string image, int constante, string result, ref FITS_2D header)
         {
 
             try
@@ -687,7 +686,7 @@ namespace dalsavan
 
                 string nom = path + image + Global.FITS;
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(nom, ref pict_in, ref header) == false)
                     return false;
 
@@ -707,7 +706,7 @@ namespace dalsavan
             return true;
         }
 
-        public bool Log(string path, string image, string result, ref Global.FITS_2D header)
+        public bool Log(string path, string image, string result, ref FITS_2D header)
         {
 
             try
@@ -716,7 +715,7 @@ namespace dalsavan
 
                 string nom = path + image + Global.FITS;
 
-                Global.IMAGE pict_in = new Global.IMAGE { sh = 4095 };
+                IMAGE pict_in = new IMAGE { sh = 4095 };
                 if (FileIO2.LoadImage(nom, ref pict_in, ref header) == false)
                     return false;
 
@@ -885,7 +884,7 @@ namespace dalsavan
         }
 
 
-        private bool _cosmic_med(ref Global.IMAGE p, int[] map, double coef, int seuil, ref int nb)
+        private bool _cosmic_med(ref IMAGE p, int[] map, double coef, int seuil, ref int nb)
         {
             int max_x, max_y, k;
 
@@ -930,7 +929,7 @@ namespace dalsavan
             return false;
         }
 
-        private bool _cosmic_med(ref Global.IMAGE p, int[] map, double coef, int seuil, ref int nb, int limite_y1, int limite_y2)
+        private bool _cosmic_med(ref IMAGE p, int[] map, double coef, int seuil, ref int nb, int limite_y1, int limite_y2)
         {
             int max_x, max_y, k;
 

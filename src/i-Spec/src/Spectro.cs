@@ -8,7 +8,7 @@ using System.Windows;
 // each calculation needs the result of the previous.
 namespace dalsavan
 {
-    class Spectro
+    partial class Spectro
     {
         // Sub... Create the 2D spectrum from a set of calibrated images
         public bool Process_SA(string path, string objet, string entree, int nombre,

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.ComponentModel;
 using System.Windows.Forms;
-using ASTRE.ASTRE_Lib;
+
 using Microsoft.Win32;
 
 using System.Resources;

@@ -1,6 +1,6 @@
 using System;
-using SPECTRE;
-using CCD;
+
+
 using System.Windows.Forms;
 
 

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace dalsavan
 {
-    class Spectro
+    partial class Spectro
     {
         public bool AddSpectre2_dat(string path, string entree, string sortie, int nombre, bool flag_interpol, TextBox txtOut)
         {

@@ -6,7 +6,7 @@ using dalsavan;
 
 namespace dalsavan
 {
-    internal class Processing2
+    internal partial class Processing2
     {
 
         public bool l_polarisation_45(string path, string P1, string P2, string P3, string P4, TextBox txtOut)
