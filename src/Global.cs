@@ -80,8 +80,8 @@ namespace dalsavan
     {
         public int flag;
         public int min_x, max_x;
-        public double[] pos_y;
-        public int poly_order;
+        public int pos_y;
+        public double[] poly_order;
         public double rms_order;
         public double slant;
         public double[] a;
@@ -103,7 +103,8 @@ namespace dalsavan
         public int ordre1, ordre2, ordre3;
         public double coef_sigma, gain, RON, opt_coef, seuil_ordre;
         public int iter_sigma, nb_iter, median_filter_kernel_size;
-        public bool bin_opt, compute_order_mergin, cosmic_ray, median_filter, smooth_blaze, sum_before, test3;
+        public int cosmic_ray;
+        public bool bin_opt, compute_order_mergin, median_filter, smooth_blaze, sum_before, test3;
     }
 
     public struct ESHEL_PARAM
@@ -116,7 +117,7 @@ namespace dalsavan
         public double AOD, temperature, la1, la2, shift_RV, decalage;
         public bool atmo_auto, auto_ordres, bin_opt, compute_order_merging, cosmique, flag_add_nom_observateur;
         public bool flag_norme, flag_RV, median_filter, per_order, sigma_clipping, smooth_blaze, sum_before, test, test2;
-        public double resolution;
+        public string resolution;
     }
 
     public struct VHIRES_PARAM
@@ -126,7 +127,8 @@ namespace dalsavan
         public double longitude, latitude, altitude;
         public int nb, binning;
         public double pixel_size, ref_lambda, ref_x, ref_y, decalage, vitesse_radiale;
-        public bool compute_CCF, cosmique, force_cosmique, div_tung, mode_median, mode_verif, normalisation;
+        public int mode_median, force_cosmique;
+        public bool compute_CCF, cosmique, div_tung, mode_verif, normalisation;
     }
 
     // Positions et tailles des controles (redimensionnement de la fenetre)

@@ -457,7 +457,7 @@ namespace dalsavan
                         {
                             buffer.pic[a] = tampon[i, a];
                         }
-                        if (!processClass.Cosmic(ref buffer, FileName)) return (false);
+                        if (!processClass.Cosmic("", ref buffer, cosme_name)) return (false);
                         for (a = 0; a < buffer.pic.Length; a++)
                         {
                             tampon[i, a] = buffer.pic[a];
@@ -1587,7 +1587,7 @@ namespace dalsavan
                         {
                             FileName = cosme_name + ".lst";
                             temp.CopyTo(buffer.pic, 0);
-                            if (!processClass.Cosmic(ref buffer, FileName)) return (false);
+                            if (!processClass.Cosmic("", ref buffer, cosme_name)) return (false);
                             buffer.pic.CopyTo(temp, 0);
                         }
 

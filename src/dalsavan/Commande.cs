@@ -2243,7 +2243,10 @@ namespace dalsavan
                         Int32 x2 = Convert.ToInt32(param[5]);
                         Int32 y2 = Convert.ToInt32(param[6]);
 
-                        mytraitement.l_gainx(path, in_name, out_name, header, x1, y1, x2, y2);
+                        IMAGE image = new IMAGE();
+                        if (!mainIO.LoadImage(path + in_name + Global.FITS, ref image, ref header)) return false;
+                        mytraitement.l_gainx(ref image, x1, y1, x2, y2);
+                        if (!mainIO.writeFits32(path + out_name + Global.FITS, image, header)) return false;
 
                         txtOut.Text = txtOut.Text + "Ok." + Environment.NewLine;
                         txtOut.SelectionStart = txtOut.TextLength;

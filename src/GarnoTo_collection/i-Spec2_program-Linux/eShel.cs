@@ -1364,7 +1364,7 @@ namespace dalsavan
                             if (def[j].flag == 2)
                             {
                                 string file1 = path + "##" + i + "_" + j + ".dat";
-		                        if (!spectro.ArithmetiqueSpectre(file1, path + sous_rep + reponse_correct + ".dat", file1, 3))
+		                        if (!spectro.ArithmetiqueSpectre_dat(path, "##" + i + "_" + j, sous_rep + reponse_correct, 3, "##" + i + "_" + j, flag_interpol, txtOut))
 						        {
                                     sw.Close();
                                     sw.Dispose();

@@ -54,9 +54,10 @@ namespace dalsavan
                 int largeurx = xx2 - xx1 + 1;
                 int largeury = yy2 - yy1 + 1;
 
+                string nom_entree;
                 for (int i = 1; i <= n; i++)
                 {
-                    string nom_entree = path + nom_in + i.ToString() + Global.FITS;
+                    nom_entree = path + nom_in + i.ToString() + Global.FITS;
                     if (!File.Exists(nom_entree))
                     {
                         if (Global.LANGUE == "FR")
@@ -80,7 +81,7 @@ namespace dalsavan
 
                 // On charge déja la première image
                 FileIO fileIO = new FileIO();
-                string nom_entree = path + nom_in + "1" + Global.FITS;
+                nom_entree = path + nom_in + "1" + Global.FITS;
                 if (Global.LANGUE == "FR")
                     txtOut.Text = txtOut.Text + "Chargement de l'image " + nom_entree + "\r\n";
                 else
@@ -266,9 +267,10 @@ namespace dalsavan
                     return false;
                 }
 
+                string nom_entree;
                 for (int i = 1; i <= n; i++)
                 {
-                    string nom_entree = path + nom_in + i.ToString() + Global.FITS;
+                    nom_entree = path + nom_in + i.ToString() + Global.FITS;
                     if (!File.Exists(nom_entree))
                     {
                         if (Global.LANGUE == "FR")
@@ -292,7 +294,7 @@ namespace dalsavan
 
                 // On charge déja la première image
                 FileIO fileIO = new FileIO();
-                string nom_entree = path + nom_in + "1" + Global.FITS;
+                nom_entree = path + nom_in + "1" + Global.FITS;
                 if (Global.LANGUE == "FR")
                     txtOut.Text = txtOut.Text + "Chargement de l'image " + nom_entree + "\r\n";
                 else

@@ -1117,7 +1117,7 @@ namespace dalsavan
                 txtOut.ScrollToCaret();
                 Application.DoEvents();
 
-                if (!Cosmic(ref p, cosme))
+                if (!Cosmic(path_calib, ref p, file))
                     return false;
 
 

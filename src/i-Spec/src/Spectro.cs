@@ -395,7 +395,7 @@ namespace dalsavan
                             {
                                 image.pic[l] = tampon[k, l];
                             }
-                            if (!TraitementClasseur.Cosmic(ref image, fichier))
+                            if (!TraitementClasseur.Cosmic(path, ref image, cosme_name))
                             {
                                 return false;
                             }
