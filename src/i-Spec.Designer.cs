@@ -1155,7 +1155,6 @@ namespace dalsavan
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.Size = new System.Drawing.Size(600, 400);
             this.pictureBox1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.pictureBox1.BackColor = System.Drawing.Color.Black;
             this.txtOffsetLin.Location = new System.Drawing.Point(732, 288);
             this.txtOffsetLin.Name = "txtOffsetLin";
             this.txtOffsetLin.Size = new System.Drawing.Size(100, 20);
@@ -2345,7 +2344,6 @@ namespace dalsavan
             this.picPlot3.Name = "picPlot3";
             this.picPlot3.Size = new System.Drawing.Size(600, 400);
             this.picPlot3.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.picPlot3.BackColor = System.Drawing.Color.Black;
             this.picPlot3.DoubleClick += new System.EventHandler(this.picPlot3_DoubleClick);
             this.picPlot3.Paint += new System.Windows.Forms.PaintEventHandler(this.picPlot3_Paint);
             this.picPlot3.MouseMove += new System.Windows.Forms.MouseEventHandler(this.picPlot3_MouseMove);
@@ -2534,7 +2532,6 @@ namespace dalsavan
             this.picDisplay.Name = "picDisplay";
             this.picDisplay.Size = new System.Drawing.Size(600, 400);
             this.picDisplay.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.picDisplay.BackColor = System.Drawing.Color.Black;
             this.picDisplay.MouseEnter += new System.EventHandler(this.picDisplay_MouseEnter);
             this.picDisplay.Paint += new System.Windows.Forms.PaintEventHandler(this.picDisplay_Paint);
             this.picDisplay.MouseMove += new System.Windows.Forms.MouseEventHandler(this.picDisplay_MouseMove);
@@ -5422,7 +5419,6 @@ namespace dalsavan
             this.picDisplayBis.Name = "picDisplayBis";
             this.picDisplayBis.Size = new System.Drawing.Size(600, 400);
             this.picDisplayBis.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.picDisplayBis.BackColor = System.Drawing.Color.Black;
             this.picDisplayBis.MouseEnter += new System.EventHandler(this.picDisplayBis_MouseEnter);
             this.picDisplayBis.Paint += new System.Windows.Forms.PaintEventHandler(this.picDisplayBis_Paint);
             this.ClientSize = new System.Drawing.Size(1280, 900);

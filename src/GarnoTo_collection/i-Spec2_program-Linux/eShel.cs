@@ -10,6 +10,7 @@ namespace dalsavan
 {
     partial class Eshel
     {
+        private FITS_2D header_tmp;
         public bool Process_eShel(string path, DisplaySetupeShel frm_setup_eshel, ESHEL_PARAM param, ref FITS_2D header, ref string gen_out2, bool del_tempo_file, bool flag_interpol, string RA_H, string RA_M, string RA_S, string DEC_D, string DEC_M, string DEC_S, TextBox txtOut)
         {
             bool flag_separe, flag_sum_before, flag_bin_opt;
