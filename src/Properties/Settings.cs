@@ -2123,6 +2123,13 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://simbad.u-strasbg.fr/simbad/sim-script")]
+        public string SimbadUrl {
+            get { return ((string)(this["SimbadUrl"])); }
+            set { this["SimbadUrl"] = value; }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool SkyReticule {
             get { return ((bool)(this["SkyReticule"])); }

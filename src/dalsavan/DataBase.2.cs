@@ -6,8 +6,8 @@ namespace dalsavan
     {
         // Catalogues d'etoiles de reference (remplis par init_pickles2, init_elodie, init_uves, init_noa)
         public string[] pickles2 = new string[99];
-        public string[] elodie = new string[5], elodie_nom = new string[5], elodie_type = new string[5],
-            elodie_magnitude = new string[5], elodie_ad = new string[5], elodie_dec = new string[5];
+        public string[] elodie = new string[8], elodie_nom = new string[8], elodie_type = new string[8],
+            elodie_magnitude = new string[8], elodie_ad = new string[8], elodie_dec = new string[8];
         public string[] uves = new string[8], uves_nom = new string[8], uves_type = new string[8],
             uves_magnitude = new string[8], uves_ad = new string[8], uves_dec = new string[8];
         public string[] noa = new string[57], noa_nom = new string[57], noa_type = new string[57],

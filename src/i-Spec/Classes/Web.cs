@@ -22,7 +22,7 @@ namespace dalsavan
 		  {
 				string _file = path + "simbad.xml";
 				WebClient webclient = new System.Net.WebClient();
-				string url = "http://simbad.u-strasbg.fr/simbad/sim-script?submit=submit+script&script=output+script%3Doff%0D%0Aoutput+console%3Doff%0D%0Avotable+vot1+{RA%20DEC%20SP%20FLUX(V)}%0D%0Avotable+open+vot1%0D%0A" + name_star + "%0D%0Avotable+close%0D%0A%0D%0A";
+				string url = dalsavan.Properties.Settings.Default.SimbadUrl + "?submit=submit+script&script=output+script%3Doff%0D%0Aoutput+console%3Doff%0D%0Avotable+vot1+{RA%20DEC%20SP%20FLUX(V)}%0D%0Avotable+open+vot1%0D%0A" + name_star + "%0D%0Avotable+close%0D%0A%0D%0A";
 				webclient.DownloadFile(url,_file); 
 
 				oReader = new XmlTextReader(_file);
@@ -72,7 +72,7 @@ namespace dalsavan
 				name_star=name_star.Replace("]","%5D");					
 				string _file = path + "simbad.xml";
 				WebClient webclient = new System.Net.WebClient();
-				string url = "http://simbad.u-strasbg.fr/simbad/sim-script?submit=submit+script&script=output+script%3Doff%0D%0Aoutput+console%3Doff%0D%0Avotable+vot1+{RA%20DEC%20SP%20FLUX(V)}%0D%0Avotable+open+vot1%0D%0A" + name_star + "%0D%0Avotable+close%0D%0A%0D%0A";
+				string url = dalsavan.Properties.Settings.Default.SimbadUrl + "?submit=submit+script&script=output+script%3Doff%0D%0Aoutput+console%3Doff%0D%0Avotable+vot1+{RA%20DEC%20SP%20FLUX(V)}%0D%0Avotable+open+vot1%0D%0A" + name_star + "%0D%0Avotable+close%0D%0A%0D%0A";
 				webclient.DownloadFile(url,_file); 
 
 				oReader = new XmlTextReader(_file);
