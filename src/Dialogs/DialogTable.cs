@@ -12,6 +12,7 @@ namespace dalsavan
     {
         private int pairs, count;
         private FlowLayoutPanel buttons = new FlowLayoutPanel();
+        private FlowLayoutPanel row;     // rangee courante de boutons (5 au plus)
 
         public DialogTable(int pairs)
         {
@@ -19,6 +20,8 @@ namespace dalsavan
             ColumnCount = 2 * pairs;
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            buttons.FlowDirection = FlowDirection.TopDown;
+            buttons.WrapContents = false;
             buttons.AutoSize = true;
             buttons.AutoSizeMode = AutoSizeMode.GrowAndShrink;
         }
@@ -65,7 +68,16 @@ namespace dalsavan
             b.Text = text;
             b.AutoSize = true;
             b.Click += click;
-            buttons.Controls.Add(b);
+            if (row == null || row.Controls.Count == 5)
+            {
+                row = new FlowLayoutPanel();
+                row.WrapContents = false;
+                row.AutoSize = true;
+                row.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+                row.Margin = new Padding(0);
+                buttons.Controls.Add(row);
+            }
+            row.Controls.Add(b);
             return b;
         }
 
@@ -74,11 +86,10 @@ namespace dalsavan
         {
             FlowLayoutPanel page = new FlowLayoutPanel();
             page.FlowDirection = FlowDirection.TopDown;
+            page.WrapContents = false;
             page.AutoSize = true;
             page.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             page.Location = new Point(4, 4);
-            // la rangee de boutons passe a la ligne au-dela de la largeur de la table
-            buttons.MaximumSize = new Size(Math.Max(GetPreferredSize(Size.Empty).Width, 360), 0);
             page.Controls.Add(this);
             page.Controls.Add(buttons);
             f.Controls.Add(page);

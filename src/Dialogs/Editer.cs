@@ -19,6 +19,8 @@ namespace dalsavan
             grid.RowHeadersVisible = false;
             grid.Columns.Add("lambda", "lambda");
             grid.Columns.Add("intensite", "intensité");
+            grid.Columns[0].ValueType = typeof(double);
+            grid.Columns[1].ValueType = typeof(double);
             FlowLayoutPanel buttons = new FlowLayoutPanel();
             buttons.Dock = DockStyle.Bottom;
             buttons.AutoSize = true;
