@@ -26,6 +26,11 @@ namespace dalsavan
         }
 
         #region Code généré par le Concepteur Windows Form
+        partial void InitStandardView();
+        partial void InitEshelView();
+        partial void InitVhiresView();
+        partial void InitEtcView();
+
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
@@ -5586,6 +5591,11 @@ namespace dalsavan
             this.groupBox13.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
+            // vues des reductions et outils sans controle d'origine
+            InitStandardView();
+            InitEshelView();
+            InitVhiresView();
+            InitEtcView();
         }
         #endregion
     }
