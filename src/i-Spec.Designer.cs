@@ -30,6 +30,7 @@ namespace dalsavan
         partial void InitEshelView();
         partial void InitVhiresView();
         partial void InitEtcView();
+        partial void InitJobHandlers();
 
         private void InitializeComponent()
         {
@@ -5596,6 +5597,7 @@ namespace dalsavan
             InitEshelView();
             InitVhiresView();
             InitEtcView();
+            InitJobHandlers();
         }
         #endregion
     }
