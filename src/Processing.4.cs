@@ -146,7 +146,7 @@ namespace dalsavan
                     if (File.Exists(filein))
                     {
 
-                    Bitmap bitmap = new Bitmap(filein, true);
+                    Bitmap bitmap = new Bitmap(new FileStream(filein, FileMode.Open, FileAccess.Read), true);
                         int imax = bitmap.Width;
                         int jmax = bitmap.Height;
                         if (Global.LANGUE == "FR")

@@ -11,7 +11,7 @@ namespace dalsavan
         private TextBox[] txtLambda = new TextBox[13];
         private TextBox[] txtPos = new TextBox[13];
         private RadioButton[] radioLine = new RadioButton[13];
-        private TextBox txtA0, txtA1, txtA2, txtA3, txtA4, txtDegre;
+        private TextBox txtA0, txtA1, txtA2, txtA3, txtA4;
         private CheckBox chkMode;
 
         public Dispersion()
@@ -29,11 +29,8 @@ namespace dalsavan
             txtA2 = t.Field("A2");
             txtA3 = t.Field("A3");
             txtA4 = t.Field("A4");
-            txtDegre = t.Field("degre");
-            txtDegre.Text = "2";
             chkMode = t.Check("mode");
             chkMode.Checked = true;
-            t.Button("Calculer", delegate { Calcul(); });
             t.Button("Appliquer", delegate { ((Form1)this.Owner).MakePic2Data(new double[] { A0, A1, A2, A3, A4 }); });
             t.Button("Charger polynôme", delegate { ((Form1)this.Owner).LoadPolynom(); });
             t.Button("Sauver polynôme", delegate { ((Form1)this.Owner).SavePolynom(); });
@@ -42,34 +39,6 @@ namespace dalsavan
             t.Button("Fermer", delegate { ((Form1)this.Owner).Fermer_Dispersion(); });
             t.Place(this, "Dispersion");
             DialogTable.OnCross(this, delegate { ((Form1)this.Owner).Fermer_Dispersion(); });
-        }
-
-        // ajuste le polynome sur les raies dont Lambda et Pos sont remplis
-        private void Calcul()
-        {
-            double[] x = new double[13];
-            double[] y = new double[13];
-            double[] wt = new double[13];
-            int n = 0;
-            for (int i = 0; i < 13; i++)
-            {
-                if (txtLambda[i].Text.Trim().Length == 0 || txtPos[i].Text.Trim().Length == 0) continue;
-                x[n] = double.Parse(txtPos[i].Text);
-                y[n] = double.Parse(txtLambda[i].Text);
-                wt[n] = 1.0;
-                n++;
-            }
-            if (n < 2) return;
-            int degre = Math.Min(Math.Min(int.Parse(txtDegre.Text), n - 1), 4);
-            double[] coeffs = new double[5];
-            double rms = 0;
-            MathLib lib = new MathLib();
-            lib.fitPoly(n, degre, x, y, wt, coeffs, ref rms);
-            A0 = coeffs[0];
-            A1 = coeffs[1];
-            A2 = coeffs[2];
-            A3 = coeffs[3];
-            A4 = coeffs[4];
         }
 
         public bool mode

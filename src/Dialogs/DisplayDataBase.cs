@@ -17,8 +17,6 @@ namespace dalsavan
             DialogTable t = new DialogTable(2);
 
             comboPickles = Combo(t, "pickles");
-            db.init_pickles2();
-            comboPickles.Items.AddRange(db.pickles2);
             Afficher(t, "pickles", comboPickles);
 
             comboNOA = Combo(t, "NOA");
@@ -98,12 +96,17 @@ namespace dalsavan
             }
         }
 
-        // base NOA, ELODIE, UVES disponibles
+        // base NOA, ELODIE, UVES disponibles ; pickles : fichiers P_*.dat de la base, sinon spectres integres
         public bool flag_NOA
         {
             get { return comboNOA.Enabled; }
             set
             {
+                DataBase db = new DataBase();
+                db.init_pickles2();
+                comboPickles.Items.Clear();
+                comboPickles.Items.AddRange(value ? db.pickles2 : db.pickles_type);
+                comboPickles.SelectedIndex = 0;
                 comboNOA.Enabled = btnNOA.Enabled = value;
                 comboElodie.Enabled = btnElodie.Enabled = value;
                 comboUVES.Enabled = btnUVES.Enabled = value;

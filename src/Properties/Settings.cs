@@ -2074,7 +2074,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool SeuilAuto {
             get { return ((bool)(this["SeuilAuto"])); }
             set { this["SeuilAuto"] = value; }

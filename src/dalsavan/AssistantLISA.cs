@@ -229,6 +229,14 @@ namespace dalsavan
         DlgOpenFits.Dispose();
       }
     }
+    private void btnLISA_GetEtoile_Click(object sender, System.EventArgs e)
+    {
+      OpenFileDialog DlgOpenFits = new OpenFileDialog();
+      DlgOpenFits.Filter = Global.FITS == ".fit" ? "FITS (*.fit)|*.fit" : "FITS (*.fits)|*.fits";
+      if (DlgOpenFits.ShowDialog() == DialogResult.OK)
+        txtLISA_NomEtoile.Text = System.IO.Path.GetFileNameWithoutExtension(DlgOpenFits.SafeFileName);
+      DlgOpenFits.Dispose();
+    }
     private void btnLISA_moyenne_Click(object sender, System.EventArgs e)
     {
       ((Form1)Owner).LISA_moyenne();
@@ -306,6 +314,11 @@ namespace dalsavan
       this.groupBox84.Controls.Add(this.txtLISA_Auto_Image);
       this.groupBox84.Name = "groupBox84";
       this.groupBox84.TabStop = false;
+      // 
+      // btn_LISA_Nom_Auto
+      // 
+      resources.ApplyResources(this.btn_LISA_Nom_Auto, "btn_LISA_Nom_Auto");
+      this.btn_LISA_Nom_Auto.Name = "btn_LISA_Nom_Auto";
       // 
       // label381
       // 
@@ -422,6 +435,17 @@ namespace dalsavan
       // 
       resources.ApplyResources(this.label73, "label73");
       this.label73.Name = "label73";
+      // 
+      // btnLISA_GetEtoile
+      // 
+      resources.ApplyResources(this.btnLISA_GetEtoile, "btnLISA_GetEtoile");
+      this.btnLISA_GetEtoile.Name = "btnLISA_GetEtoile";
+      this.btnLISA_GetEtoile.Click += new System.EventHandler(this.btnLISA_GetEtoile_Click);
+      // 
+      // btn_LISA_Etalonnage
+      // 
+      resources.ApplyResources(this.btn_LISA_Etalonnage, "btn_LISA_Etalonnage");
+      this.btn_LISA_Etalonnage.Name = "btn_LISA_Etalonnage";
       // 
       // txtLISA_NomNeon
       // 

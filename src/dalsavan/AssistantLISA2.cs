@@ -130,6 +130,18 @@ namespace dalsavan
     {
       ((Form1)Owner).NombreFlat3();
     }
+    private void btnGenGetFlat3_Click(object sender, System.EventArgs e)
+    {
+      OpenFileDialog DlgOpenFits = new OpenFileDialog();
+      DlgOpenFits.Filter = Global.FITS == ".fit" ? "FITS (*.fit)|*.fit" : "FITS (*.fits)|*.fits";
+      if (DlgOpenFits.ShowDialog() == DialogResult.OK)
+      {
+        // nom generique : le nom sans son dernier numero ("flat-3" -> "flat-")
+        string nom = System.IO.Path.GetFileNameWithoutExtension(DlgOpenFits.SafeFileName);
+        txtGenFlat3.Text = nom.Contains("-") ? nom.Substring(0, nom.LastIndexOf('-') + 1) : nom;
+      }
+      DlgOpenFits.Dispose();
+    }
     private void btnSelectSpectre_Click(object sender, System.EventArgs e)
     {
       SelectDataBase SelectDataBase = new SelectDataBase(m_flag_data_base);
@@ -203,6 +215,11 @@ namespace dalsavan
       this.btnSelectSpectre.UseVisualStyleBackColor = true;
       this.btnSelectSpectre.Click += new System.EventHandler(this.btnSelectSpectre_Click);
       // 
+      // btn_LISA_Reponse
+      // 
+      resources.ApplyResources(this.btn_LISA_Reponse, "btn_LISA_Reponse");
+      this.btn_LISA_Reponse.Name = "btn_LISA_Reponse";
+      // 
       // txtLISA_Reponse
       // 
       this.txtLISA_Reponse.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(192)))), ((int)(((byte)(128)))));
@@ -264,6 +281,17 @@ namespace dalsavan
       resources.ApplyResources(this.chkGainFlat3, "chkGainFlat3");
       this.chkGainFlat3.Name = "chkGainFlat3";
       this.chkGainFlat3.UseVisualStyleBackColor = true;
+      // 
+      // btnGenGetFlat3
+      // 
+      resources.ApplyResources(this.btnGenGetFlat3, "btnGenGetFlat3");
+      this.btnGenGetFlat3.Name = "btnGenGetFlat3";
+      this.btnGenGetFlat3.Click += new System.EventHandler(this.btnGenGetFlat3_Click);
+      // 
+      // btnGoFlat3
+      // 
+      resources.ApplyResources(this.btnGoFlat3, "btnGoFlat3");
+      this.btnGoFlat3.Name = "btnGoFlat3";
       // 
       // btnNombreFlat3
       // 

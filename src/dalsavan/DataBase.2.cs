@@ -13,20 +13,22 @@ namespace dalsavan
         public string[] noa = new string[57], noa_nom = new string[57], noa_type = new string[57],
             noa_magnitude = new string[57], noa_ad = new string[57], noa_dec = new string[57];
 
-        // Spectres Pickles integres : un par type de pickles2, [longueur d'onde, intensite]
+        // Spectres Pickles integres (base complete absente) : un par type de pickles_type, [longueur d'onde, intensite]
         public double[][,] pickles;
+        // Types des spectres integres, dans l'ordre de la liste de SelectDataBase
+        public string[] pickles_type = { "O5V", "O9V", "B0V", "B1V", "B3V", "B8V", "B9V", "A0V", "A2V", "A3V",
+            "A5V", "A7V", "F0V", "F2V", "F5V", "F8V", "G0V", "G2V", "G5V", "G8V", "K0V" };
 
         // Forme la plus simple : corps noir a la temperature du type spectral, 1150-25000 A par pas de 5 A,
         // normalise a 1 a 5556 A
         public void init_pickles()
         {
-            init_pickles2();
             Eshel eshel = new Eshel();
-            pickles = new double[pickles2.Length][,];
+            pickles = new double[pickles_type.Length][,];
             int n = (25000 - 1150) / 5 + 1;
-            for (int k = 0; k < pickles2.Length; k++)
+            for (int k = 0; k < pickles_type.Length; k++)
             {
-                double t = temperature(pickles2[k]);
+                double t = temperature(pickles_type[k]);
                 double norme = eshel.compute_black_body(5556.0, t);
                 pickles[k] = new double[n, 2];
                 for (int i = 0; i < n; i++)

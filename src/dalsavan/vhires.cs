@@ -608,7 +608,7 @@ namespace dalsavan
 				}
 
 				// Hauteur des ordres extraits
-				int crop_y =(int) (2 * (lambda_order[24] - lambda_order[25]) * 9.08 / pixel_size * focale / 450.0);
+				int crop_y = 2 * (lambda_order[24] - lambda_order[25]);
 				int taille_x = 2;
 				double[] A_ord_vhires = new double[taille_x + 1];	
 				int sky_delta_y = (int)(136.2 / pixel_size * focale / 450.0 + 2.5);		// Fond de ciel

@@ -1091,7 +1091,7 @@ namespace dalsavan
                     System.Windows.Forms.Application.DoEvents();
 
                    string path1 = path + "@" + nom + i.ToString() + ".png";
-                    encoder1.AddFrame(Image.FromFile(path1));
+                    encoder1.AddFrame(Image.FromStream(new MemoryStream(File.ReadAllBytes(path1))));
                 }
                 encoder1.Finish();
                 txtOut.Text = txtOut.Text + "\r\n";

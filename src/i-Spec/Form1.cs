@@ -675,8 +675,29 @@ namespace dalsavan
         // ------------------------------
         private void btnHelioGo_Click(object sender, EventArgs e)
         {
-
-
+            double jour, heure, minute, seconde, deg, min, sec;
+            int mois, annee;
+            if (!double.TryParse(txtHelioJour.Text, out jour) || !int.TryParse(txtHelioMois.Text, out mois) || !int.TryParse(txtHelioAnnee.Text, out annee)
+                || !double.TryParse(txtHelioHeure.Text, out heure) || !double.TryParse(txtHelioMinute.Text, out minute) || !double.TryParse(txtHelioSeconde.Text, out seconde)
+                || !double.TryParse(txtHelioDeg.Text, out deg) || !double.TryParse(txtHelioMin.Text, out min) || !double.TryParse(txtHelioSec.Text, out sec))
+            {
+                if (Global.LANGUE == "FR")
+                    txtOut101.Text += "Date ou coordonnées invalides.\r\n";
+                else
+                    txtOut101.Text += "Invalid date or coordinates.\r\n";
+                return;
+            }
+            Vhelio vh = new Vhelio();
+            double signe = txtHelioDeg.Text.Trim().StartsWith("-") ? -1.0 : 1.0;
+            double rv = 0, bjd = 0, rjd = 0, hauteur = 0, masse_air = 0, vb = 0, hjd = 0, ra_date = 0;
+            vh.compute_helio(jour, mois, annee, vh.dms2dd(1.0, heure, minute, seconde), vh.dms2dd(signe, deg, min, sec), 0.0, 0.0, 0.0,
+                ref rv, ref bjd, ref rjd, ref hauteur, ref masse_air, ref vb, ref hjd, ref ra_date);
+            if (Global.LANGUE == "FR")
+                txtOut101.Text += "Correction héliocentrique = " + rv.ToString("0.000") + " km/s\r\nCorrection barycentrique = " + vb.ToString("0.000") + " km/s\r\nJD = " + (rjd + 2400000.0).ToString("0.00000") + "   HJD = " + hjd.ToString("0.00000") + "   BJD = " + bjd.ToString("0.00000") + "\r\n";
+            else
+                txtOut101.Text += "Heliocentric correction = " + rv.ToString("0.000") + " km/s\r\nBarycentric correction = " + vb.ToString("0.000") + " km/s\r\nJD = " + (rjd + 2400000.0).ToString("0.00000") + "   HJD = " + hjd.ToString("0.00000") + "   BJD = " + bjd.ToString("0.00000") + "\r\n";
+            txtOut101.SelectionStart = txtOut101.TextLength;
+            txtOut101.ScrollToCaret();
         }
         #endregion
 
@@ -684,8 +705,25 @@ namespace dalsavan
         // -------------------------------
         private void btnShiftGo_Click(object sender, EventArgs e)
         {
-
-
+            String Rep = Get_Current_Working_Path();
+            if (Rep == "")
+                return;
+            double shift;
+            if (!double.TryParse(txtShiftVitesse.Text, out shift))
+            {
+                if (Global.LANGUE == "FR")
+                    txtOut101.Text += "Valeur du décalage invalide.\r\n";
+                else
+                    txtOut101.Text += "Invalid shift value.\r\n";
+                return;
+            }
+            Spectro spectro = new Spectro();
+            btnShiftGo.Enabled = false;
+            if (radioShift_kms.Checked == true)
+                spectro.ShiftSpectral2(Rep, txtShiftIn.Text.Trim(), txtShiftOut.Text.Trim(), shift, txtOut101);
+            else
+                spectro.ShiftSpectral0(Rep, txtShiftIn.Text.Trim(), txtShiftOut.Text.Trim(), shift, txtOut101);
+            btnShiftGo.Enabled = true;
         }
         #endregion
 
@@ -693,6 +731,22 @@ namespace dalsavan
         // -------------------------------------
         private void btnGoPhase_Click(object sender, EventArgs e)
         {
+            String Rep = Get_Current_Working_Path();
+            if (Rep == "")
+                return;
+            double jd0, periode;
+            if (!double.TryParse(txt_JD0.Text, out jd0) || !double.TryParse(txt_Periode.Text, out periode))
+            {
+                if (Global.LANGUE == "FR")
+                    txtOut101.Text += "JD0 ou période invalide.\r\n";
+                else
+                    txtOut101.Text += "Invalid JD0 or period.\r\n";
+                return;
+            }
+            AnimData anim = new AnimData();
+            btnGoPhase.Enabled = false;
+            anim.convert_phase(Rep, txtAnimIn.Text.Trim(), txtAnimOut2.Text.Trim(), jd0, periode, txtOut101);
+            btnGoPhase.Enabled = true;
         }
         #endregion
 
@@ -950,7 +1004,17 @@ namespace dalsavan
         // -----------------------------------------
         private void btnGo32To16_Click(object sender, EventArgs e)
         {
-
+            String Rep = Get_Current_Working_Path();
+            if (Rep == "")
+                return;
+            FileIO fileio = new FileIO();
+            IMAGE image = new IMAGE();
+            String nom_in = Rep + txtImage32bits.Text.Trim() + Global.FITS;
+            String nom_out = Rep + txtImage16bits.Text.Trim() + Global.FITS;
+            btnGo32To16.Enabled = false;
+            if (fileio.LoadImage(nom_in, ref image, ref header_2D_courant) && fileio.writeFits16(nom_out, image, header_2D_courant, chkFitsScale.Checked))
+                txtOut101.Text += nom_in + " ---> " + nom_out + "\r\nOk.\r\n";
+            btnGo32To16.Enabled = true;
         }
         #endregion
 

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace dalsavan.Tests
 {
@@ -10,8 +13,32 @@ namespace dalsavan.Tests
     {
         public readonly Form1 Form;
 
+        // The program's message boxes are modal: a timer on the test's thread closes each one and keeps its text here.
+        public static readonly List<string> Messages = new List<string>();
+        [ThreadStatic] static Timer closer;
+
+        static void CloseMessageBoxes()
+        {
+            if (closer != null) return;
+            closer = new Timer { Interval = 100 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form f in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                {
+                    if (f.GetType().Name != "MessageBoxForm") continue;
+                    foreach (var fi in f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                        if (fi.FieldType == typeof(string) && fi.GetValue(f) is string t && t.Length > 0 && t != f.Text)
+                            Messages.Add(t);
+                    f.Close();
+                }
+            };
+            closer.Start();
+        }
+
         public MainWindow()
         {
+            Messages.Clear();
+            CloseMessageBoxes();
             Form = new Form1();
             Form.Show();
             Application.DoEvents();
@@ -61,6 +88,7 @@ namespace dalsavan.Tests
         // a new empty working folder, ending with the separator the code expects
         public static string NewFolder()
         {
+            CloseMessageBoxes();
             string d = Path.Combine(Path.GetTempPath(), "ispec_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(d);
             return d + Path.DirectorySeparatorChar;

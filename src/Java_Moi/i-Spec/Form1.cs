@@ -519,6 +519,22 @@ namespace dalsavan {
 
             private void btnRVGo_Click(object sender, EventArgs e)
         {
+            string path = Get_Current_Working_Path();
+            if (path == "")
+                return;
+            double lambda0, increment;
+            if (!double.TryParse(txtRVLambda.Text, out lambda0) || !double.TryParse(txtRVIncrement.Text, out increment))
+            {
+                if (Global.LANGUE == "FR")
+                    txtOut101.Text += "Longueur d'onde ou pas invalide.\r\n";
+                else
+                    txtOut101.Text += "Invalid wavelength or step.\r\n";
+                return;
+            }
+            Spectro spec_RV = new Spectro();
+            btnRVGo.Enabled = false;
+            spec_RV.ConvertRV(path, txtRVIn.Text.Trim(), txtRVOut.Text.Trim(), lambda0, increment, chkRVInversion.Checked, txtOut101);
+            btnRVGo.Enabled = true;
         }
 
         private void radioFIT_CheckedChanged(object sender, EventArgs e)

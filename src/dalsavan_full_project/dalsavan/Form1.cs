@@ -332,6 +332,74 @@ namespace dalsavan
 
         private void btnGoAnimation_Click(object sender, EventArgs e)
         {
+            try
+            {
+                string path = txtPath.Text.Trim();
+                if (path == "")
+                {
+                    MessageBox.Show("Erreur : le chemin du répertoire de travail n'est pas fourni.");
+                    return;
+                }
+                if (path.Substring(path.Length - 1, 1) != "\\")
+                {
+                    path += "\\";
+                }
+                // dossier de gnuplot (bin\pgnuplot.exe, std.gnu), avec son separateur final
+                string path_gnuplot = txtAnimGnuplot.Text.Trim();
+                if (path_gnuplot.Length != 0 && !path_gnuplot.EndsWith("\\") && !path_gnuplot.EndsWith("/"))
+                {
+                    path_gnuplot += "\\";
+                }
+
+                double x1, x2, pas, jd1, jd2, pas_jd, y1, y2, coef;
+                int taille_x, taille_y, delai, nombre_in;
+                string nom = txtAnimNomInterpol.Text.Trim();
+                if (!double.TryParse(txtAnimX1.Text, out x1) || !double.TryParse(txtAnimX2.Text, out x2)
+                    || !double.TryParse(txtAnimLambdaPas.Text, out pas) || !double.TryParse(txtAnimJD1.Text, out jd1)
+                    || !double.TryParse(txtAnimJD2.Text, out jd2) || !double.TryParse(txtAnimJdPas.Text, out pas_jd)
+                    || !double.TryParse(txtAnimY1.Text, out y1) || !double.TryParse(txtAnimY2.Text, out y2)
+                    || !double.TryParse(txtAnimCoef.Text, out coef) || !int.TryParse(txtPlotTailleX2.Text, out taille_x)
+                    || !int.TryParse(txtPlotTailleY2.Text, out taille_y) || !int.TryParse(txtAnimDelay.Text, out delai)
+                    || (!int.TryParse(txtAnimNombre.Text, out nombre_in) && radioAnimFits.Checked) || nom == "")
+                {
+                    if (Global.LANGUE == "FR")
+                        MessageBox.Show("Paramètre incorrect.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    else
+                        MessageBox.Show("Invalid parameter.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    return;
+                }
+
+                AnimData anim = new AnimData();
+                string out_list = "@" + nom;       // liste des spectres interpoles : nom1, nom2, ... et leur jour julien
+                int nombre = 0;
+                bool ok = true;
+                btnGoAnimation.Enabled = false;
+                txtOut101.Text = "";
+                if (radioAnimFits.Checked)
+                {
+                    // liste @@.lst des spectres FITS nom1 ... nomN et de leur jour julien
+                    ok = anim.gen_in(path, txtAnimInSpectres.Text.Trim(), nombre_in, txtOut101);
+                    ok = ok && anim.gen_out(path, out_list, nom, jd1, jd2, pas_jd, ref nombre, txtOut101);
+                    ok = ok && anim.data_anim_fits(path, "@@", out_list, x1, x2, pas, true, txtOut101);
+                }
+                else
+                {
+                    ok = anim.gen_out(path, out_list, nom, jd1, jd2, pas_jd, ref nombre, txtOut101);
+                    ok = ok && anim.data_anim_dat(path, txtAnimInList.Text.Trim(), out_list, x1, x2, pas, true, txtOut101);
+                }
+                ok = ok && anim.data2image(path, out_list, nom, coef, txtOut101);
+                ok = ok && anim.plot_anim(path, path_gnuplot, out_list, x1, x2, y1, y2, taille_x, taille_y, ref nombre, txtAnimTitre.Text.Trim(), txtOut101);
+                if (ok && chkMakeGif.Checked)
+                {
+                    anim.make_animated_gif(path, nom, nombre, delai, txtOut101);
+                }
+                btnGoAnimation.Enabled = true;
+            }
+            catch (Exception ex)
+            {
+                btnGoAnimation.Enabled = true;
+                MessageBox.Show("Erreur : " + ex);
+            }
         }
 
         private void Get_Header_Dialog()

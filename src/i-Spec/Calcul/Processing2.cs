@@ -395,7 +395,7 @@ namespace dalsavan
 
                 // Sauvegarde img synthétique
                 string fichier_sortie;
-                fichier_sortie = path + "@synthe" + ".fit";
+                fichier_sortie = path + "@synthe" + Global.FITS;
                 if (!fio.writeFits32(fichier_sortie, photo, header))
                     return (false);
 

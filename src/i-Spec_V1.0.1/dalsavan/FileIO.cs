@@ -755,7 +755,7 @@ namespace dalsavan
 						{
 							for (int s=1; s<=step_file; s++)
 							{
-								if ((k+s) >iFrameCount) break;
+								if ((k+s-1) >iFrameCount) break;
 								stream.Read(buff16, 0, 2 * iTotalCount); //2 bytes per pixels
 							}
 							for (int i = 0; i < iTotalCount; i++)
@@ -776,7 +776,7 @@ namespace dalsavan
 							}
 							for (int s=1; s<=step_file; s++)
 							{
-								if ((k+s) >iFrameCount) break;
+								if ((k+s-1) >iFrameCount) break;
 								stream.Read(buff16, 0, 2 * iTotalCount); //2 bytes per pixels
 								for (int i = 0; i < iTotalCount; i++)
 								{
@@ -879,7 +879,7 @@ namespace dalsavan
 						{
 							for (int s=1; s<=step_file; s++)
 							{
-								if ((k+s) >iFrameCount) break;
+								if ((k+s-1) >iFrameCount) break;
 								stream.Read(buff8, 0, iTotalCount);
 							}
 							for (int i = 0; i < iTotalCount; i++)
@@ -898,7 +898,7 @@ namespace dalsavan
 							}
 							for (int s=1; s<=step_file; s++)
 							{
-								if ((k+s) >iFrameCount) break;
+								if ((k+s-1) >iFrameCount) break;
 								stream.Read(buff8, 0, iTotalCount);
 								for (int i = 0; i < iTotalCount; i++)
 								{
