@@ -35,7 +35,8 @@ namespace dalsavan
         {
             if (!ReadTiff(filename))
             {
-                using (Bitmap bmp = new Bitmap(filename))
+                using (FileStream fs = File.OpenRead(filename))
+                using (Bitmap bmp = new Bitmap(fs))
                 {
                     Width = bmp.Width;
                     Height = bmp.Height;

@@ -58,6 +58,7 @@ namespace dalsavan
             this.txtTransCoef.Size = new System.Drawing.Size(60, 20);
             this.groupBox132.Controls.Add(this.txtTransSeuil);
             this.groupBox132.Controls.Add(this.txtTransCoef);
+            InitJobHandlers2();
         }
 
         // Nombre d'images d'une série numérotée (nom1.fit, nom2.fit, ...)

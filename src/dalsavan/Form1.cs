@@ -280,9 +280,81 @@ namespace dalsavan {
         }
 
         void btnEtalon_Click(object sender, EventArgs e) {}
-        void btnGoRV_Click(object sender, EventArgs e) {}
-        void btnPeriodGo_Click(object sender, EventArgs e) {}
-        void btnEphemGo_Click(object sender, EventArgs e) {}
+        void btnGoRV_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                string chemin = Get_Current_Working_Path();
+                if (chemin == "") return;
+                double largeur, pas, vh1, vh2;
+                if (!LitReel(txtRVLargeurCCF, txtOut101, "Largeur de la CCF", "CCF width", out largeur)) return;
+                if (!LitReel(txtRVPasCCF, txtOut101, "Pas de la CCF", "CCF step", out pas)) return;
+                if (!LitReel(txtRVVh1, txtOut101, "Vitesse héliocentrique 1", "heliocentric velocity 1", out vh1)) return;
+                if (!LitReel(txtRVVh2, txtOut101, "Vitesse héliocentrique 2", "heliocentric velocity 2", out vh2)) return;
+                double rv = 0.0, rv2 = 0.0;
+                Exoplanete exo = new Exoplanete();
+                EnableExo(false);
+                System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(picRV.Width, picRV.Height);
+                System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp);
+                if (exo.ComputeRV(chemin, txtRVSpectre.Text.Trim(), txtRVReference.Text.Trim(), largeur, pas, vh1, vh2, ref rv, ref rv2, txtOut101, g, bmp.Width, bmp.Height))
+                    Message(txtOut101, "Vitesse radiale = " + rv.ToString("0.000") + " km/s   (" + rv2.ToString("0.000") + " km/s)",
+                        "Radial velocity = " + rv.ToString("0.000") + " km/s   (" + rv2.ToString("0.000") + " km/s)");
+                g.Dispose();
+                picRV.Image = bmp;
+                EnableExo(true);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Erreur : " + ex);
+                EnableExo(true);
+            }
+        }
+        void btnPeriodGo_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                string chemin = Get_Current_Working_Path();
+                if (chemin == "") return;
+                double start, end, step;
+                if (!LitReel(txtPeriodStart, txtOut101, "Période de départ", "starting period", out start)) return;
+                if (!LitReel(txtPeriodEnd, txtOut101, "Période de fin", "final period", out end)) return;
+                if (!LitReel(txtPeriodStep, txtOut101, "Pas en période", "period step", out step)) return;
+                Exoplanete exo = new Exoplanete();
+                EnableExo(false);
+                exo.ComputePeriod(chemin, txtPeriodIn.Text.Trim(), start, end, step, txtOut101);
+                EnableExo(true);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Erreur : " + ex);
+                EnableExo(true);
+            }
+        }
+        void btnEphemGo_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                string chemin = Get_Current_Working_Path();
+                if (chemin == "") return;
+                double jd1, jd2, step, jd0, p, k, rv;
+                if (!LitReel(txtEphemJD1, txtOut101, "Date de départ (JD)", "starting date (JD)", out jd1)) return;
+                if (!LitReel(txtEphemJD2, txtOut101, "Date de fin (JD)", "final date (JD)", out jd2)) return;
+                if (!LitReel(txtEphemStep, txtOut101, "Pas (jours)", "step (days)", out step)) return;
+                if (!LitReel(txtEphemJD0, txtOut101, "Epoque JD0", "JD0 epoch", out jd0)) return;
+                if (!LitReel(txtEphemP, txtOut101, "Période", "period", out p)) return;
+                if (!LitReel(txtEphemK, txtOut101, "Demi-amplitude K", "K semi-amplitude", out k)) return;
+                if (!LitReel(txtEphemRV, txtOut101, "Vitesse radiale", "radial velocity", out rv)) return;
+                Exoplanete exo = new Exoplanete();
+                EnableExo(false);
+                exo.ComputeEphemeride(chemin, txtEphemOut.Text.Trim(), jd1, jd2, step, jd0, p, k, rv, txtOut101);
+                EnableExo(true);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Erreur : " + ex);
+                EnableExo(true);
+            }
+        }
 
         void btn2DSoustraireGetNb_bis_Click(object sender, EventArgs e) {
             string chemin = txtPath.Text.Trim();

@@ -81,6 +81,20 @@ namespace dalsavan.Tests
             }
         }
 
+        // A file name that doesn't exist gives the program's own message, and the image shown stays as it was.
+        [Fact]
+        public void MissingImageGivesTheProgramsMessage()
+        {
+            using (var w = new MainWindow())
+            {
+                w.Text("txtPath", MainWindow.NewFolder());
+                w.Text("txtLoadName", "absente");
+                Click(w, "btnLoad");
+                Assert.Contains(MainWindow.Messages, m => m.Contains("absente") && (m.Contains("introuvable") || m.Contains("not found")));
+                Assert.Null(((IMAGE)w.Get<object>("buffer_display")).pic);
+            }
+        }
+
         // A BeSS spectrum opened by "Load Norm" is saved by "Save Profil" under a new name, in FITS and in the
         // text .dat format; both reopen with the same values, the FITS one with its header intact.
         [Fact]

@@ -729,8 +729,8 @@ namespace dalsavan
                     if ((sigm < (seuil * seuil2)) && (mean < 65535 + moy_pix) && (Math.Abs(mean - moy_pix) < 5000))
                     {
                         int z = nb_val;
-                        x[z] = x1;
-                        y[z] = y1;
+                        x[z] = x1 - 1;
+                        y[z] = y1 - 1;
                         v[z] = (int)(mean + 0.5);
                         nb_val++;
                         mean_val += mean;
@@ -928,8 +928,8 @@ namespace dalsavan
                         if ((sigm < (seuil * seuil2)) && (mean < 65535 + moy_pix))
                         {
                             int z = nb_val;
-                            x[z] = x1;
-                            y[z] = y1;
+                            x[z] = x1 - 1;
+                            y[z] = y1 - 1;
                             v[z] = (int)(mean + 0.5);
                             nb_val++;
                             mean_val += mean;
