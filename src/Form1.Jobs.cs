@@ -56,8 +56,13 @@ namespace dalsavan
             this.txtTransCoef.Name = "txtTransCoef";
             this.txtTransCoef.Text = "1000";
             this.txtTransCoef.Size = new System.Drawing.Size(60, 20);
+            this.txtTransSeuil.Location = new System.Drawing.Point(109, 98);
+            this.txtTransCoef.Location = new System.Drawing.Point(318, 98);
+            this.groupBox132.Controls.Add(new Label { Text = "Trans Seuil", Location = new System.Drawing.Point(6, 101), Size = new System.Drawing.Size(100, 20) });
             this.groupBox132.Controls.Add(this.txtTransSeuil);
+            this.groupBox132.Controls.Add(new Label { Text = "Trans Coef", Location = new System.Drawing.Point(215, 101), Size = new System.Drawing.Size(100, 20) });
             this.groupBox132.Controls.Add(this.txtTransCoef);
+            this.groupBox132.Height += 26;
             InitJobHandlers2();
         }
 

@@ -54,6 +54,7 @@ namespace dalsavan
             txtEphemP = Champ("txtEphemP", "Ephem P", "", ref y);
             txtEphemK = Champ("txtEphemK", "Ephem K", "", ref y);
             txtEphemRV = Champ("txtEphemRV", "Ephem RV", "0", ref y);
+            InitSAView();
         }
 
         private TextBox Champ(string nom, string legende, string valeur, ref int y)

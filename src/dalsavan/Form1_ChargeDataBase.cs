@@ -857,15 +857,96 @@ public partial class Form1 : System.Windows.Forms.Form
     }
     private void btnSANombreImage_Click(object sender, System.EventArgs e)
     {
-
+        string chemin = Get_Current_Working_Path();
+        if (chemin == "") return;
+        txtSANombre.Text = CompteSerie(chemin, txtSAEntree.Text.Trim(), Global.FITS).ToString();
     }
+    // Orientation du spectre Star Analyser mesurée de l'ordre 0 (1re image), puis
+    // rotation/translation, somme et extraction de la série (Process_SA)
     private void btn_SA_Orientation_Click(object sender, System.EventArgs e)
     {
+        try
+        {
+            string chemin = Get_Current_Working_Path();
+            if (chemin == "") return;
+            int nombre, cx, cy, xs, biny1, biny2, biny3, biny4, hauteur;
+            double x0, y0;
+            if (!LitEntier(txtSANombre, txtSAOut, "Nombre d'images", "number of images", out nombre)) return;
+            if (!LitEntier(txtSACx, txtSAOut, "Position X de l'ordre 0", "zero order X position", out cx)) return;
+            if (!LitEntier(txtSACy, txtSAOut, "Position Y de l'ordre 0", "zero order Y position", out cy)) return;
+            if (!LitEntier(txtSAXSpectre, txtSAOut, "Colonne du spectre", "spectrum column", out xs)) return;
+            if (!LitReel(txtSAX0, txtSAOut, "Position X0", "X0 position", out x0)) return;
+            if (!LitReel(txtSAY0, txtSAOut, "Position Y0", "Y0 position", out y0)) return;
+            if (!int.TryParse(frm_binning.BINY1, out biny1) || !int.TryParse(frm_binning.BINY2, out biny2) ||
+                !int.TryParse(frm_binning.BINY3, out biny3) || !int.TryParse(frm_binning.BINY4, out biny4) ||
+                !int.TryParse(frm_binning.HAUTEUR, out hauteur))
+            {
+                Message(txtSAOut, "Zone de binning invalide.", "Invalid binning zone.");
+                return;
+            }
+            string entree = txtSAEntree.Text.Trim();
+            string fichier = chemin + entree + "1" + Global.FITS;
+            if (!File.Exists(fichier))
+            {
+                Message(txtSAOut, "L'image " + fichier + " est introuvable.", "Image " + fichier + " not found.");
+                return;
+            }
 
+            // angle de la droite ordre 0 (colonne cx) - spectre (colonne xs)
+            IMAGE image = new IMAGE();
+            image.sh = 4095;
+            FITS_2D header = new FITS_2D();
+            if (!new FileIO().LoadImage(fichier, ref image, ref header)) return;
+            double angle = 0;
+            new Processing().l_ori(image, cx, 1, xs, image.jmax, ref angle);
+            txtSAAngle.Text = angle.ToString("0.000");
+            Message(txtSAOut, "Angle du spectre : " + angle.ToString("0.000") + "°", "Spectrum angle : " + angle.ToString("0.000") + "°");
+
+            // offset, dark, flat, cosmétique de l'onglet Master
+            string calib = CheminCalib(chemin).Substring(chemin.Length);
+            string cosme = txtOutCosme.Text.Trim();
+            if (cosme != "") cosme = calib + cosme;
+            int posy0 = 0;
+            Form1.StopPgm = false;
+            btn_SA_Orientation.Enabled = false;
+            Spectro spectro = new Spectro();
+            spectro.Process_SA(chemin, txtSAObjet.Text.Trim(), entree, nombre, cx, cy, angle, x0, y0,
+                biny1, biny2, biny3, biny4, hauteur, ref posy0, chkSAOpt.Checked, chkSACorrection.Checked,
+                calib + txtOutOffset.Text.Trim(), calib + txtOutDark.Text.Trim(), calib + txtOutFlat.Text.Trim(), cosme,
+                chkSACosmique.Checked, ref header_2D_courant, txtSAOut);
+            btn_SA_Orientation.Enabled = true;
+        }
+        catch (System.Exception ex)
+        {
+            MessageBox.Show("Erreur : " + ex);
+            btn_SA_Orientation.Enabled = true;
+        }
     }
+    // Ajout d'un bruit (lecture + photons) à un spectre (Processing2.l_addnoise)
     private void btn_NOISE_Go_Click(object sender, System.EventArgs e)
     {
-
+        try
+        {
+            string chemin = Get_Current_Working_Path();
+            if (chemin == "") return;
+            double sigma, adu;
+            if (!LitReel(txtNoiseSigma, txtSAOut, "Sigma du bruit", "noise sigma", out sigma)) return;
+            if (!LitReel(txtNoiseAdu, txtSAOut, "Gain (e-/ADU)", "gain (e-/ADU)", out adu)) return;
+            FileIO fio = new FileIO();
+            double[,] spectre = new double[1, 1];
+            string fichier = chemin + txtNoiseIn.Text.Trim() + Global.FITS;
+            Message(txtSAOut, "Chargement du spectre : " + fichier, "Load the spectrum : " + fichier);
+            if (!fio.ChargeSpectreFits(fichier, ref spectre)) return;
+            new Processing2().l_addnoise(spectre, sigma, adu);
+            fichier = chemin + txtNoiseOut.Text.Trim() + Global.FITS;
+            Message(txtSAOut, "Sauvegarde du spectre : " + fichier, "Save the spectrum : " + fichier);
+            if (!fio.SauveSpectreFits(fichier, spectre)) return;
+            Message(txtSAOut, "Ok.", "Ok.");
+        }
+        catch (System.Exception ex)
+        {
+            MessageBox.Show("Erreur : " + ex);
+        }
     }
     // Sauvegarde de l'image courante
     private void btnSaveImage_Click(object sender, System.EventArgs e)

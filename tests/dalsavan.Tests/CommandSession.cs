@@ -29,6 +29,8 @@ namespace dalsavan.Tests
             Dir = MainWindow.NewFolder();
             MakeData(Dir);
             W.Text("txtPath", Dir.TrimEnd('/'));
+            var disp = W.Get<Dispersion>("frm_dispersion");   // the polynomial typed in the calibration window
+            disp.A0 = 6500; disp.A1 = 1;
         }
 
         // types the line, sends Enter; returns what the output box shows

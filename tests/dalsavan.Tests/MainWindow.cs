@@ -35,10 +35,12 @@ namespace dalsavan.Tests
             closer.Start();
         }
 
-        public MainWindow()
+        // fresh: the window starts from the default settings, not from what an earlier test left on closing
+        public MainWindow(bool fresh = true)
         {
             Messages.Clear();
             CloseMessageBoxes();
+            if (fresh) dalsavan.Properties.Settings.Default.Reset();
             Form = new Form1();
             Form.Show();
             Application.DoEvents();

@@ -18,7 +18,7 @@ namespace dalsavan.Tests
                     w.Check("radioAnglais");
                     w.Check("radioFITS");
                 }
-                using (var w = new MainWindow())
+                using (var w = new MainWindow(false))
                 {
                     Assert.True(w.Get<RadioButton>("radioAnglais").Checked);
                     Assert.True(w.Get<RadioButton>("radioFITS").Checked);

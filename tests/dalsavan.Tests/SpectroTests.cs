@@ -120,9 +120,9 @@ namespace dalsavan.Tests
             {
                 try
                 {
-                    settings.SimbadUrl = server.StandardOutput.ReadLine();
                     using (var w = new MainWindow())
                     {
+                        settings.SimbadUrl = server.StandardOutput.ReadLine();
                         w.Text("txtPath", MainWindow.NewFolder());
                         w.Text("txt_ObjetSimbad", "Vega");
                         Click(w, "btnGetSimbad");

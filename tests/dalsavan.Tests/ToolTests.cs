@@ -155,12 +155,11 @@ namespace dalsavan.Tests
         {
             string dir = MainWindow.NewFolder();
             string db = MainWindow.NewFolder();   // holds the gnuplot folder
-            // gnuplot folder: bin/pgnuplot.exe (the stand-in) and the std.gnu template
+            // gnuplot folder: bin/pgnuplot.exe and the std.gnu template (the stand-in)
             Directory.CreateDirectory(db + "gnuplot/bin");
             File.Copy(Stub("stubs/pgnuplot/pgnuplot.exe"), db + "gnuplot/bin/pgnuplot.exe");
             System.Diagnostics.Process.Start("chmod", "+x " + db + "gnuplot/bin/pgnuplot.exe").WaitForExit();
-            File.WriteAllText(db + "gnuplot/std.gnu",
-                "set terminal png size @ARG5\nset output ARG6\nset title ARG2\nset xrange [@ARG3]\nset yrange [@ARG4]\nplot ARG1 with lines notitle\n");
+            File.Copy(Stub("stubs/pgnuplot/std.gnu"), db + "gnuplot/std.gnu");
             for (int k = 1; k <= 3; k++)
             {
                 double h = k;
