@@ -55,6 +55,12 @@ namespace dalsavan
             txtEphemK = Champ("txtEphemK", "Ephem K", "", ref y);
             txtEphemRV = Champ("txtEphemRV", "Ephem RV", "0", ref y);
             InitSAView();
+
+            // liste de dépôt de fichiers (onglet Video), comme listRawDrop / listDropRename
+            this.listDataDrop.AllowDrop = true;
+            this.listDataDrop.DragDrop += new System.Windows.Forms.DragEventHandler(this.listDataDrop_DragDrop);
+            this.listDataDrop.DragEnter += new System.Windows.Forms.DragEventHandler(this.listDataDrop_DragEnter);
+            this.listDataDrop.DragOver += new System.Windows.Forms.DragEventHandler(this.listDataDrop_DragOver);
         }
 
         private TextBox Champ(string nom, string legende, string valeur, ref int y)
@@ -137,6 +143,32 @@ namespace dalsavan
             btnEphemGo.Enabled = flag;
         }
 
+        #endregion
+
+        #region Data drop
+        void listDataDrop_DragDrop(object sender, DragEventArgs e)
+        {
+            string[] fileList = ((string[])e.Data.GetData(DataFormats.FileDrop, false));
+            for (int i = 0; i < fileList.Length; i++)
+            {
+                this.listDataDrop.Items.Add(System.IO.Path.GetFullPath(fileList[i]).ToString());
+            }
+            if (this.listDataDrop.Items.Count > 0)
+                this.listDataDrop.SelectedIndex = 0;
+        }
+
+        void listDataDrop_DragEnter(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+                e.Effect = DragDropEffects.Copy;
+            else
+                e.Effect = DragDropEffects.None;
+        }
+
+        void listDataDrop_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effect = DragDropEffects.Copy;
+        }
         #endregion
     }
 }
