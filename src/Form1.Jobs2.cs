@@ -16,6 +16,8 @@ namespace dalsavan
 
         void InitJobHandlers2()
         {
+            this.btnMaximGo.Click += new System.EventHandler(this.btnMaximGo_Click);
+            this.btnMaximConvert.Click += new System.EventHandler(this.btnMaximConvert_Click);
             this.btnGoLin.Click += new System.EventHandler(this.btnGoLin_Click);
             this.btnLinGo.Click += new System.EventHandler(this.btnLinGo_Click);
 
@@ -143,6 +145,46 @@ namespace dalsavan
             btnEphemGo.Enabled = flag;
         }
 
+        #endregion
+
+        #region Maxim
+        // Conversion d'une série FITS à entête spécifique (MaxIm DL) en FITS standard
+        private void btnMaximGo_Click(object sender, EventArgs e)
+        {
+            string chemin = Get_Current_Working_Path();
+            if (chemin == "") return;
+            int n;
+            if (!LitEntier(txtMaximNombre, txtOut101, "Nombre d'images", "number of images", out n)) return;
+            FileIO fileio = new FileIO();
+            EnableVideo(false);
+            for (int i = 1; i <= n; i++)
+                if (!fileio.ConvertFitsToFits(chemin + txtMaximIn.Text.Trim() + i.ToString() + Global.FITS, chemin + txtMaximOut.Text.Trim() + i.ToString() + Global.FITS, ref header_2D_courant, txtOut101)) break;
+            Message(txtOut101, "Ok.", "Ok.");
+            EnableVideo(true);
+        }
+
+        // Conversion des fichiers déposés dans la liste "Data" en FITS standard sous le nom générique donné
+        private void btnMaximConvert_Click(object sender, EventArgs e)
+        {
+            string chemin = Get_Current_Working_Path();
+            if (chemin == "") return;
+            string nom = txtDataOut.Text.Trim();
+            if (nom == "")
+            {
+                Message(txtOut101, "Le nom générique n'est pas fourni.", "Generic name not given.");
+                return;
+            }
+            FileIO fileio = new FileIO();
+            EnableVideo(false);
+            int inom = 1;
+            foreach (object item in listDataDrop.Items)
+            {
+                if (!fileio.ConvertFitsToFits(item.ToString(), chemin + nom + inom.ToString() + Global.FITS, ref header_2D_courant, txtOut101)) break;
+                inom++;
+            }
+            Message(txtOut101, "Ok.", "Ok.");
+            EnableVideo(true);
+        }
         #endregion
 
         #region Data drop

@@ -314,6 +314,46 @@ namespace dalsavan.Tests
             Assert.Equal(Level(2, 3) + 7, Pixel(Read(d + "n2"), 2, 3));
         }
 
+        // Video, Maxim: a 16-bit series from the camera software counted, then rewritten as standard 32-bit FITS.
+        [Fact]
+        public void MaximSeriesToStandardFits()
+        {
+            string d = MainWindow.NewFolder();
+            using (var w = new MainWindow())
+            {
+                for (int k = 1; k <= 2; k++)
+                {
+                    IMAGE p = new IMAGE { imax = 5, jmax = 4, pic = new int[20], date = "", sh = 4095 };
+                    for (int n = 0; n < 20; n++) p.pic[n] = 1000 * k + n;
+                    Assert.True(new FileIO().writeFits16(d + "m" + k + Global.FITS, p, Header(60), false));
+                }
+                w.Text("txtPath", d);
+                w.Text("txtMaximIn", "m");
+                w.Text("txtMaximOut", "std");
+                Click(w, "btnMaximGetNb");
+                Assert.Equal("2", w.Text("txtMaximNombre"));
+                Click(w, "btnMaximGo");
+            }
+            Assert.Equal(2013, Read(d + "std2").pic[13]);
+        }
+
+        // Video, Data: the files dropped on the list rewritten as a numbered series of standard FITS.
+        [Fact]
+        public void DroppedDataFilesToStandardFits()
+        {
+            string src = MainWindow.NewFolder();
+            string d = MainWindow.NewFolder();
+            using (var w = new MainWindow())
+            {
+                Write(src + "a", 5, 4, (i, j) => Level(i, j));
+                w.Text("txtPath", d);
+                w.Get<ListBox>("listDataDrop").Items.Add(src + "a" + Global.FITS);
+                w.Text("txtDataOut", "data");
+                Click(w, "btnMaximConvert");
+            }
+            Assert.Equal(Level(2, 3), Pixel(Read(d + "data1"), 2, 3));
+        }
+
         // Video: each image of a numbered series cut to the window.
         [Fact]
         public void CropSeries()
