@@ -88,7 +88,8 @@ namespace dalsavan
             return chemin;
         }
 
-        private void Message(TextBox txtOut, string fr, string us)
+        // une ligne (français ou anglais) dans la boîte de sortie, affichée tout de suite
+        internal static void Message(TextBox txtOut, string fr, string us)
         {
             if (Global.LANGUE == "FR")
                 txtOut.Text += fr + "\r\n";

@@ -7,6 +7,18 @@ namespace dalsavan
     partial class Processing
     {
         #region DARK, FLAT, COSME
+        // médiane pixel à pixel d'une série chargée dans Buffer[image, pixel]
+        private void MedianeSerie(int[,] Buffer, int nombre, int[] pic)
+        {
+            int[] Ma = new int[nombre];
+            for (int i = 0; i < pic.Length; i++)
+            {
+                for (int k = 0; k < nombre; k++)
+                    Ma[k] = Buffer[k, i];
+                pic[i] = hmedian(ref Ma);
+            }
+        }
+
         // Dark maître : médiane de la série (offset retiré), multipliée par param.coef_dark
         public bool ComputeDark(string nom_in, string nom_offset, string nom_out, int nombre, PARAM param, ref FITS_2D header, bool flag_crop, TextBox txtOut)
         {
@@ -14,34 +26,14 @@ namespace dalsavan
             {
                 string fic;
                 FileIO fi = new FileIO();
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Calcul d'une image de dark...\r\n";
-                else
-                    txtOut.Text += "Compute dark image...\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
-                IMAGE img = new IMAGE();
-                img.pic = null;
-                img.date = null;
-                img.imax = 0;
-                img.jmax = 0;
-                img.jd = 0;
-                img.exposure = 0;
-                img.sh = 4095;
-                img.sb = 0;
+                Form1.Message(txtOut, "Calcul d'une image de dark...", "Compute dark image...");
+                IMAGE img = new IMAGE { sh = 4095 };
                 IMAGE offset = img;
                 FITS_2D header_offset = header;
                 if (nom_offset != "")
                 {
                     fic = nom_offset + Global.FITS;
-                    if (Global.LANGUE == "FR")
-                        txtOut.Text += "Chargement de l'offset " + fic + "\r\n";
-                    else
-                        txtOut.Text += "Load offset " + fic + "\r\n";
-                    txtOut.SelectionStart = txtOut.TextLength;
-                    txtOut.ScrollToCaret();
-                    Application.DoEvents();
+                    Form1.Message(txtOut, "Chargement de l'offset " + fic, "Load offset " + fic);
                     if (fi.LoadImage(fic, ref offset, ref header_offset) == false)
                         return false;
                 }
@@ -52,13 +44,7 @@ namespace dalsavan
                 for (int k = 1; k <= nombre; k++)
                 {
                     fic = nom_in + k.ToString() + Global.FITS;
-                    if (Global.LANGUE == "FR")
-                        txtOut.Text += "Chargement de l'image " + fic + "\r\n";
-                    else
-                        txtOut.Text += "Load image " + fic + "\r\n";
-                    txtOut.SelectionStart = txtOut.TextLength;
-                    txtOut.ScrollToCaret();
-                    Application.DoEvents();
+                    Form1.Message(txtOut, "Chargement de l'image " + fic, "Load image " + fic);
                     if (fi.LoadImage(fic, ref img, ref header) == false)
                         return false;
                     for (int i = 0; i < img.pic.Length; i++)
@@ -69,34 +55,15 @@ namespace dalsavan
                             Buffer[k - 1, i] = img.pic[i];
                     }
                 }
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Traitement... \r\n";
-                else
-                    txtOut.Text += "Processing... \r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
-                int[] Ma = new int[nombre];
+                Form1.Message(txtOut, "Traitement... ", "Processing... ");
+                MedianeSerie(Buffer, nombre, img.pic);
                 for (int i = 0; i < img.pic.Length; i++)
-                {
-                    for (int k = 0; k < nombre; k++)
-                        Ma[k] = Buffer[k, i];
-                    img.pic[i] = (int)(hmedian(ref Ma) * param.coef_dark);
-                }
+                    img.pic[i] = (int)(img.pic[i] * param.coef_dark);
                 fic = nom_out + Global.FITS;
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Sauvegarde de l'image " + fic + "\r\n";
-                else
-                    txtOut.Text += "Save image " + fic + "\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Sauvegarde de l'image " + fic, "Save image " + fic);
                 if (fi.writeFits32(fic, img, header) == false)
                     return false;
-                txtOut.Text += "Ok. \r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Ok. ", "Ok. ");
             }
             catch (Exception e)
             {
@@ -114,48 +81,22 @@ namespace dalsavan
             {
                 string fic;
                 FileIO fi = new FileIO();
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Calcul d'une image de flat...\r\n";
-                else
-                    txtOut.Text += "Compute flat image...\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
-                IMAGE img = new IMAGE();
-                img.pic = null;
-                img.date = null;
-                img.imax = 0;
-                img.jmax = 0;
-                img.jd = 0;
-                img.exposure = 0;
-                img.sh = 4095;
-                img.sb = 0;
+                Form1.Message(txtOut, "Calcul d'une image de flat...", "Compute flat image...");
+                IMAGE img = new IMAGE { sh = 4095 };
                 IMAGE offset = img;
                 IMAGE dark = img;
                 FITS_2D header_calib = header;
                 if (nom_offset != "")
                 {
                     fic = nom_offset + Global.FITS;
-                    if (Global.LANGUE == "FR")
-                        txtOut.Text += "Chargement de l'offset " + fic + "\r\n";
-                    else
-                        txtOut.Text += "Load offset " + fic + "\r\n";
-                    txtOut.SelectionStart = txtOut.TextLength;
-                    txtOut.ScrollToCaret();
-                    Application.DoEvents();
+                    Form1.Message(txtOut, "Chargement de l'offset " + fic, "Load offset " + fic);
                     if (fi.LoadImage(fic, ref offset, ref header_calib) == false)
                         return false;
                 }
                 if (nom_dark != "")
                 {
                     fic = nom_dark + Global.FITS;
-                    if (Global.LANGUE == "FR")
-                        txtOut.Text += "Chargement du dark " + fic + "\r\n";
-                    else
-                        txtOut.Text += "Load dark " + fic + "\r\n";
-                    txtOut.SelectionStart = txtOut.TextLength;
-                    txtOut.ScrollToCaret();
-                    Application.DoEvents();
+                    Form1.Message(txtOut, "Chargement du dark " + fic, "Load dark " + fic);
                     if (fi.LoadImage(fic, ref dark, ref header_calib) == false)
                         return false;
                 }
@@ -167,13 +108,7 @@ namespace dalsavan
                 for (int k = 1; k <= nombre; k++)
                 {
                     fic = nom_in + k.ToString() + Global.FITS;
-                    if (Global.LANGUE == "FR")
-                        txtOut.Text += "Chargement de l'image " + fic + "\r\n";
-                    else
-                        txtOut.Text += "Load image " + fic + "\r\n";
-                    txtOut.SelectionStart = txtOut.TextLength;
-                    txtOut.ScrollToCaret();
-                    Application.DoEvents();
+                    Form1.Message(txtOut, "Chargement de l'image " + fic, "Load image " + fic);
                     if (fi.LoadImage(fic, ref img, ref header) == false)
                         return false;
                     for (int i = 0; i < img.pic.Length; i++)
@@ -189,13 +124,7 @@ namespace dalsavan
                     for (int i = 0; i < img.pic.Length; i++)
                         Buffer[k - 1, i] = img.pic[i];
                 }
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Traitement... \r\n";
-                else
-                    txtOut.Text += "Processing... \r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Traitement... ", "Processing... ");
                 for (int k = 0; k < nombre; k++)
                 {
                     if (Median[k] == 0) continue;
@@ -203,22 +132,10 @@ namespace dalsavan
                     for (int i = 0; i < img.pic.Length; i++)
                         Buffer[k, i] = (int)(Buffer[k, i] * coef);
                 }
-                int[] Ma = new int[nombre];
-                for (int i = 0; i < img.pic.Length; i++)
-                {
-                    for (int k = 0; k < nombre; k++)
-                        Ma[k] = Buffer[k, i];
-                    img.pic[i] = hmedian(ref Ma);
-                }
+                MedianeSerie(Buffer, nombre, img.pic);
                 if (flag_gain)
                 {
-                    if (Global.LANGUE == "FR")
-                        txtOut.Text += "Gainage des colonnes (Y = " + y_gain_min.ToString() + " - " + y_gain_max.ToString() + ")\r\n";
-                    else
-                        txtOut.Text += "Column gain (Y = " + y_gain_min.ToString() + " - " + y_gain_max.ToString() + ")\r\n";
-                    txtOut.SelectionStart = txtOut.TextLength;
-                    txtOut.ScrollToCaret();
-                    Application.DoEvents();
+                    Form1.Message(txtOut, "Gainage des colonnes (Y = " + y_gain_min.ToString() + " - " + y_gain_max.ToString() + ")", "Column gain (Y = " + y_gain_min.ToString() + " - " + y_gain_max.ToString() + ")");
                     int y1 = Math.Max(y_gain_min, 1) - 1;
                     int y2 = Math.Min(y_gain_max, img.jmax) - 1;
                     double[] colonne = new double[img.imax];
@@ -241,19 +158,10 @@ namespace dalsavan
                     }
                 }
                 fic = nom_out + Global.FITS;
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Sauvegarde de l'image " + fic + "\r\n";
-                else
-                    txtOut.Text += "Save image " + fic + "\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Sauvegarde de l'image " + fic, "Save image " + fic);
                 if (fi.writeFits32(fic, img, header) == false)
                     return false;
-                txtOut.Text += "Ok. \r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Ok. ", "Ok. ");
             }
             catch (Exception e)
             {
@@ -269,30 +177,10 @@ namespace dalsavan
             {
                 string fic;
                 FileIO fi = new FileIO();
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Calcul de la carte cosmétique...\r\n";
-                else
-                    txtOut.Text += "Compute cosmetic map...\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
-                IMAGE img = new IMAGE();
-                img.pic = null;
-                img.date = null;
-                img.imax = 0;
-                img.jmax = 0;
-                img.jd = 0;
-                img.exposure = 0;
-                img.sh = 4095;
-                img.sb = 0;
+                Form1.Message(txtOut, "Calcul de la carte cosmétique...", "Compute cosmetic map...");
+                IMAGE img = new IMAGE { sh = 4095 };
                 fic = nom_dark + Global.FITS;
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Chargement de l'image " + fic + "\r\n";
-                else
-                    txtOut.Text += "Load image " + fic + "\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Chargement de l'image " + fic, "Load image " + fic);
                 if (fi.LoadImage(fic, ref img, ref header) == false)
                     return false;
                 fic = nom_cosme + ".lst";
@@ -315,10 +203,7 @@ namespace dalsavan
                     txtOut.Text += "Nombre de pixels cosmétiques : " + nb.ToString() + "\r\nSauvegarde de " + fic + "\r\n";
                 else
                     txtOut.Text += "Number of cosmetic pixels : " + nb.ToString() + "\r\nSave " + fic + "\r\n";
-                txtOut.Text += "Ok. \r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Ok. ", "Ok. ");
             }
             catch (Exception e)
             {
@@ -342,22 +227,8 @@ namespace dalsavan
             {
                 string fic;
                 FileIO fi = new FileIO();
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Calcul d'une image médiane...\r\n";
-                else
-                    txtOut.Text += "Compute median image...\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
-                IMAGE img = new IMAGE();
-                img.pic = null;
-                img.date = null;
-                img.imax = 0;
-                img.jmax = 0;
-                img.jd = 0;
-                img.exposure = 0;
-                img.sh = 4095;
-                img.sb = 0;
+                Form1.Message(txtOut, "Calcul d'une image médiane...", "Compute median image...");
+                IMAGE img = new IMAGE { sh = 4095 };
                 fic = path + nom_in + "1" + Global.FITS;
                 if (fi.readFitsHeader(fic, ref img) == false)
                     return false;
@@ -365,33 +236,15 @@ namespace dalsavan
                 for (int k = 1; k <= nombre; k++)
                 {
                     fic = path + nom_in + k.ToString() + Global.FITS;
-                    if (Global.LANGUE == "FR")
-                        txtOut.Text += "Chargement de l'image " + fic + "\r\n";
-                    else
-                        txtOut.Text += "Load image " + fic + "\r\n";
-                    txtOut.SelectionStart = txtOut.TextLength;
-                    txtOut.ScrollToCaret();
-                    Application.DoEvents();
+                    Form1.Message(txtOut, "Chargement de l'image " + fic, "Load image " + fic);
                     if (fi.LoadImage(fic, ref img, ref header) == false)
                         return false;
                     for (int i = 0; i < img.pic.Length; i++)
                         Buffer[k - 1, i] = img.pic[i];
                 }
-                int[] Ma = new int[nombre];
-                for (int i = 0; i < img.pic.Length; i++)
-                {
-                    for (int k = 0; k < nombre; k++)
-                        Ma[k] = Buffer[k, i];
-                    img.pic[i] = hmedian(ref Ma);
-                }
+                MedianeSerie(Buffer, nombre, img.pic);
                 fic = path + nom_out + Global.FITS;
-                if (Global.LANGUE == "FR")
-                    txtOut.Text += "Sauvegarde de l'image " + fic + "\r\n";
-                else
-                    txtOut.Text += "Save image " + fic + "\r\n";
-                txtOut.SelectionStart = txtOut.TextLength;
-                txtOut.ScrollToCaret();
-                Application.DoEvents();
+                Form1.Message(txtOut, "Sauvegarde de l'image " + fic, "Save image " + fic);
                 if (fi.writeFits32(fic, img, header) == false)
                     return false;
             }
@@ -413,11 +266,7 @@ namespace dalsavan
                 if (x2 < x1) { int t = x1; x1 = x2; x2 = t; }
                 if (y2 < y1) { int t = y1; y1 = y2; y2 = t; }
                 FileIO fio = new FileIO();
-                IMAGE p;
-                p.pic = null; p.date = null;
-                p.imax = 0; p.jmax = 0;
-                p.jd = 0; p.exposure = 0;
-                p.sh = 4095; p.sb = 0;
+                IMAGE p = new IMAGE { sh = 4095 };
 
                 string name = path + nom_in + Global.FITS;
                 if (!fio.LoadImage(name, ref p, ref header))
@@ -464,11 +313,7 @@ namespace dalsavan
                 if (x2 < x1) { int t = x1; x1 = x2; x2 = t; }
                 if (y2 < y1) { int t = y1; y1 = y2; y2 = t; }
                 FileIO fio = new FileIO();
-                IMAGE p;
-                p.pic = null; p.date = null;
-                p.imax = 0; p.jmax = 0;
-                p.jd = 0; p.exposure = 0;
-                p.sh = 4095; p.sb = 0;
+                IMAGE p = new IMAGE { sh = 4095 };
 
                 string name = path + nom_in + Global.FITS;
                 if (!fio.LoadImage(name, ref p, ref header))
@@ -626,11 +471,7 @@ namespace dalsavan
         public bool l_sky(string path, string nom_in, string nom_out, FITS_2D header, int y11, int y12, int y21, int y22)
         {
             FileIO fio = new FileIO();
-            IMAGE p;
-            p.pic = null; p.date = null;
-            p.imax = 0; p.jmax = 0;
-            p.jd = 0; p.exposure = 0;
-            p.sh = 4095; p.sb = 0;
+            IMAGE p = new IMAGE { sh = 4095 };
 
             string name = path + nom_in + Global.FITS;
             if (!fio.LoadImage(name, ref p, ref header))
@@ -647,11 +488,7 @@ namespace dalsavan
         public bool l_sky2(string path, string nom_in, string nom_out, FITS_2D header, int y11, int y12, int y21, int y22)
         {
             FileIO fio = new FileIO();
-            IMAGE p;
-            p.pic = null; p.date = null;
-            p.imax = 0; p.jmax = 0;
-            p.jd = 0; p.exposure = 0;
-            p.sh = 4095; p.sb = 0;
+            IMAGE p = new IMAGE { sh = 4095 };
 
             string name = path + nom_in + Global.FITS;
             if (!fio.LoadImage(name, ref p, ref header))
