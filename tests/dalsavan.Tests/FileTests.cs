@@ -17,15 +17,6 @@ namespace dalsavan.Tests
             return img;
         }
 
-        // a button is pressed as the user does: on its tab, shown
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Button>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            Application.DoEvents();
-            w.Click(button);
-        }
-
         // the command box: Enter runs ExecuteCommand
         static string Command(MainWindow w, string command)
         {
@@ -71,7 +62,7 @@ namespace dalsavan.Tests
 
                 w.Set("buffer_display", new IMAGE());
                 w.Text("txtLoadName", "img");
-                Click(w, "btnLoad");
+                w.Click("btnLoad");
                 var back = (IMAGE)w.Get<object>("buffer_display");
                 Assert.Equal(40, back.imax);
                 Assert.Equal(30, back.jmax);
@@ -89,7 +80,7 @@ namespace dalsavan.Tests
             {
                 w.Text("txtPath", MainWindow.NewFolder());
                 w.Text("txtLoadName", "absente");
-                Click(w, "btnLoad");
+                w.Click("btnLoad");
                 Assert.Contains(MainWindow.Messages, m => m.Contains("absente") && (m.Contains("introuvable") || m.Contains("not found")));
                 Assert.Null(((IMAGE)w.Get<object>("buffer_display")).pic);
             }
@@ -122,18 +113,18 @@ namespace dalsavan.Tests
 
                 w.Text("txtLoadNameNorm", "in");
                 w.Check("radio_FITS");
-                Click(w, "btnLoadNorm");
+                w.Click("btnLoadNorm");
                 Answer<SaveProfil>(d => { d.Nom = "vega"; d.Type = 0; });
-                Click(w, "btnSaveProfil");
+                w.Click("btnSaveProfil");
                 Answer<SaveProfil>(d => { d.Nom = "vega"; d.Type = 1; });
-                Click(w, "btnSaveProfil");
+                w.Click("btnSaveProfil");
 
                 foreach (bool fits in new[] { true, false })
                 {
                     w.Set("profil_courant", null);
                     w.Text("txtLoadNameNorm", "vega");
                     w.Check(fits ? "radio_FITS" : "radio_DAT");
-                    Click(w, "btnLoadNorm");
+                    w.Click("btnLoadNorm");
                     var back = w.Get<double[,]>("profil_courant");
                     Assert.Equal(n, back.GetLength(0));
                     for (int i = 0; i < n; i++)
@@ -143,7 +134,7 @@ namespace dalsavan.Tests
                     }
                 }
                 w.Check("radio_FITS");
-                Click(w, "btnLoadNorm");
+                w.Click("btnLoadNorm");
                 var hb = (FITS)typeof(Form1).GetField("header_courant", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(w.Form);
                 foreach (var f in typeof(FITS).GetFields())
                     Assert.True(Equals(f.GetValue(h), f.GetValue(hb)), f.Name + ": " + f.GetValue(h) + " / " + f.GetValue(hb));
@@ -326,7 +317,7 @@ namespace dalsavan.Tests
                 // "Raw CFA" on the dropped file list keeps the sensor values; "splitcfa" parts them in four planes
                 w.Get<ListBox>("listRawDrop").Items.Add(dir + "shot.dng");
                 w.Text("txtRawOut", "raw");
-                Click(w, "btnRawCFA");
+                w.Click("btnRawCFA");
                 var raw = Load(dir + "raw1" + Global.FITS);
                 var sensor = Enumerable.Range(0, 32 * 24).Select(i => i * 10 + ((i / 32) % 2 == 0 && i % 2 == 0 ? 1000 : 0)).OrderBy(v => v);
                 Assert.Equal(sensor, raw.pic.OrderBy(v => v));
@@ -362,7 +353,7 @@ namespace dalsavan.Tests
                 Ser(dir + "video.ser", 6, 4, 3);
                 w.Text("txtSEREntree", "video");
                 w.Text("txtSERSortie", "f");
-                Click(w, "btnSEROk");
+                w.Click("btnSEROk");
                 for (int k = 1; k <= 3; k++)
                 {
                     var img = Load(dir + "f" + k + Global.FITS);
@@ -374,7 +365,7 @@ namespace dalsavan.Tests
                 Assert.False(File.Exists(dir + "f4" + Global.FITS));
 
                 w.Text("txtSEREntree2", "video");
-                Click(w, "btnSEREntree2");
+                w.Click("btnSEREntree2");
                 Assert.Contains("6 X 4", w.Text("txtOut101"));
             }
         }

@@ -35,15 +35,6 @@ namespace dalsavan.Tests
             return p;
         }
 
-        // the tab page that holds a button is brought to the front, as a user does before clicking it
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Control>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            Application.DoEvents();
-            w.Click(button);
-        }
-
         static int Pixel(IMAGE p, int i, int j) => p.pic[j * p.imax + i];
 
         static int Level(int i, int j) => 1000 + 10 * i + j;
@@ -59,15 +50,15 @@ namespace dalsavan.Tests
             {
                 w.Text("txtPath", d);
                 w.Text("txt2DSoustraireNom1", "img");
-                Click(w, "btn2DSoustraireGetNb");
+                w.Click("btn2DSoustraireGetNb");
                 Assert.Equal("2", w.Text("txt2DSoustraireNombre"));
                 w.Text("txt2DSoustraireNom2", "dark");
                 w.Text("txt2DSoustraireNom3", "sub");
-                Click(w, "btn2DSoustraireGo");
+                w.Click("btn2DSoustraireGo");
                 w.Text("txt2DOffsetNom1", "sub2");
                 w.Text("txt2DOffsetConstante", "7");
                 w.Text("txt2DOffsetNom2", "off");
-                Click(w, "btn2DOffsetGo");
+                w.Click("btn2DOffsetGo");
             }
             IMAGE s = Read(d + "sub2");
             Assert.Equal(Level(3, 2) + 200 - 53, Pixel(s, 3, 2));
@@ -88,7 +79,7 @@ namespace dalsavan.Tests
                 w.Text("txt2DOffsetConstante", "");
                 w.Text("txt2DOffsetNom2", "b");
                 w.Text("txt2DOut", "");
-                Click(w, "btn2DOffsetGo");
+                w.Click("btn2DOffsetGo");
                 Assert.Contains("Constante invalide.", w.Text("txt2DOut"));
             }
             Assert.False(File.Exists(d + "b" + Global.FITS));
@@ -109,7 +100,7 @@ namespace dalsavan.Tests
                 w.Text("txt2DCropY1", "2");
                 w.Text("txt2DCropX2", "6");
                 w.Text("txt2DCropY2", "5");
-                Click(w, "btn2DCropGo");
+                w.Click("btn2DCropGo");
             }
             IMAGE p = Read(d + "small");
             Assert.Equal(4, p.imax);
@@ -133,10 +124,10 @@ namespace dalsavan.Tests
                 w.Text("txtPath", d);
                 w.Check("radioDatToFits");
                 w.Text("txtConvertFormatIn", "s");
-                Click(w, "txtConvertFormatGetNb");
+                w.Click("txtConvertFormatGetNb");
                 Assert.Equal("3", w.Text("txtConvertFormatNb"));
                 w.Text("txtConvertFormatOut", "f");
-                Click(w, "btnConvertFormatGo");
+                w.Click("btnConvertFormatGo");
             }
             var s = new double[1, 1];
             Assert.True(File.Exists(d + "f3" + Global.FITS));
@@ -160,7 +151,7 @@ namespace dalsavan.Tests
                 w.Text("txtShiftOut", "out");
                 w.Check("radioShift_angstroms");
                 w.Text("txtShiftVitesse", "2");
-                Click(w, "btnShiftGo");
+                w.Click("btnShiftGo");
             }
             var rows = File.ReadAllLines(d + "out.dat").Where(l => l.Trim().Length > 0)
                 .Select(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).Select(double.Parse).ToArray()).ToArray();
@@ -179,7 +170,7 @@ namespace dalsavan.Tests
                 w.Text("txtHelioHeure", "5"); w.Text("txtHelioMinute", "30"); w.Text("txtHelioSeconde", "0");
                 w.Text("txtHelioDeg", "45"); w.Text("txtHelioMin", "0"); w.Text("txtHelioSec", "0");
                 w.Text("txtOut101", "");
-                Click(w, "btnHelioGo");
+                w.Click("btnHelioGo");
                 string s = w.Text("txtOut101");
                 Assert.Contains("Heliocentric correction = -2", s);
                 Assert.Contains("JD = 2458923.50000", s);

@@ -25,14 +25,6 @@ namespace dalsavan.Tests
             Assert.True(new FileIO().writeFits32(file + Global.FITS, p, header));
         }
 
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Control>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            Application.DoEvents();
-            w.Click(button);
-        }
-
         static double[][] Rows(string file) =>
             File.ReadAllLines(file).Where(l => l.Trim().Length > 0)
                 .Select(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).Select(v => double.Parse(v, CultureInfo.CurrentCulture)).ToArray()).ToArray();
@@ -52,7 +44,7 @@ namespace dalsavan.Tests
                 w.Text("txtOutLin", "lin");
                 w.Text("txtX1Lin", "2"); w.Text("txtY1Lin", "1");
                 w.Text("txtX2Lin", "6"); w.Text("txtY2Lin", "5");
-                Click(w, "btnGoLin");
+                w.Click("btnGoLin");
                 Assert.Contains("a4 = ", w.Text("txtLinInfo"));
             }
             var raw = Rows(d + "lin_raw.dat");
@@ -76,7 +68,7 @@ namespace dalsavan.Tests
                 w.Text("txtLinA0", "10");
                 w.Text("txtLinA1", "0.5");
                 w.Text("txtLinA2", "0.001");
-                Click(w, "btnLinGo");
+                w.Click("btnLinGo");
             }
             IMAGE p = new IMAGE();
             p.sh = 4095;
@@ -97,7 +89,7 @@ namespace dalsavan.Tests
                 w.Text("txtEphemOut", "eph");
                 w.Text("txtEphemJD1", "2459000"); w.Text("txtEphemJD2", "2459001"); w.Text("txtEphemStep", "0.5");
                 w.Text("txtEphemJD0", "2459000"); w.Text("txtEphemP", "2"); w.Text("txtEphemK", "10"); w.Text("txtEphemRV", "5");
-                Click(w, "btnEphemGo");
+                w.Click("btnEphemGo");
             }
             var rows = Rows(d + "eph.dat");
             Assert.Equal(3, rows.Length);
@@ -120,7 +112,7 @@ namespace dalsavan.Tests
                 w.Text("txtEphemJD1", "2459000"); w.Text("txtEphemJD2", "2459001"); w.Text("txtEphemStep", "0.5");
                 w.Text("txtEphemJD0", "2459000"); w.Text("txtEphemP", ""); w.Text("txtEphemK", "10");
                 w.Text("txtOut101", "");
-                Click(w, "btnEphemGo");
+                w.Click("btnEphemGo");
                 Assert.Contains("Invalid period.", w.Text("txtOut101"));
             }
             Assert.False(File.Exists(d + "eph.dat"));
@@ -142,7 +134,7 @@ namespace dalsavan.Tests
                 w.Text("txtPath", d);
                 w.Text("txtPeriodIn", "rv");
                 w.Text("txtPeriodStart", "2"); w.Text("txtPeriodEnd", "4"); w.Text("txtPeriodStep", "0.01");
-                Click(w, "btnPeriodGo");
+                w.Click("btnPeriodGo");
                 string s = w.Text("txtOut101");
                 int k = s.IndexOf("Périod = ");
                 Assert.True(k >= 0, s);
@@ -182,7 +174,7 @@ namespace dalsavan.Tests
                 w.Text("txtRVLargeurCCF", "200");
                 w.Text("txtRVPasCCF", "1");
                 w.Text("txtOut101", "");
-                Click(w, "btnGoRV");
+                w.Click("btnGoRV");
                 string s = w.Text("txtOut101");
                 int k = s.IndexOf("Radial velocity = ");
                 Assert.True(k >= 0, "[" + s + "]" + string.Join("|", MainWindow.Messages));

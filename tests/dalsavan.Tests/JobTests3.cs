@@ -75,15 +75,6 @@ namespace dalsavan.Tests
             }
         }
 
-        // the tab pages holding the button are brought to the front, as a user does before clicking it
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Control>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            Application.DoEvents();
-            w.Click(button);
-        }
-
         // Image 2: a dark of 30 s scaled to each 60 s image of the series before it is taken off.
         [Fact]
         public void SubtractDarkScaledByExposure()
@@ -98,7 +89,7 @@ namespace dalsavan.Tests
                 w.Text("txt2DSoustraireNom2_bis", "dark");
                 w.Text("txt2DSoustraireNom3_bis", "sub");
                 w.Text("txt2DSoustraireNombre_bis", "2");
-                Click(w, "btn2DSoustraireGo_bis");
+                w.Click("btn2DSoustraireGo_bis");
             }
             Assert.Equal(Level(3, 2) + 200 - 2 * 23, Pixel(Read(d + "sub2"), 3, 2));
         }
@@ -114,14 +105,14 @@ namespace dalsavan.Tests
                 Write(d + "r2", 40, 40, (i, j) => 100 + 5000 * Gauss(i, 23, 1.5) * Gauss(j, 18, 1.5));
                 w.Text("txtPath", d);
                 w.Text("txt2DTranslationNom1", "r");
-                Click(w, "btn2DTranslationNb");
+                w.Click("btn2DTranslationNb");
                 Assert.Equal("2", w.Text("txt2DTranslationNombre"));
                 w.Text("txt2DTranslationNom2", "g");
                 w.Check("radio_UneEtoile");
                 w.Text("txt2DTranslationX", "21");
                 w.Text("txt2DTranslationY", "21");
                 w.Text("txt2DTranslationW", "8");
-                Click(w, "btn2DTranslationGo");
+                w.Click("btn2DTranslationGo");
             }
             var shift = ReadDat(d + "shift.lst");
             Assert.Equal(-3.0, shift[1][0], 1);
@@ -145,7 +136,7 @@ namespace dalsavan.Tests
                 w.Text("txt2DSubskyNom2", "flat");
                 w.Text("txt2DSubskyOrdre", "1");
                 w.Text("txt2DSubskySeuil", "200");
-                Click(w, "btn2DSubskyGo");
+                w.Click("btn2DSubskyGo");
             }
             IMAGE p = Read(d + "flat");
             Assert.InRange(Pixel(p, 2, 2), -3, 3);
@@ -163,15 +154,15 @@ namespace dalsavan.Tests
                 for (int k = 1; k <= 3; k++) Write(d + "s" + k, 8, 6, (i, j) => Level(i, j) + (k == 2 && i == 4 && j == 3 ? 3000 : 0));
                 w.Text("txtPath", d);
                 w.Text("txt2DSommeNom1", "s");
-                Click(w, "btn2DSommeNb");
+                w.Click("btn2DSommeNb");
                 Assert.Equal("3", w.Text("txt2DSommeNombre"));
                 w.Text("txt2DSommeNom2", "sum");
-                Click(w, "btn2DSommeGo");
+                w.Click("btn2DSommeGo");
                 Assert.Equal(3 * Level(4, 3) + 3000, Pixel(Read(d + "sum"), 4, 3));
                 w.Check("chk2DSommeRejection");
                 w.Text("txt2DSommeSeuil", "1500");
                 w.Text("txt2DSommeNom2", "clip");
-                Click(w, "btn2DSommeGo");
+                w.Click("btn2DSommeGo");
             }
             IMAGE c = Read(d + "clip");
             Assert.Equal(3 * Level(1, 1), Pixel(c, 1, 1));
@@ -195,7 +186,7 @@ namespace dalsavan.Tests
                 w.Text("txt2DSourcePath", src.TrimEnd(Path.DirectorySeparatorChar));
                 w.Text("txtCropX12", "3"); w.Text("txtCropY12", "2");
                 w.Text("txtCropX22", "6"); w.Text("txtCropY22", "5");
-                Click(w, "btn2DCropFiles");
+                w.Click("btn2DCropFiles");
             }
             IMAGE b = Read(d + "b");
             Assert.Equal(4, b.imax);
@@ -215,11 +206,11 @@ namespace dalsavan.Tests
                 for (int k = 1; k <= 3; k++) Spectrum(d + "s" + k, 6500, 50, l => k + (l - 6500) * 0.01);
                 w.Text("txtPath", d);
                 w.Text("txtRenameSpectreIn", "s");
-                Click(w, "btnRenameSpectreGetNb");
+                w.Click("btnRenameSpectreGetNb");
                 Assert.Equal("3", w.Text("txtRenameSpectreNb"));
                 w.Text("txtRenameSpectreOut", "t");
                 w.Text("txtRenameFirstIndex", "2");
-                Click(w, "btnRenameSpectre");
+                w.Click("btnRenameSpectre");
             }
             var t1 = ReadSpectrum(d + "t1");
             Assert.Equal(6500.0, t1[0, 0], 3);
@@ -240,7 +231,7 @@ namespace dalsavan.Tests
                 w.Text("txtMiroirEntree", "in");
                 w.Text("txtMiroirLambda", "6550");
                 w.Text("txtMiroirSortie", "out");
-                Click(w, "btnMiroirGo");
+                w.Click("btnMiroirGo");
             }
             var s = ReadSpectrum(d + "out");
             int n = s.GetLength(1);
@@ -262,7 +253,7 @@ namespace dalsavan.Tests
                 w.Text("txtFluxEntree", "in");
                 w.Text("txtFluxMagnitude", "0");
                 w.Text("txtFluxSortie", "out");
-                Click(w, "btnFluxGo");
+                w.Click("btnFluxGo");
             }
             var s = ReadSpectrum(d + "out");
             Assert.Equal(1.0, s[1, 50] / Math.Pow(10, -8.449), 4);
@@ -285,7 +276,7 @@ namespace dalsavan.Tests
                 w.Text("txtExtractProfilOffset", "");
                 w.Text("txtSlantAngle", "0");
                 w.Text("txtExtractProfilSortie", "prof");
-                Click(w, "btnExtractProfil");
+                w.Click("btnExtractProfil");
             }
             var p = ReadDat(d + "prof.dat");
             Assert.Equal(50, p.Length);
@@ -308,7 +299,7 @@ namespace dalsavan.Tests
                 w.Get<ListBox>("listDropRename").Items.Add(src + "x" + Global.FITS);
                 w.Get<ListBox>("listDropRename").Items.Add(src + "y" + Global.FITS);
                 w.Text("txtRenameDrop", "n");
-                Click(w, "btnRenameDrop");
+                w.Click("btnRenameDrop");
             }
             Assert.Equal(Level(2, 3), Pixel(Read(d + "n1"), 2, 3));
             Assert.Equal(Level(2, 3) + 7, Pixel(Read(d + "n2"), 2, 3));
@@ -330,9 +321,9 @@ namespace dalsavan.Tests
                 w.Text("txtPath", d);
                 w.Text("txtMaximIn", "m");
                 w.Text("txtMaximOut", "std");
-                Click(w, "btnMaximGetNb");
+                w.Click("btnMaximGetNb");
                 Assert.Equal("2", w.Text("txtMaximNombre"));
-                Click(w, "btnMaximGo");
+                w.Click("btnMaximGo");
             }
             Assert.Equal(2013, Read(d + "std2").pic[13]);
         }
@@ -349,7 +340,7 @@ namespace dalsavan.Tests
                 w.Text("txtPath", d);
                 w.Get<ListBox>("listDataDrop").Items.Add(src + "a" + Global.FITS);
                 w.Text("txtDataOut", "data");
-                Click(w, "btnMaximConvert");
+                w.Click("btnMaximConvert");
             }
             Assert.Equal(Level(2, 3), Pixel(Read(d + "data1"), 2, 3));
         }
@@ -368,7 +359,7 @@ namespace dalsavan.Tests
                 w.Text("txt2DCropNombre", "2");
                 w.Text("txtCrop2X1", "3"); w.Text("txtCrop2Y1", "2");
                 w.Text("txtCrop2X2", "6"); w.Text("txtCrop2Y2", "5");
-                Click(w, "btnCrop2Go");
+                w.Click("btnCrop2Go");
             }
             IMAGE c = Read(d + "c2");
             Assert.Equal(4, c.imax);
@@ -392,7 +383,7 @@ namespace dalsavan.Tests
                 w.Text("txtSmileY", "11");
                 w.Text("txtSmileRadius", "20");
                 w.Text("txtSlantAngle", "0");
-                Click(w, "btnSmileOk");
+                w.Click("btnSmileOk");
             }
             IMAGE p = Read(d + "st1");
             for (int j = 0; j < 21; j++)
@@ -418,7 +409,7 @@ namespace dalsavan.Tests
                 w.Text("txtTransOut", "out");
                 w.Text("txtTransX1", "3");
                 w.Text("txtTransX2", "8");
-                Click(w, "btnTransOk");
+                w.Click("btnTransOk");
             }
             IMAGE p = Read(d + "out");
             for (int j = 0; j < 6; j++) Assert.Equal(1000 * 5, Pixel(p, 4, j));
@@ -436,7 +427,7 @@ namespace dalsavan.Tests
                 w.Text("txtSERFrameIn", "video");
                 w.Text("txtSERFrameOut", "frame");
                 w.Text("txtSERFrameN", "2");
-                Click(w, "btnSERFrameOK");
+                w.Click("btnSERFrameOK");
             }
             IMAGE p = Read(d + "frame");
             Assert.Equal(6, p.imax);
@@ -459,7 +450,7 @@ namespace dalsavan.Tests
                 w.Text("txtSERGeoX", "2");
                 w.Text("txtSERGeoY", "1");
                 w.Text("txtSERGeoSlant", "0");
-                Click(w, "btnSERGeoOK");
+                w.Click("btnSERGeoOK");
             }
             IMAGE p = Read(d + "geo");
             Assert.Equal(40, p.imax);
@@ -479,7 +470,7 @@ namespace dalsavan.Tests
                 w.Text("txtSERQuickEntree", "sun");
                 w.Text("txtSERQuickSortie", "disk");
                 w.Text("txtSERQuickDX", "1");
-                Click(w, "btnSERQuikOK");
+                w.Click("btnSERQuikOK");
             }
             IMAGE p = Read(d + "disk");
             Assert.Equal(50, p.imax);
@@ -499,7 +490,7 @@ namespace dalsavan.Tests
                 w.Text("txtPath", d);
                 w.Text("txtImage32bits", "i32");
                 w.Text("txtImage16bits", "i16");
-                Click(w, "btnGo32To16");
+                w.Click("btnGo32To16");
             }
             int bitpix = 0, imax = 0, jmax = 0;
             Assert.True(new FileIO().GetFitsHeaderInfo(d + "i16" + Global.FITS, ref bitpix, ref imax, ref jmax, 1));
@@ -521,7 +512,7 @@ namespace dalsavan.Tests
                 w.Text("txtRVOut", "rv");
                 w.Text("txtRVLambda", "6562.8");
                 w.Text("txtRVIncrement", "5");
-                Click(w, "btnRVGo");
+                w.Click("btnRVGo");
             }
             var rv = ReadDat(d + "rv.dat");
             Assert.Equal(0.0, rv.First(r => Math.Abs(r[0]) < 1)[0], 6);
@@ -542,7 +533,7 @@ namespace dalsavan.Tests
                 w.Text("txtAnimOut2", "phase");
                 w.Text("txt_JD0", "2450000");
                 w.Text("txt_Periode", "1");
-                Click(w, "btnGoPhase");
+                w.Click("btnGoPhase");
             }
             Assert.Equal(new[] { "c -0.5", "b 0", "a 0.25", "c 0.5", "b 1" }, File.ReadAllLines(d + "phase.lst"));
         }

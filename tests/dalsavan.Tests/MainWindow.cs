@@ -70,8 +70,12 @@ namespace dalsavan.Tests
             if (c is RadioButton r) r.Checked = true; else ((CheckBox)c).Checked = true;
         }
 
+        // a button clicks only on the tab shown (Mono): its tab pages are brought to the front first
         public void Click(string button)
         {
+            for (Control c = Get<Control>(button); c != null; c = c.Parent)
+                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
+            Application.DoEvents();
             Get<Button>(button).PerformClick();
             Application.DoEvents();
         }

@@ -54,15 +54,6 @@ namespace dalsavan.Tests
                     Assert.True(f(i, j) == p.pic[j * imax + i], $"pixel ({i},{j}): expected {f(i, j)}, got {p.pic[j * imax + i]}");
         }
 
-        // brings the button's tab pages to the front (as the user does) and clicks it
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Control>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            Application.DoEvents();
-            w.Click(button);
-        }
-
         static int Bias(int i, int j) => 100 + 3 * i + 7 * j;
 
         // Master offset: the frames' levels are brought to the last one's, then the median of each pixel is kept (a hot pixel in one frame is dropped).
@@ -78,7 +69,7 @@ namespace dalsavan.Tests
                 w.Text("txtGenOffset", "off");
                 w.Text("txtNbOffset", "3");
                 w.Text("txtOutOffset", "master_off");
-                Click(w, "btnGoOffset");
+                w.Click("btnGoOffset");
                 Pixels(d + "master_off", 5, 4, (i, j) => Bias(i, j) + 30);
             }
         }
@@ -99,7 +90,7 @@ namespace dalsavan.Tests
                 w.Text("txtNbDark", "3");
                 w.Text("txtOffsetDark", "off");
                 w.Text("txtOutDark", "master_dark");
-                Click(w, "btnGoDark");
+                w.Click("btnGoDark");
                 Pixels(d + "master_dark", 5, 4, (i, j) => 20 + i * j);
             }
         }
@@ -125,7 +116,7 @@ namespace dalsavan.Tests
                 w.Text("txtGainColonneYmin", "0");
                 w.Text("txtGainColonneYmax", "0");
                 w.Get<CheckBox>("chkGainColonne").Checked = false;
-                Click(w, "btnGoFlat");
+                w.Click("btnGoFlat");
                 Pixels(d + "master_flat", 5, 4, (i, j) => 4 * (100 + 10 * i));
             }
         }
@@ -143,7 +134,7 @@ namespace dalsavan.Tests
                 w.Text("txtCosmeDark", "dark");
                 w.Text("txtOutCosme", "cosme");
                 w.Text("txtCosmeSeuil", "1000");
-                Click(w, "btnGoCosme");
+                w.Click("btnGoCosme");
                 Assert.Equal(new[] { "P 5 3", "P 4 5" }, File.ReadAllLines(d + "cosme.lst"));
                 FITS_2D h = header;
                 Assert.True(new Processing().Cosmic_File(d, d, "img", "img_c", "cosme", ref h, new TextBox()));
@@ -165,7 +156,7 @@ namespace dalsavan.Tests
                 w.Text("txtSomme2D2", "b");
                 w.Text("txtSomme2DOut", "s");
                 w.Check("radioSomme2D");
-                Click(w, "btnSomme2DGo");
+                w.Click("btnSomme2DGo");
                 Pixels(d + "s", 4, 3, (i, j) => 10 * i + j + 1000 + i * j);
 
                 for (int k = 1; k <= 3; k++)

@@ -44,14 +44,6 @@ namespace dalsavan.Tests
             Assert.True(new FileIO().writeFits32(file + Global.FITS, p, Header("2021-03-01T21:00:00")));
         }
 
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Control>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            Application.DoEvents();
-            w.Click(button);
-        }
-
         // SA: the series is counted, the spectrum's angle measured from the zero order of the first frame, then the
         // frames are turned and shifted (zero order to X0, Y0), added and the spectrum summed along row Y0.
         [Fact]
@@ -64,7 +56,7 @@ namespace dalsavan.Tests
                 Frame(d + "sa2", 42, 61, "2021-03-01T22:01:00");
                 w.Text("txtPath", d);
                 w.Text("txtSAEntree", "sa");
-                Click(w, "btnSANombreImage");
+                w.Click("btnSANombreImage");
                 Assert.Equal("2", w.Text("txtSANombre"));
                 w.Text("txtSAObjet", "vega");
                 w.Text("txtSACx", "40");
@@ -74,7 +66,7 @@ namespace dalsavan.Tests
                 w.Text("txtSAY0", "50");
                 Binning b = w.Get<Binning>("frm_binning");
                 b.BINY1 = "20"; b.BINY2 = "10"; b.BINY3 = "10"; b.BINY4 = "20"; b.HAUTEUR = "6";
-                Click(w, "btn_SA_Orientation");
+                w.Click("btn_SA_Orientation");
                 Assert.Equal(Angle, double.Parse(w.Text("txtSAAngle")), 1);
                 Assert.Contains("Ok.", w.Text("txtSAOut"));
             }
@@ -121,7 +113,7 @@ namespace dalsavan.Tests
                 w.Check("chkSACorrection");
                 Binning b = w.Get<Binning>("frm_binning");
                 b.BINY1 = "20"; b.BINY2 = "10"; b.BINY3 = "10"; b.BINY4 = "20"; b.HAUTEUR = "6";
-                Click(w, "btn_SA_Orientation");
+                w.Click("btn_SA_Orientation");
                 Assert.Contains("Ok.", w.Text("txtSAOut"));
             }
             double[] raw = File.ReadAllLines(d + "vega_raw.dat").Select(l => double.Parse(l.Split(' ')[1])).ToArray();
@@ -160,10 +152,10 @@ namespace dalsavan.Tests
                 w.Text("txtNoiseOut", "read");
                 w.Text("txtNoiseSigma", "5");
                 w.Text("txtNoiseAdu", "0");
-                Click(w, "btn_NOISE_Go");
+                w.Click("btn_NOISE_Go");
                 w.Text("txtNoiseOut", "photon");
                 w.Text("txtNoiseAdu", "1");
-                Click(w, "btn_NOISE_Go");
+                w.Click("btn_NOISE_Go");
             }
             Assert.InRange(NoiseRms(d + "read", 1000), 4.5, 5.5);
             Assert.InRange(NoiseRms(d + "photon", 1000), 29, 35);   // sqrt(5^2 + 1000 / 1) = 32

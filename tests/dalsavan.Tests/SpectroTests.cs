@@ -49,14 +49,6 @@ namespace dalsavan.Tests
             return at;
         }
 
-        // shows the tab pages holding the button (as the user does) and clicks it
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Control>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            w.Click(button);
-        }
-
         static double Gauss(double x, double x0, double sigma) { return Math.Exp(-(x - x0) * (x - x0) / (2 * sigma * sigma)); }
 
         static void WriteImage(string file, int imax, int jmax, Func<int, int, double> adu)
@@ -96,7 +88,7 @@ namespace dalsavan.Tests
                 w.Text("txtStdLambdaRef", "6040"); w.Text("txtStdPosRef", "40");
                 var bin = w.Get<Binning>("frm_binning");
                 bin.BINY1 = "6"; bin.BINY2 = "12"; bin.BINY3 = "6"; bin.BINY4 = "12"; bin.HAUTEUR = "6";
-                Click(w, "btnStdGo");
+                w.Click("btnStdGo");
                 string output = w.Text("txtStdOut");
                 string[] finals = Directory.GetFiles(dir, "_teststar_20200320_*" + F);
                 Assert.True(finals.Length == 1, output + string.Join("\n", MainWindow.Messages));
@@ -125,7 +117,7 @@ namespace dalsavan.Tests
                         settings.SimbadUrl = server.StandardOutput.ReadLine();
                         w.Text("txtPath", MainWindow.NewFolder());
                         w.Text("txt_ObjetSimbad", "Vega");
-                        Click(w, "btnGetSimbad");
+                        w.Click("btnGetSimbad");
                         Assert.Equal(new[] { "18", "36", "56.336", "+38", "47", "01.28" },
                             new[] { "txtHelioHeure", "txtHelioMinute", "txtHelioSeconde", "txtHelioDeg", "txtHelioMin", "txtHelioSec" }.Select(c => w.Text(c)));
                         Assert.Equal("Type = A0Va", w.Text("lblHelioType"));
@@ -155,7 +147,7 @@ namespace dalsavan.Tests
                 {
                     w.Check(op.Item1);
                     w.Text("txtSommeOut", op.Item1);
-                    Click(w, "btnSommeGo");
+                    w.Click("btnSommeGo");
                     Assert.Equal(op.Item2, At(ReadFits(dir + op.Item1 + F), 5200), 3);
                 }
             }
@@ -174,11 +166,11 @@ namespace dalsavan.Tests
             {
                 w.Text("txtPath", dir);
                 w.Text("txtAddIn", "s"); w.Text("txtAddValue", "1.5"); w.Text("txtAddOut", "plus");
-                Click(w, "btnAdd");
+                w.Click("btnAdd");
                 w.Text("txtMultIn", "s"); w.Text("txtMultValue", "3"); w.Text("txtMultOut", "fois");
-                Click(w, "btnMult");
+                w.Click("btnMult");
                 w.Text("txtAddIn2", "s"); w.Text("txtAddIncr", "0.5"); w.Text("txtAddNb", "3"); w.Text("txtAddOut2", "inc");
-                Click(w, "btnAdd2");
+                w.Click("btnAdd2");
             }
             Assert.Equal(3.5, At(ReadFits(dir + "plus" + F), 5100), 4);
             Assert.Equal(6.0, At(ReadFits(dir + "fois" + F), 5100), 4);
@@ -200,10 +192,10 @@ namespace dalsavan.Tests
             {
                 w.Text("txtPath", dir);
                 w.Text("txtSommeSpectreNom", "p"); w.Text("txtSommeSpectreNombre", "3"); w.Text("txtSommeSpectreSortie", "somme");
-                Click(w, "btnSommeSpectreGo");
+                w.Click("btnSommeSpectreGo");
                 w.Text("txtSoustraireSpectreNom1", "p"); w.Text("txtSoustraireSpectreNom2", "q");
                 w.Text("txtSoustraireSpectreNombre", "3"); w.Text("txtSoustraireSpectreSortie", "diff");
-                Click(w, "btnSoustraireSpectreGo");
+                w.Click("btnSoustraireSpectreGo");
             }
             Assert.Equal(6.0, At(ReadFits(dir + "somme" + F), 5100), 3);
             Assert.Equal(new[] { 0.5, 1.5, 2.5 }, new[] { 1, 2, 3 }.Select(k => Math.Round(At(ReadFits(dir + "diff" + k + F), 5100), 3)));
@@ -219,10 +211,10 @@ namespace dalsavan.Tests
             {
                 w.Text("txtPath", dir);
                 w.Text("txtBinIn", "raie"); w.Text("txtBinCoef", "2"); w.Text("txtBinOut", "bin");
-                Click(w, "btnBin");
+                w.Click("btnBin");
                 w.Text("txtEchantEntree", "raie"); w.Text("txtEchantValeur", "0.2"); w.Text("txtEchantSortie", "echant");
                 w.Check("radioEchantFITS");
-                Click(w, "btnEchantGo");
+                w.Click("btnEchantGo");
             }
             var bin = ReadFits(dir + "bin" + F);
             Assert.Equal(1.0, bin[0, 1] - bin[0, 0], 3);

@@ -34,14 +34,6 @@ namespace dalsavan.Tests
             return all.Find(b => b.Text == text);
         }
 
-        // shows the tab pages holding the button (as the user does) and clicks it
-        static void Click(MainWindow w, string button)
-        {
-            for (Control c = w.Get<Control>(button); c != null; c = c.Parent)
-                if (c is TabPage page) ((TabControl)page.Parent).SelectedTab = page;
-            w.Click(button);
-        }
-
         // a spectrum written by the program's own .dat writer
         static void WriteDat(string file, double l0, int n, Func<double, double> f)
         {
@@ -72,7 +64,7 @@ namespace dalsavan.Tests
             using (var w = new MainWindow())
             {
                 w.Text("txtDataBase", db);
-                Click(w, "btn_DisplayDataBase");
+                w.Click("btn_DisplayDataBase");
                 var dialog = w.Get<Form>("frm_display_database");
                 Assert.True(dialog.Visible);
                 ButtonOf(dialog, "SUN").PerformClick();
@@ -92,7 +84,7 @@ namespace dalsavan.Tests
             using (var w = new MainWindow())
             {
                 w.Text("txtDataBase", db);
-                Click(w, "btn_DisplayDataBase");
+                w.Click("btn_DisplayDataBase");
                 var dialog = w.Get<Form>("frm_display_database");
                 var combo = Field<ComboBox>(dialog, "comboPickles");
                 var afficher = ButtonOf(dialog, "Afficher");   // the first one is the pickles one
@@ -126,14 +118,14 @@ namespace dalsavan.Tests
             using (var w = new MainWindow())
             {
                 w.Text("txtPath", dir);
-                Click(w, "btnAssistantLISA1");
+                w.Click("btnAssistantLISA1");
                 var lisa1 = w.Get<AssistantLISA>("frm_assistant_LISA1");
                 Assert.True(lisa1.Visible);
                 lisa1.GEN_MOYENNE = "star-";
                 Field<Button>(lisa1, "btnNombreMoyenne2").PerformClick();
                 Assert.Equal("3", lisa1.NB_MOYENNE);
 
-                Click(w, "btnAssistantLISA2");
+                w.Click("btnAssistantLISA2");
                 var lisa2 = w.Get<AssistantLISA2>("frm_assistant_LISA2");
                 Assert.True(lisa2.Visible);
                 lisa2.GEN_FLAT3 = "flat-";
@@ -179,7 +171,7 @@ namespace dalsavan.Tests
                 w.Text("txtAnimY1", "0"); w.Text("txtAnimY2", "5"); w.Text("txtAnimCoef", "1000");
                 w.Text("txtPlotTailleX2", "320"); w.Text("txtPlotTailleY2", "240"); w.Text("txtAnimDelay", "200");
                 w.Check("chkMakeGif");
-                Click(w, "btnGoAnimation");
+                w.Click("btnGoAnimation");
             }
             Assert.True(File.Exists(dir + "@anim.fit" ) || File.Exists(dir + "@anim.fits"));
             for (int i = 1; i <= 5; i++) Assert.True(File.Exists(dir + "@anim" + i + ".png"), "frame " + i);
@@ -200,10 +192,10 @@ namespace dalsavan.Tests
             using (var w = new MainWindow())
             {
                 w.Text("txtAnimJour", "1.5"); w.Text("txtAnimMois", "1"); w.Text("txtAnimAnnee", "2000");
-                Click(w, "btnAnimJD");
+                w.Click("btnAnimJD");
                 Assert.Equal("2451545", w.Text("txtAnimJd"));
                 w.Text("txtAnimJd", "2460000.25");
-                Click(w, "btnAnimDay");
+                w.Click("btnAnimDay");
                 Assert.Equal("24.75", w.Text("txtAnimJour"));
                 Assert.Equal("2", w.Text("txtAnimMois"));
                 Assert.Equal("2023", w.Text("txtAnimAnnee"));
@@ -228,10 +220,10 @@ namespace dalsavan.Tests
             using (var w = new MainWindow())
             {
                 w.Text("txtETCMagnitude", "8");
-                Click(w, "btnETCAlpyGo");
+                w.Click("btnETCAlpyGo");
                 double[] bright = Snr(w.Text("txtOutETC"));
                 w.Text("txtETCMagnitude", "10");
-                Click(w, "btnETCAlpyGo");
+                w.Click("btnETCAlpyGo");
                 double[] faint = Snr(w.Text("txtOutETC"));
                 Assert.Equal(5, bright.Length);
                 for (int i = 0; i < 5; i++)
@@ -239,7 +231,7 @@ namespace dalsavan.Tests
                     Assert.True(bright[i] > 0 && !double.IsInfinity(bright[i]));
                     Assert.True(faint[i] < bright[i]);
                 }
-                Click(w, "btnETCUVEXGo");
+                w.Click("btnETCUVEXGo");
                 Assert.Equal(7, Snr(w.Text("txtOutETC")).Length);
             }
         }
