@@ -62,57 +62,40 @@ namespace dalsavan
             try
             {
                 fl = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read));
-                int ncard = 0;
-                int ncomment = 0;
-                while (true)
+                FITS_2D h = header;
+                int ncard = ReadCards(fl, path, nc =>
                 {
-                    byte[] b = fl.ReadBytes(80);
-                    if (b.Length < 80) { ok = false; break; }
-                    card = ByteArrayToStrings(b, 80)[0];
-                    decodeCard();
-                    if (ncard == 0 && key != "SIMPLE")
-                    {
-                        if (Global.LANGUE == "FR")
-                            MessageBox.Show("Erreur : le fichier " + path + " n'est pas au format FITS.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        else
-                            MessageBox.Show("Error: The file " + path + " is not a FITS type.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        fl.Close();
-                        return false;
-                    }
-                    ncard++;
-                    if (key == null) continue;
-                    if (key == "END") break;
-
                     switch (key)
                     {
-                        case "BITPIX": header.bitpix = Int32.Parse(val); break;
-                        case "NAXIS": header.naxis = Int32.Parse(val); break;
-                        case "NAXIS1": header.naxis1 = Int32.Parse(val); break;
-                        case "NAXIS2": header.naxis2 = Int32.Parse(val); break;
-                        case "BSCALE": header.bscale = DoubleFits(val); break;
-                        case "BZERO": header.bzero = DoubleFits(val); break;
-                        case "BIN1": header.bin1 = (int)DoubleFits(val); break;
-                        case "BIN2": header.bin2 = (int)DoubleFits(val); break;
+                        case "BITPIX": h.bitpix = Int32.Parse(val); break;
+                        case "NAXIS": h.naxis = Int32.Parse(val); break;
+                        case "NAXIS1": h.naxis1 = Int32.Parse(val); break;
+                        case "NAXIS2": h.naxis2 = Int32.Parse(val); break;
+                        case "BSCALE": h.bscale = DoubleFits(val); break;
+                        case "BZERO": h.bzero = DoubleFits(val); break;
+                        case "BIN1": h.bin1 = (int)DoubleFits(val); break;
+                        case "BIN2": h.bin2 = (int)DoubleFits(val); break;
                         case "DATE-OBS":
-                        case "DATE-BEG": header.date_obs = val; break;
-                        case "DATE-END": header.date_end = val; break;
+                        case "DATE-BEG": h.date_obs = val; break;
+                        case "DATE-END": h.date_end = val; break;
                         case "EXPTIME":
-                        case "EXPOSURE": header.exptime = DoubleFits(val); break;
-                        case "OBJNAME": header.objname = val; break;
-                        case "OBSERVER": header.observer = val; break;
-                        case "TELESCOP": header.telescop = val; break;
-                        case "SWCREATE": header.swcreate = val; break;
-                        case "SITENAME": header.sitename = val; break;
-                        case "SITELONG": header.sitelong = val; break;
-                        case "SITELAT": header.sitelat = val; break;
-                        case "SITEELEV": header.siteelev = val; break;
+                        case "EXPOSURE": h.exptime = DoubleFits(val); break;
+                        case "OBJNAME": h.objname = val; break;
+                        case "OBSERVER": h.observer = val; break;
+                        case "TELESCOP": h.telescop = val; break;
+                        case "SWCREATE": h.swcreate = val; break;
+                        case "SITENAME": h.sitename = val; break;
+                        case "SITELONG": h.sitelong = val; break;
+                        case "SITELAT": h.sitelat = val; break;
+                        case "SITEELEV": h.siteelev = val; break;
                         case "COMMENT":
-                            if (ncomment == 0) header.comment1 = CommentFits();
-                            else if (ncomment == 1) header.comment2 = CommentFits();
-                            ncomment++;
+                            if (nc == 0) h.comment1 = CommentFits();
+                            else if (nc == 1) h.comment2 = CommentFits();
                             break;
                     }
-                }
+                });
+                header = h;
+                if (ncard < 0) ok = false;
             }
             catch (IOException e)
             {
@@ -127,6 +110,37 @@ namespace dalsavan
                 if (fl != null) fl.Close();
             }
             return ok;
+        }
+
+        /// <summary>
+        /// Lecture des cartes d'un entete FITS jusqu'a END : pour chaque mot-cle (key, val decodes), carte est appelee
+        /// avec le rang du commentaire courant
+        /// </summary>
+        /// <returns>nombre de cartes lues, -1 si le fichier est trop court ou n'est pas au format FITS (message)</returns>
+        private int ReadCards(BinaryReader fl, string nom, Action<int> carte)
+        {
+            int ncard = 0;
+            int ncomment = 0;
+            while (true)
+            {
+                byte[] b = fl.ReadBytes(80);
+                if (b.Length < 80) return -1;
+                card = ByteArrayToStrings(b, 80)[0];
+                decodeCard();
+                if (ncard == 0 && key != "SIMPLE")
+                {
+                    if (Global.LANGUE == "FR")
+                        MessageBox.Show("Erreur : le fichier " + nom + " n'est pas au format FITS.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    else
+                        MessageBox.Show("Error: The file " + nom + " is not a FITS type.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return -1;
+                }
+                ncard++;
+                if (key == null) continue;
+                if (key == "END") return ncard;
+                carte(ncomment);
+                if (key == "COMMENT") ncomment++;
+            }
         }
 
         /// <summary>
@@ -145,83 +159,66 @@ namespace dalsavan
             try
             {
                 fl = new BinaryReader(new FileStream(nom, FileMode.Open, FileAccess.Read));
-                int ncard = 0;
-                int ncomment = 0;
                 header.naxis2 = 0;
-                while (true)
+                FITS h = header;
+                int ncard = ReadCards(fl, nom, nc =>
                 {
-                    byte[] b = fl.ReadBytes(80);
-                    if (b.Length < 80) { fl.Close(); return false; }
-                    card = ByteArrayToStrings(b, 80)[0];
-                    decodeCard();
-                    if (ncard == 0 && key != "SIMPLE")
-                    {
-                        if (Global.LANGUE == "FR")
-                            MessageBox.Show("Erreur : le fichier " + nom + " n'est pas au format FITS.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        else
-                            MessageBox.Show("Error: The file " + nom + " is not a FITS type.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        fl.Close();
-                        return false;
-                    }
-                    ncard++;
-                    if (key == null) continue;
-                    if (key == "END") break;
-
                     switch (key)
                     {
-                        case "BITPIX": header.bitpix = Int32.Parse(val); break;
-                        case "NAXIS": header.naxis = Int32.Parse(val); break;
-                        case "NAXIS1": header.naxis1 = Int32.Parse(val); break;
-                        case "NAXIS2": header.naxis2 = Int32.Parse(val); break;
+                        case "BITPIX": h.bitpix = Int32.Parse(val); break;
+                        case "NAXIS": h.naxis = Int32.Parse(val); break;
+                        case "NAXIS1": h.naxis1 = Int32.Parse(val); break;
+                        case "NAXIS2": h.naxis2 = Int32.Parse(val); break;
                         case "BSCALE": bscale = DoubleFits(val); break;
                         case "BZERO": bzero = DoubleFits(val); break;
-                        case "CRVAL1": header.crval1 = DoubleFits(val); break;
-                        case "CDELT1": header.cdelt1 = DoubleFits(val); break;
-                        case "CRPIX1": header.crpix1 = DoubleFits(val); break;
-                        case "CUNIT1": header.cunit1 = val; break;
-                        case "CTYPE1": header.ctype1 = val; break;
-                        case "BUNIT": header.bunit = val; break;
-                        case "BTYPE": header.btype = val; break;
-                        case "OBJNAME": header.objname = val; break;
-                        case "DATE-OBS": header.date_obs = val; break;
-                        case "EXPTIME": header.exptime = DoubleFits(val); break;
-                        case "EXPTIME2": header.exptime2 = val; break;
-                        case "OBSERVER": header.observer = val; break;
-                        case "ORIGIN": header.origin = val; break;
-                        case "BSS_INST": header.bss_inst = val; break;
-                        case "BSS_SITE": header.bss_site = val; break;
-                        case "BSS_ITRP": header.bss_typical_resolution = val; break;
-                        case "BSS_ESRP": header.bss_resolution = val; break;
-                        case "BSS_SRPW": header.bss_wave_resolution = val; break;
-                        case "SPE_RPOW": header.resolution = DoubleFits(val); break;
-                        case "O_CAL": header.o_cal = val; break;
-                        case "S_CAL": header.s_cal = val; break;
-                        case "Q_CAL": header.q_cal = (int)DoubleFits(val); break;
-                        case "BSS_VHEL": header.bss_vhel = DoubleFits(val); break;
-                        case "BSS_COSM": header.bss_cosm = val; break;
-                        case "BSS_TELL": header.bss_tell = val; break;
-                        case "BSS_NORM": header.bss_norm = val; break;
-                        case "BSS_ORD": header.bss_ord = val; break;
-                        case "VERSION": header.version = val; break;
-                        case "OBJRA": header.objra = val; break;
-                        case "OBJDEC": header.objdec = val; break;
-                        case "OBJBMAG": header.objbmag = DoubleFits(val); break;
-                        case "OBJVMAG": header.objvmag = DoubleFits(val); break;
-                        case "SPTYPE": header.sptype = val; break;
-                        case "OBJRV": header.objrv = DoubleFits(val); break;
-                        case "JD-OBS": header.jd_obs = DoubleFits(val); break;
-                        case "JD-MID": header.jd_mid = DoubleFits(val); break;
-                        case "JD-HEL": header.jd_hel = DoubleFits(val); break;
-                        case "GEO_LONG": header.longitude = DoubleFits(val); break;
-                        case "GEO_LAT": header.latitude = DoubleFits(val); break;
-                        case "GEO_ELEV": header.altitude = DoubleFits(val); break;
+                        case "CRVAL1": h.crval1 = DoubleFits(val); break;
+                        case "CDELT1": h.cdelt1 = DoubleFits(val); break;
+                        case "CRPIX1": h.crpix1 = DoubleFits(val); break;
+                        case "CUNIT1": h.cunit1 = val; break;
+                        case "CTYPE1": h.ctype1 = val; break;
+                        case "BUNIT": h.bunit = val; break;
+                        case "BTYPE": h.btype = val; break;
+                        case "OBJNAME": h.objname = val; break;
+                        case "DATE-OBS": h.date_obs = val; break;
+                        case "EXPTIME": h.exptime = DoubleFits(val); break;
+                        case "EXPTIME2": h.exptime2 = val; break;
+                        case "OBSERVER": h.observer = val; break;
+                        case "ORIGIN": h.origin = val; break;
+                        case "BSS_INST": h.bss_inst = val; break;
+                        case "BSS_SITE": h.bss_site = val; break;
+                        case "BSS_ITRP": h.bss_typical_resolution = val; break;
+                        case "BSS_ESRP": h.bss_resolution = val; break;
+                        case "BSS_SRPW": h.bss_wave_resolution = val; break;
+                        case "SPE_RPOW": h.resolution = DoubleFits(val); break;
+                        case "O_CAL": h.o_cal = val; break;
+                        case "S_CAL": h.s_cal = val; break;
+                        case "Q_CAL": h.q_cal = (int)DoubleFits(val); break;
+                        case "BSS_VHEL": h.bss_vhel = DoubleFits(val); break;
+                        case "BSS_COSM": h.bss_cosm = val; break;
+                        case "BSS_TELL": h.bss_tell = val; break;
+                        case "BSS_NORM": h.bss_norm = val; break;
+                        case "BSS_ORD": h.bss_ord = val; break;
+                        case "VERSION": h.version = val; break;
+                        case "OBJRA": h.objra = val; break;
+                        case "OBJDEC": h.objdec = val; break;
+                        case "OBJBMAG": h.objbmag = DoubleFits(val); break;
+                        case "OBJVMAG": h.objvmag = DoubleFits(val); break;
+                        case "SPTYPE": h.sptype = val; break;
+                        case "OBJRV": h.objrv = DoubleFits(val); break;
+                        case "JD-OBS": h.jd_obs = DoubleFits(val); break;
+                        case "JD-MID": h.jd_mid = DoubleFits(val); break;
+                        case "JD-HEL": h.jd_hel = DoubleFits(val); break;
+                        case "GEO_LONG": h.longitude = DoubleFits(val); break;
+                        case "GEO_LAT": h.latitude = DoubleFits(val); break;
+                        case "GEO_ELEV": h.altitude = DoubleFits(val); break;
                         case "COMMENT":
-                            if (ncomment == 0) header.comment1 = CommentFits();
-                            else if (ncomment == 1) header.comment2 = CommentFits();
-                            ncomment++;
+                            if (nc == 0) h.comment1 = CommentFits();
+                            else if (nc == 1) h.comment2 = CommentFits();
                             break;
                     }
-                }
+                });
+                header = h;
+                if (ncard < 0) { fl.Close(); return false; }
 
                 // debut des donnees : bloc de 2880 octets suivant
                 fl.BaseStream.Seek(Padding(ncard * 80), SeekOrigin.Current);
