@@ -554,12 +554,17 @@ namespace dalsavan
             this.listDataDrop.Items.Clear();
         }
 
-        // Copie les fichiers déposés dans le répertoire de travail sous le nom générique donné
         private void btnRenameDrop_Click(object sender, EventArgs e)
+        {
+            ConvertitListe(listDropRename, txtRenameDrop);
+        }
+
+        // Copie les fichiers d'une liste de dépôt dans le répertoire de travail, en FITS standard, sous le nom générique donné
+        private void ConvertitListe(ListBox liste, TextBox txtNom)
         {
             string chemin = Get_Current_Working_Path();
             if (chemin == "") return;
-            string nom = txtRenameDrop.Text.Trim();
+            string nom = txtNom.Text.Trim();
             if (nom == "")
             {
                 Message(txtOut101, "Le nom générique n'est pas fourni.", "Generic name not given.");
@@ -568,7 +573,7 @@ namespace dalsavan
             FileIO fileio = new FileIO();
             EnableVideo(false);
             int inom = 1;
-            foreach (object item in listDropRename.Items)
+            foreach (object item in liste.Items)
             {
                 if (!fileio.ConvertFitsToFits(item.ToString(), chemin + nom + inom.ToString() + Global.FITS, ref header_2D_courant, txtOut101)) break;
                 inom++;

@@ -166,24 +166,7 @@ namespace dalsavan
         // Conversion des fichiers déposés dans la liste "Data" en FITS standard sous le nom générique donné
         private void btnMaximConvert_Click(object sender, EventArgs e)
         {
-            string chemin = Get_Current_Working_Path();
-            if (chemin == "") return;
-            string nom = txtDataOut.Text.Trim();
-            if (nom == "")
-            {
-                Message(txtOut101, "Le nom générique n'est pas fourni.", "Generic name not given.");
-                return;
-            }
-            FileIO fileio = new FileIO();
-            EnableVideo(false);
-            int inom = 1;
-            foreach (object item in listDataDrop.Items)
-            {
-                if (!fileio.ConvertFitsToFits(item.ToString(), chemin + nom + inom.ToString() + Global.FITS, ref header_2D_courant, txtOut101)) break;
-                inom++;
-            }
-            Message(txtOut101, "Ok.", "Ok.");
-            EnableVideo(true);
+            ConvertitListe(listDataDrop, txtDataOut);
         }
         #endregion
 
