@@ -431,6 +431,12 @@ namespace dalsavan
         // Fond de ciel : par colonne, droite ajustée (moindres carrés) sur les lignes y11..y12 et y21..y22, retirée de toute la colonne
         public bool l_sky(int[] p, int imax, int jmax, int y11, int y12, int y21, int y22)
         {
+            return l_sky_poly(p, imax, jmax, y11, y12, y21, y22, 1);
+        }
+
+        // fond de ciel par colonne : polynôme de degré 1 ou 2 ajusté sur les deux zones, retiré de toute la colonne
+        private bool l_sky_poly(int[] p, int imax, int jmax, int y11, int y12, int y21, int y22, int degre)
+        {
             if (y12 < y11) { int t = y11; y11 = y12; y12 = t; }
             if (y22 < y21) { int t = y21; y21 = y22; y22 = t; }
             if (y11 < 1 || y21 < 1 || y12 > jmax || y22 > jmax)
@@ -446,7 +452,7 @@ namespace dalsavan
             double[] X = new double[n];
             double[] Y = new double[n];
             double[] W = new double[n];
-            double[] a = new double[2];
+            double[] a = new double[degre + 1];
             double rms = 0;
             for (int k = 0; k < n; k++) W[k] = 1.0;
             for (int i = 0; i < imax; i++)
@@ -454,10 +460,14 @@ namespace dalsavan
                 int k = 0;
                 for (int j = y11 - 1; j < y12; j++) { X[k] = j; Y[k] = p[j * imax + i]; k++; }
                 for (int j = y21 - 1; j < y22; j++) { X[k] = j; Y[k] = p[j * imax + i]; k++; }
-                if (!math.fitPoly(n, 1, X, Y, W, a, ref rms))
+                if (!math.fitPoly(n, degre, X, Y, W, a, ref rms))
                     return false;
                 for (int j = 0; j < jmax; j++)
-                    p[j * imax + i] -= (int)Math.Round(a[0] + a[1] * j);
+                {
+                    double v = a[0] + a[1] * j;
+                    if (degre == 2) v += a[2] * j * j;
+                    p[j * imax + i] -= (int)Math.Round(v);
+                }
             }
             return true;
         }
@@ -493,38 +503,8 @@ namespace dalsavan
             string name = path + nom_in + Global.FITS;
             if (!fio.LoadImage(name, ref p, ref header))
                 return false;
-
-            int imax = p.imax;
-            int jmax = p.jmax;
-            if (y12 < y11) { int t = y11; y11 = y12; y12 = t; }
-            if (y22 < y21) { int t = y21; y21 = y22; y22 = t; }
-            if (y11 < 1 || y21 < 1 || y12 > jmax || y22 > jmax)
-            {
-                if (Global.LANGUE == "FR")
-                    MessageBox.Show("Zone de fond de ciel en dehors de l'image.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                else
-                    MessageBox.Show("Sky background area out of the image.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            if (!l_sky_poly(p.pic, p.imax, p.jmax, y11, y12, y21, y22, 2))
                 return false;
-            }
-            MathLib math = new MathLib();
-            int n = (y12 - y11 + 1) + (y22 - y21 + 1);
-            double[] X = new double[n];
-            double[] Y = new double[n];
-            double[] W = new double[n];
-            double[] a = new double[3];
-            double rms = 0;
-            for (int k = 0; k < n; k++) W[k] = 1.0;
-            for (int i = 0; i < imax; i++)
-            {
-                int k = 0;
-                for (int j = y11 - 1; j < y12; j++) { X[k] = j; Y[k] = p.pic[j * imax + i]; k++; }
-                for (int j = y21 - 1; j < y22; j++) { X[k] = j; Y[k] = p.pic[j * imax + i]; k++; }
-                if (!math.fitPoly(n, 2, X, Y, W, a, ref rms))
-                    return false;
-                for (int j = 0; j < jmax; j++)
-                    p.pic[j * imax + i] -= (int)Math.Round(a[0] + a[1] * j + a[2] * j * j);
-            }
-
             name = path + nom_out + Global.FITS;
             if (!fio.writeFits32(name, p, header))
                 return false;
