@@ -67,6 +67,26 @@ namespace dalsavan
         }
 
         //------------------------------------------------------------------
+        // Precession J2000 -> date (IAU 1976, Meeus ch. 21)
+        // t : siecles juliens depuis J2000, ra : heures decimales, dec : degres
+        // Sorties : alpha, delta a l'equinoxe de la date (radians)
+        //------------------------------------------------------------------
+        public void precession(double t, double ra, double dec, ref double alpha, ref double delta)
+        {
+            double zeta = (2306.2181 * t + 0.30188 * t * t + 0.017998 * t * t * t) / 3600.0 * DEG;
+            double z = (2306.2181 * t + 1.09468 * t * t + 0.018203 * t * t * t) / 3600.0 * DEG;
+            double theta = (2004.3109 * t - 0.42665 * t * t - 0.041833 * t * t * t) / 3600.0 * DEG;
+            double a0 = ra * 15.0 * DEG;
+            double d0 = dec * DEG;
+            double pa = Math.Cos(d0) * Math.Sin(a0 + zeta);
+            double pb = Math.Cos(theta) * Math.Cos(d0) * Math.Cos(a0 + zeta) - Math.Sin(theta) * Math.Sin(d0);
+            double pc = Math.Sin(theta) * Math.Cos(d0) * Math.Cos(a0 + zeta) + Math.Cos(theta) * Math.Sin(d0);
+            alpha = Math.Atan2(pa, pb) + z;
+            delta = Math.Asin(pc);
+            alpha = alpha - 2.0 * Math.PI * Math.Floor(alpha / (2.0 * Math.PI));
+        }
+
+        //------------------------------------------------------------------
         // jour, mois, annee : date TU (jour avec fraction)
         // ra : ascension droite J2000 (heures decimales), dec : declinaison J2000 (degres)
         // longitude (degres, positive a l'est), latitude (degres), altitude (metres)
@@ -87,17 +107,8 @@ namespace dalsavan
             double t = (jd - 2451545.0) / 36525.0;
 
             // precession J2000 -> date
-            double zeta = (2306.2181 * t + 0.30188 * t * t + 0.017998 * t * t * t) / 3600.0 * DEG;
-            double z = (2306.2181 * t + 1.09468 * t * t + 0.018203 * t * t * t) / 3600.0 * DEG;
-            double theta = (2004.3109 * t - 0.42665 * t * t - 0.041833 * t * t * t) / 3600.0 * DEG;
-            double a0 = ra * 15.0 * DEG;
-            double d0 = dec * DEG;
-            double pa = Math.Cos(d0) * Math.Sin(a0 + zeta);
-            double pb = Math.Cos(theta) * Math.Cos(d0) * Math.Cos(a0 + zeta) - Math.Sin(theta) * Math.Sin(d0);
-            double pc = Math.Sin(theta) * Math.Cos(d0) * Math.Cos(a0 + zeta) + Math.Cos(theta) * Math.Sin(d0);
-            double alpha = Math.Atan2(pa, pb) + z;
-            double delta = Math.Asin(pc);
-            alpha = alpha - 2.0 * Math.PI * Math.Floor(alpha / (2.0 * Math.PI));
+            double alpha = 0.0, delta = 0.0;
+            precession(t, ra, dec, ref alpha, ref delta);
 
             // direction de l'objet (equatorial de la date)
             double sx = Math.Cos(delta) * Math.Cos(alpha);

@@ -852,6 +852,31 @@ namespace dalsavan
         
         private void btnPrecGo_Click(object sender, System.EventArgs e)
         {
+            double heure, minute, seconde, deg, min, sec, annee;
+            if (!double.TryParse(txtPrecHeure.Text, out heure) || !double.TryParse(txtPrecMinute.Text, out minute) || !double.TryParse(txtPrecSeconde.Text, out seconde)
+                || !double.TryParse(txtPrecDeg.Text, out deg) || !double.TryParse(txtPrecMin.Text, out min) || !double.TryParse(txtPrecSec.Text, out sec)
+                || !double.TryParse(txtPrecAnnee.Text, out annee))
+            {
+                if (Global.LANGUE == "FR")
+                    txtOut101.Text += "Date ou coordonnées invalides.\r\n";
+                else
+                    txtOut101.Text += "Invalid date or coordinates.\r\n";
+                return;
+            }
+            Vhelio vh = new Vhelio();
+            double signe = txtPrecDeg.Text.Trim().StartsWith("-") ? -1.0 : 1.0;
+            double alpha = 0, delta = 0;
+            vh.precession((annee - 2000.0) / 100.0, vh.dms2dd(1.0, heure, minute, seconde), vh.dms2dd(signe, deg, min, sec), ref alpha, ref delta);
+            long a = (long)Math.Round(alpha * 12.0 / Math.PI * 360000.0) % 8640000;      // centiemes de seconde de temps
+            long d = (long)Math.Round(Math.Abs(delta) * 180.0 / Math.PI * 36000.0);        // dixiemes de seconde d'arc
+            string ad = (a / 360000) + "h " + (a / 6000 % 60).ToString("00") + "m " + (a % 6000 / 100.0).ToString("00.00") + "s";
+            string dc = (delta < 0 ? "-" : "+") + (d / 36000) + "d " + (d / 600 % 60).ToString("00") + "' " + (d % 600 / 10.0).ToString("00.0") + "\"";
+            if (Global.LANGUE == "FR")
+                txtOut101.Text += "Précession J2000 -> " + annee.ToString("0.0") + " : AD = " + ad + "   DEC = " + dc + "\r\n";
+            else
+                txtOut101.Text += "Precession J2000 -> " + annee.ToString("0.0") + ": RA = " + ad + "   Dec = " + dc + "\r\n";
+            txtOut101.SelectionStart = txtOut101.TextLength;
+            txtOut101.ScrollToCaret();
         }
     }
 }

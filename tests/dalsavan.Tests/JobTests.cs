@@ -176,5 +176,30 @@ namespace dalsavan.Tests
                 Assert.Contains("JD = 2458923.50000", s);
             }
         }
+
+        // J2000 positions of Vega and Mintaka (declination -0 deg 17') precessed to 1950.0 and 2050.0; expected values
+        // from the IAU 1976 rotation matrices R3(-z) R2(theta) R3(-zeta) (IAU 2006 agrees within 0.15").
+        [Fact]
+        public void Precession()
+        {
+            using (var w = new MainWindow())
+            {
+                w.Check("radioAnglais");
+                w.Text("txtOut101", "");
+                foreach (var c in new[] { "18 36 56.33635 38 47 1.2802 1950.0", "18 36 56.33635 38 47 1.2802 2050.0",
+                    "5 32 0.40009 -0 17 56.7424 1950.0", "5 32 0.40009 -0 17 56.7424 2050.0", "5 32 0.40009 -0 17 56.7424 x" })
+                {
+                    var f = c.Split(' ');
+                    w.Text("txtPrecHeure", f[0]); w.Text("txtPrecMinute", f[1]); w.Text("txtPrecSeconde", f[2]);
+                    w.Text("txtPrecDeg", f[3]); w.Text("txtPrecMin", f[4]); w.Text("txtPrecSec", f[5]); w.Text("txtPrecAnnee", f[6]);
+                    w.Click("btnPrecGo");
+                }
+                Assert.Equal("Precession J2000 -> 1950.0: RA = 18h 35m 15.60s   Dec = +38d 44' 24.1\"\r\n"
+                    + "Precession J2000 -> 2050.0: RA = 18h 38m 37.11s   Dec = +38d 49' 45.7\"\r\n"
+                    + "Precession J2000 -> 1950.0: RA = 5h 29m 27.04s   Dec = -0d 20' 04.4\"\r\n"
+                    + "Precession J2000 -> 2050.0: RA = 5h 34m 33.84s   Dec = -0d 16' 00.2\"\r\n"
+                    + "Invalid date or coordinates.\r\n", w.Text("txtOut101"));
+            }
+        }
     }
 }
