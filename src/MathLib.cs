@@ -764,7 +764,7 @@ namespace dalsavan
 
             else
             {
-                if ((i < 0) || ((i + 1) >= (n - 1)))
+                if ((i < 0) || ((i + 1) > (n - 1)))
                     vr = 0;
                 else
                 {

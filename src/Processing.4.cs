@@ -170,7 +170,7 @@ namespace dalsavan
                         {
                             for (int j = 0; j < imax; j++)
                             {
-                                p = bitmap.GetPixel(j, i);
+                                p = bitmap.GetPixel(j, jmax - 1 - i);
                                 img.pic[k] = p.R + p.G + p.B;
                                 k++;
                             }

@@ -340,7 +340,7 @@ namespace dalsavan
 				string bufoffset;
 				if (txtOffsetFlat.Text.Trim() == "") {bufoffset = "";}
 				else {bufoffset = param.path_calib+txtOffsetFlat.Text.Trim();}
-				string bufflat = buf1+txtOutFlat.Text.Trim();
+				string bufflat = param.path_calib+txtOutFlat.Text.Trim();
 				// NOMBRE d'IMAGES X bruts
 				int nb_data;
 				try {nb_data = int.Parse(txtNbFlat.Text);}

@@ -6475,7 +6475,7 @@ namespace dalsavan
                         Int32 cmd_y2 = Convert.ToInt32(param[6]);
                         Int32 cmd_value = Convert.ToInt32(param[7]);
 
-                        mytraitement.ImageFill(path, in_name, cmd_x1, cmd_x2, cmd_y1, cmd_y2, cmd_value, out_name, ref header);
+                        mytraitement.ImageFill(path, in_name, cmd_x1, cmd_y1, cmd_x2, cmd_y2, cmd_value, out_name, ref header);
 
                         txtOut.Text = txtOut.Text + "Ok." + Environment.NewLine;
                         txtOut.SelectionStart = txtOut.TextLength;

@@ -113,6 +113,14 @@ namespace dalsavan.Tests
             Assert.True(File.Exists(s.Dir + output), output);
         }
 
+        // loadjpeg keeps the picture upright as loadppm does: the image's first row is the JPEG's bottom one (R + G + B = 0 + 200 + 100)
+        [Fact]
+        public void LoadJpegUpright()
+        {
+            s.RunClean("loadjpeg pic o_jpg2");
+            Assert.InRange(CommandSession.Pixel(s.F("o_jpg2"), 0, 0), 260, 340);
+        }
+
         // loadascii reads the values row by row, times the coefficient
         [Fact]
         public void LoadAsciiValues()

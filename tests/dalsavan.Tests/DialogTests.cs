@@ -238,6 +238,7 @@ namespace dalsavan.Tests
                 Select(w, 40, 60);
                 Assert.InRange(d.Position, 6549.5, 6550.5);
                 Assert.InRange(d.FWHM, 4.0, 5.5);   // 2.355 * 2
+                Assert.Equal(Enumerable.Range(40, 21).Sum(i => Flux(i)), d.SUM, 6);   // both ends included
                 Close(w, d, "Fermer", "btn_FWHM");
             }
         }

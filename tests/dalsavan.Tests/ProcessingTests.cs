@@ -102,8 +102,9 @@ namespace dalsavan.Tests
             string d = MainWindow.NewFolder();
             using (var w = new MainWindow())   // first: it sets the file type (Global.FITS) from the settings
             {
-                Write(d + "off", 5, 4, Bias);
-                Write(d + "dark", 5, 4, (i, j) => 4);
+                Directory.CreateDirectory(d + "calib");   // masters read from and written to calib
+                Write(d + "calib/off", 5, 4, Bias);
+                Write(d + "calib/dark", 5, 4, (i, j) => 4);
                 int[] scale = { 0, 1, 2, 4 };
                 for (int k = 1; k <= 3; k++)
                     Write(d + "fl" + k, 5, 4, (i, j) => Bias(i, j) + 4 + scale[k] * (100 + 10 * i));
@@ -117,7 +118,7 @@ namespace dalsavan.Tests
                 w.Text("txtGainColonneYmax", "0");
                 w.Get<CheckBox>("chkGainColonne").Checked = false;
                 w.Click("btnGoFlat");
-                Pixels(d + "master_flat", 5, 4, (i, j) => 4 * (100 + 10 * i));
+                Pixels(d + "calib/master_flat", 5, 4, (i, j) => 4 * (100 + 10 * i));
             }
         }
 

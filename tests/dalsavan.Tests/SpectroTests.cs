@@ -149,6 +149,7 @@ namespace dalsavan.Tests
                     w.Text("txtSommeOut", op.Item1);
                     w.Click("btnSommeGo");
                     Assert.Equal(op.Item2, At(ReadFits(dir + op.Item1 + F), 5200), 3);
+                    Assert.Equal(op.Item2, At(ReadFits(dir + op.Item1 + F), 5398), 3);   // the last interval too
                 }
             }
         }

@@ -868,7 +868,7 @@ namespace dalsavan
 
             for (int i = max; i < nbr_point_s2_extra; i++)
             {
-                double val2 = spec2_y2[i];
+                double val2 = spec2_y2[i] * coef;
                 string line = spec2_x2[i] + " " + val2;
                 os.WriteLine(line);
             }

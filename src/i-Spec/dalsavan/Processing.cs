@@ -979,8 +979,8 @@ namespace dalsavan
                 double peak = (PARAM_X[0] + PARAM_Y[0]) / 2.0;
                 double posx = PARAM_X[1] + x1;
                 double posy = PARAM_Y[1] + y1;
-                PARAM_X[3] = PARAM_X[3] / (x2 - x1 + 1);
-                PARAM_Y[3] = PARAM_Y[3] / (y2 - y1 + 1);
+                PARAM_X[3] = PARAM_X[3] / (y2 - y1 + 1);
+                PARAM_Y[3] = PARAM_Y[3] / (x2 - x1 + 1);
                 double fond = (PARAM_X[3] + PARAM_Y[3]) / 2.0;
 
 
@@ -1127,8 +1127,8 @@ namespace dalsavan
                 double peak = (PARAM_X[0] + PARAM_Y[0]) / 2.0;
                 double posx = PARAM_X[1] + x1;
                 double posy = PARAM_Y[1] + y1;
-                PARAM_X[3] = PARAM_X[3] / (x2 - x1 + 1);
-                PARAM_Y[3] = PARAM_Y[3] / (y2 - y1 + 1);
+                PARAM_X[3] = PARAM_X[3] / (y2 - y1 + 1);
+                PARAM_Y[3] = PARAM_Y[3] / (x2 - x1 + 1);
                 double fond = (PARAM_X[3] + PARAM_Y[3]) / 2.0;
 
 

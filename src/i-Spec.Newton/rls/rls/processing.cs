@@ -975,7 +975,7 @@ namespace dalsavan
 
             // Measure average and std via one pass algorithm.
             int n = 0;
-            for (int i = x1p; i < x2p; i++)
+            for (int i = x1p; i <= x2p; i++)
             {
                 double pixel_value = profil[i];
 
@@ -1017,7 +1017,7 @@ namespace dalsavan
             double[] col = new double[n]; double[] lin = new double[n]; double[] weigh = new double[n];
             int j3 = 0;
 
-            for (int j2 = x1p; j2 < x2p; j2++)
+            for (int j2 = x1p; j2 <= x2p; j2++)
             {
                 col[j3] = j3;
                 lin[j3] = profil[j2];
@@ -1031,7 +1031,7 @@ namespace dalsavan
             som2_1 = 0;
             n = 0;
 
-            for (int i = x1p; i < x2p; i++)
+            for (int i = x1p; i <= x2p; i++)
             {
                 double pixel_value = profil[i] - (n * zdataX1[1] + zdataX1[0]) + moy_1;
                 som_1 = som_1 + pixel_value;
@@ -1052,7 +1052,7 @@ namespace dalsavan
             double mediane_tmp = median;
 
             n = 0;
-            for (int i = x1p; i < x2p; i++)
+            for (int i = x1p; i <= x2p; i++)
             {
                 double tmp = Math.Abs(2 * profil[i] - profil[i - 2] - profil[i + 2]);
                 column[n] = tmp;
