@@ -35,7 +35,7 @@ namespace dalsavan
             flow.FlowDirection = FlowDirection.TopDown;
             flow.WrapContents = false;
             flow.AutoSize = true;
-            DialogTable t = new DialogTable(4);
+            DialogTable t = new DialogTable(3);
             boutons = new FlowLayoutPanel();
             boutons.AutoSize = true;
             txtOutPage = new TextBox();

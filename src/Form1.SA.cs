@@ -47,8 +47,8 @@ namespace dalsavan
             txtSAOut.Name = "txtSAOut";
             txtSAOut.Multiline = true;
             txtSAOut.ScrollBars = ScrollBars.Vertical;
-            txtSAOut.Location = new Point(612, 686);
-            txtSAOut.Size = new Size(618, 150);
+            txtSAOut.Location = new Point(6, 675);
+            txtSAOut.Size = new Size(600, 150);
             this.Master.Controls.Add(txtSAOut);
         }
     }

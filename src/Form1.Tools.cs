@@ -64,11 +64,11 @@ namespace dalsavan
 
             // dossier de gnuplot des images de l'animation
             Label label = new Label();
-            label.Location = new Point(6, 1278);
+            label.Location = new Point(112, 1210);
             label.AutoSize = true;
             label.Text = "Gnuplot (dossier / folder)";
             txtAnimGnuplot = new TextBox();
-            txtAnimGnuplot.Location = new Point(160, 1275);
+            txtAnimGnuplot.Location = new Point(260, 1207);
             txtAnimGnuplot.Name = "txtAnimGnuplot";
             txtAnimGnuplot.Size = new Size(300, 20);
             this.tabVideo.Controls.Add(label);
