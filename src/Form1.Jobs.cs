@@ -21,6 +21,7 @@ namespace dalsavan
             this.btn2DSubskyGo.Click += new System.EventHandler(this.btn2DSubskyGo_Click);
             this.btn2DSommeNb.Click += new System.EventHandler(this.btn2DSommeNb_Click);
             this.btn2DSommeGo.Click += new System.EventHandler(this.btn2DSommeGo_Click);
+            this.chk2DSommeRejection.CheckedChanged += new System.EventHandler(this.chk2DSommeRejection_CheckedChanged);
             this.btn2DCropGo.Click += new System.EventHandler(this.btn2DCropGo_Click);
             this.btn2DCropFiles.Click += new System.EventHandler(this.btn2DCropFiles_Click);
             this.btnRenameSpectreGetNb.Click += new System.EventHandler(this.btnRenameSpectreGetNb_Click);
@@ -339,6 +340,11 @@ namespace dalsavan
                 MessageBox.Show("Erreur : " + ex);
                 Enable2D(true);
             }
+        }
+
+        private void chk2DSommeRejection_CheckedChanged(object sender, EventArgs e)
+        {
+            txt2DSommeSeuil.Enabled = chk2DSommeRejection.Checked;
         }
 
         private void btn2DSommeGo_Click(object sender, EventArgs e)

@@ -74,12 +74,29 @@ namespace dalsavan
             param.objet = txtStdObjet.Text.Trim();
             param.reponse_name = txtStdReponse.Text.Trim();
             param.atmophere_name = "";
-            param.nombre = int.Parse(txtStdNb.Text);
-            param.pos_y = int.Parse(txtStdPosY.Text);
-            param.slant = double.Parse(txtStdSlant.Text);
-            param.tilt = double.Parse(txtStdTilt.Text);
-            param.lambda1 = double.Parse(txtStdLa1.Text);
-            param.lambda2 = double.Parse(txtStdLa2.Text);
+            if (!LitEntier(txtStdNb, txtStdOut, "Nombre", "number", out param.nombre)) return;
+            if (!LitEntier(txtStdPosY, txtStdOut, "Position Y", "Y position", out param.pos_y)) return;
+            if (!LitReel(txtStdSlant, txtStdOut, "Slant", "slant", out param.slant)) return;
+            if (!LitReel(txtStdTilt, txtStdOut, "Tilt", "tilt", out param.tilt)) return;
+            if (!LitReel(txtStdLa1, txtStdOut, "Normalisation lambda 1", "normalisation lambda 1", out param.lambda1)) return;
+            if (!LitReel(txtStdLa2, txtStdOut, "Normalisation lambda 2", "normalisation lambda 2", out param.lambda2)) return;
+            double pixel, lambda_ref, pos_ref, longitude, latitude, altitude;
+            int x1, x2, biny1, biny2, biny3, biny4, hauteur;
+            if (!LitReel(txtStdPixel, txtStdOut, "Taille pixel", "pixel size", out pixel)) return;
+            if (!LitReel(txtStdLambdaRef, txtStdOut, "Lambda de référence", "reference wavelength", out lambda_ref)) return;
+            if (!LitReel(txtStdPosRef, txtStdOut, "X de référence", "reference X", out pos_ref)) return;
+            if (!LitEntier(txtStdX1, txtStdOut, "Limite X1", "X1 limit", out x1)) return;
+            if (!LitEntier(txtStdX2, txtStdOut, "Limite X2", "X2 limit", out x2)) return;
+            if (!int.TryParse(frm_binning.BINY1, out biny1) || !int.TryParse(frm_binning.BINY2, out biny2) ||
+                !int.TryParse(frm_binning.BINY3, out biny3) || !int.TryParse(frm_binning.BINY4, out biny4) ||
+                !int.TryParse(frm_binning.HAUTEUR, out hauteur))
+            {
+                Message(txtStdOut, "Zone de binning invalide.", "Invalid binning zone.");
+                return;
+            }
+            if (!LitReel(txtStdLongitude, txtStdOut, "Longitude", "longitude", out longitude)) return;
+            if (!LitReel(txtStdLatitude, txtStdOut, "Latitude", "latitude", out latitude)) return;
+            if (!LitReel(txtStdAltitude, txtStdOut, "Altitude", "altitude", out altitude)) return;
 
             // noms complets ("" : etape non faite)
             string offset = txtStdOffset.Text.Trim(), dark = txtStdDark.Text.Trim(), flat = txtStdFlat.Text.Trim();
@@ -104,13 +121,13 @@ namespace dalsavan
             btnStdGo.Enabled = false;
             Spectro spectro = new Spectro();
             spectro.Standard_Process(path, path + txtStdGenerique.Text.Trim(), offset, dark, flat, path + calib, "", cosme,
-                double.Parse(txtStdPixel.Text), double.Parse(txtStdLambdaRef.Text), double.Parse(txtStdPosRef.Text), 0.0,
-                int.Parse(txtStdX1.Text), int.Parse(txtStdX2.Text), param, txtStdObjet.Text.Trim(), txtStdInstrument.Text.Trim(),
+                pixel, lambda_ref, pos_ref, 0.0,
+                x1, x2, param, txtStdObjet.Text.Trim(), txtStdInstrument.Text.Trim(),
                 txtStdSite.Text.Trim(), txtStdObservateur.Text.Trim(), ref resolution, 0.0, flag_reseau, 0, false, 1,
                 ref A0, ref A1, ref A2, ref A3, ref A4, ref nom_out, ref header, false, false, 0.0,
-                int.Parse(frm_binning.BINY1), int.Parse(frm_binning.BINY2), int.Parse(frm_binning.BINY3), int.Parse(frm_binning.BINY4),
-                int.Parse(frm_binning.HAUTEUR), false, 0.0, 0.0, 0.0, 1.0, true, radioInterpolSpline.Checked, false, false, false,
-                0.0, chkStdRV.Checked, double.Parse(txtStdLongitude.Text), double.Parse(txtStdLatitude.Text), double.Parse(txtStdAltitude.Text),
+                biny1, biny2, biny3, biny4,
+                hauteur, false, 0.0, 0.0, 0.0, 1.0, true, radioInterpolSpline.Checked, false, false, false,
+                0.0, chkStdRV.Checked, longitude, latitude, altitude,
                 false, ref liste_lambda, ref liste_position, liste, true, false, ref flag_out_type, false, false, false, "", "", "", 0,
                 txtHelioHeure.Text, txtHelioMinute.Text, txtHelioSeconde.Text, txtHelioDeg.Text, txtHelioMin.Text, txtHelioSec.Text,
                 0.0, 0.0, txtStdOut);

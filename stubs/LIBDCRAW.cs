@@ -32,7 +32,7 @@ namespace LIBDCRAW
         }
 
         /// <summary>
-        /// Decodes a raw file into its CFA values (row after row, width x height).
+        /// Decodes a raw file into its CFA values (row after row, bottom row first as the program expects, width x height).
         /// Returns 0 if done, -1 otherwise.
         /// </summary>
         public int fileRaw2Cfa(string name, ref DataInfo info, out int[] pic)
@@ -116,7 +116,7 @@ namespace LIBDCRAW
 
                     pic = new int[w * h];
                     for (int i = 0; i < w * h; i++)
-                        pic[i] = nb == 2 ? (data[2 * i] << 8) | data[2 * i + 1] : data[i];
+                        pic[(h - 1 - i / w) * w + i % w] = nb == 2 ? (data[2 * i] << 8) | data[2 * i + 1] : data[i];
                     info.width = w;
                     info.height = h;
                 }

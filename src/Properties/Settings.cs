@@ -135,7 +135,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double AnimCoef {
             get { return ((double)(this["AnimCoef"])); }
             set { this["AnimCoef"] = value; }
@@ -240,14 +240,14 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double AnimStepJD {
             get { return ((double)(this["AnimStepJD"])); }
             set { this["AnimStepJD"] = value; }
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double AnimStepLambda {
             get { return ((double)(this["AnimStepLambda"])); }
             set { this["AnimStepLambda"] = value; }
@@ -282,7 +282,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public int BinCoef {
             get { return ((int)(this["BinCoef"])); }
             set { this["BinCoef"] = value; }
@@ -296,7 +296,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("10")]
         public int BinHauteur {
             get { return ((int)(this["BinHauteur"])); }
             set { this["BinHauteur"] = value; }
@@ -415,7 +415,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double coef_dark {
             get { return ((double)(this["coef_dark"])); }
             set { this["coef_dark"] = value; }
@@ -457,7 +457,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("10")]
         public double CompaStep {
             get { return ((double)(this["CompaStep"])); }
             set { this["CompaStep"] = value; }
@@ -478,7 +478,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double ConstanteValeur {
             get { return ((double)(this["ConstanteValeur"])); }
             set { this["ConstanteValeur"] = value; }
@@ -835,7 +835,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double Div2DCoef {
             get { return ((double)(this["Div2DCoef"])); }
             set { this["Div2DCoef"] = value; }
@@ -877,7 +877,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double EchantValeur {
             get { return ((double)(this["EchantValeur"])); }
             set { this["EchantValeur"] = value; }
@@ -1276,7 +1276,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double H2O_INTENSITY {
             get { return ((double)(this["H2O_INTENSITY"])); }
             set { this["H2O_INTENSITY"] = value; }
@@ -1535,7 +1535,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double MultValue {
             get { return ((double)(this["MultValue"])); }
             set { this["MultValue"] = value; }
@@ -1696,7 +1696,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double Periode_Phase {
             get { return ((double)(this["Periode_Phase"])); }
             set { this["Periode_Phase"] = value; }
@@ -1738,7 +1738,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("65535")]
         public int RangeMax {
             get { return ((int)(this["RangeMax"])); }
             set { this["RangeMax"] = value; }
@@ -1822,7 +1822,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double RVIncrement {
             get { return ((double)(this["RVIncrement"])); }
             set { this["RVIncrement"] = value; }
@@ -1836,7 +1836,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("6562.81")]
         public double RVLambda {
             get { return ((double)(this["RVLambda"])); }
             set { this["RVLambda"] = value; }
@@ -1969,14 +1969,14 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double SERGeoX {
             get { return ((double)(this["SERGeoX"])); }
             set { this["SERGeoX"] = value; }
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public double SERGeoY {
             get { return ((double)(this["SERGeoY"])); }
             set { this["SERGeoY"] = value; }
@@ -2018,7 +2018,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public int SERStep {
             get { return ((int)(this["SERStep"])); }
             set { this["SERStep"] = value; }

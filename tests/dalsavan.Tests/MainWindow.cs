@@ -40,7 +40,7 @@ namespace dalsavan.Tests
         {
             Messages.Clear();
             CloseMessageBoxes();
-            if (fresh) dalsavan.Properties.Settings.Default.Reset();
+            if (fresh) { _ = dalsavan.Properties.Settings.Default.FITS; dalsavan.Properties.Settings.Default.Reset(); }   // Mono resets only the values already read
             Form = new Form1();
             Form.Show();
             Application.DoEvents();
