@@ -884,7 +884,7 @@ namespace dalsavan.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("2000.0")]
         public string Equinox {
             get { return ((string)(this["Equinox"])); }
             set { this["Equinox"] = value; }

@@ -184,6 +184,7 @@ namespace dalsavan.Tests
         {
             using (var w = new MainWindow())
             {
+                Assert.Equal("2000.0", w.Text("txtPrecAnnee"));   // the equinox field's first value
                 w.Check("radioAnglais");
                 w.Text("txtOut101", "");
                 foreach (var c in new[] { "18 36 56.33635 38 47 1.2802 1950.0", "18 36 56.33635 38 47 1.2802 2050.0",
