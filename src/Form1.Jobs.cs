@@ -121,6 +121,20 @@ namespace dalsavan
             return true;
         }
 
+        // zone de binning du dialogue Binning (Y1..Y4, hauteur)
+        private bool LitBinning(TextBox txtOut, out int biny1, out int biny2, out int biny3, out int biny4, out int hauteur)
+        {
+            biny2 = biny3 = biny4 = hauteur = 0;
+            if (!int.TryParse(frm_binning.BINY1, out biny1) || !int.TryParse(frm_binning.BINY2, out biny2) ||
+                !int.TryParse(frm_binning.BINY3, out biny3) || !int.TryParse(frm_binning.BINY4, out biny4) ||
+                !int.TryParse(frm_binning.HAUTEUR, out hauteur))
+            {
+                Message(txtOut, "Zone de binning invalide.", "Invalid binning zone.");
+                return false;
+            }
+            return true;
+        }
+
         private void Enable2D(bool flag)
         {
             btn2DSoustraireGo.Enabled = flag;

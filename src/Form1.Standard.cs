@@ -87,13 +87,7 @@ namespace dalsavan
             if (!LitReel(txtStdPosRef, txtStdOut, "X de référence", "reference X", out pos_ref)) return;
             if (!LitEntier(txtStdX1, txtStdOut, "Limite X1", "X1 limit", out x1)) return;
             if (!LitEntier(txtStdX2, txtStdOut, "Limite X2", "X2 limit", out x2)) return;
-            if (!int.TryParse(frm_binning.BINY1, out biny1) || !int.TryParse(frm_binning.BINY2, out biny2) ||
-                !int.TryParse(frm_binning.BINY3, out biny3) || !int.TryParse(frm_binning.BINY4, out biny4) ||
-                !int.TryParse(frm_binning.HAUTEUR, out hauteur))
-            {
-                Message(txtStdOut, "Zone de binning invalide.", "Invalid binning zone.");
-                return;
-            }
+            if (!LitBinning(txtStdOut, out biny1, out biny2, out biny3, out biny4, out hauteur)) return;
             if (!LitReel(txtStdLongitude, txtStdOut, "Longitude", "longitude", out longitude)) return;
             if (!LitReel(txtStdLatitude, txtStdOut, "Latitude", "latitude", out latitude)) return;
             if (!LitReel(txtStdAltitude, txtStdOut, "Altitude", "altitude", out altitude)) return;

@@ -877,13 +877,7 @@ public partial class Form1 : System.Windows.Forms.Form
             if (!LitEntier(txtSAXSpectre, txtSAOut, "Colonne du spectre", "spectrum column", out xs)) return;
             if (!LitReel(txtSAX0, txtSAOut, "Position X0", "X0 position", out x0)) return;
             if (!LitReel(txtSAY0, txtSAOut, "Position Y0", "Y0 position", out y0)) return;
-            if (!int.TryParse(frm_binning.BINY1, out biny1) || !int.TryParse(frm_binning.BINY2, out biny2) ||
-                !int.TryParse(frm_binning.BINY3, out biny3) || !int.TryParse(frm_binning.BINY4, out biny4) ||
-                !int.TryParse(frm_binning.HAUTEUR, out hauteur))
-            {
-                Message(txtSAOut, "Zone de binning invalide.", "Invalid binning zone.");
-                return;
-            }
+            if (!LitBinning(txtSAOut, out biny1, out biny2, out biny3, out biny4, out hauteur)) return;
             string entree = txtSAEntree.Text.Trim();
             string fichier = chemin + entree + "1" + Global.FITS;
             if (!File.Exists(fichier))

@@ -681,10 +681,7 @@ namespace dalsavan
                 || !double.TryParse(txtHelioHeure.Text, out heure) || !double.TryParse(txtHelioMinute.Text, out minute) || !double.TryParse(txtHelioSeconde.Text, out seconde)
                 || !double.TryParse(txtHelioDeg.Text, out deg) || !double.TryParse(txtHelioMin.Text, out min) || !double.TryParse(txtHelioSec.Text, out sec))
             {
-                if (Global.LANGUE == "FR")
-                    txtOut101.Text += "Date ou coordonnées invalides.\r\n";
-                else
-                    txtOut101.Text += "Invalid date or coordinates.\r\n";
+                Message(txtOut101, "Date ou coordonnées invalides.", "Invalid date or coordinates.");
                 return;
             }
             Vhelio vh = new Vhelio();
@@ -692,12 +689,9 @@ namespace dalsavan
             double rv = 0, bjd = 0, rjd = 0, hauteur = 0, masse_air = 0, vb = 0, hjd = 0, ra_date = 0;
             vh.compute_helio(jour, mois, annee, vh.dms2dd(1.0, heure, minute, seconde), vh.dms2dd(signe, deg, min, sec), 0.0, 0.0, 0.0,
                 ref rv, ref bjd, ref rjd, ref hauteur, ref masse_air, ref vb, ref hjd, ref ra_date);
-            if (Global.LANGUE == "FR")
-                txtOut101.Text += "Correction héliocentrique = " + rv.ToString("0.000") + " km/s\r\nCorrection barycentrique = " + vb.ToString("0.000") + " km/s\r\nJD = " + (rjd + 2400000.0).ToString("0.00000") + "   HJD = " + hjd.ToString("0.00000") + "   BJD = " + bjd.ToString("0.00000") + "\r\n";
-            else
-                txtOut101.Text += "Heliocentric correction = " + rv.ToString("0.000") + " km/s\r\nBarycentric correction = " + vb.ToString("0.000") + " km/s\r\nJD = " + (rjd + 2400000.0).ToString("0.00000") + "   HJD = " + hjd.ToString("0.00000") + "   BJD = " + bjd.ToString("0.00000") + "\r\n";
-            txtOut101.SelectionStart = txtOut101.TextLength;
-            txtOut101.ScrollToCaret();
+            string jd = " km/s\r\nJD = " + (rjd + 2400000.0).ToString("0.00000") + "   HJD = " + hjd.ToString("0.00000") + "   BJD = " + bjd.ToString("0.00000");
+            Message(txtOut101, "Correction héliocentrique = " + rv.ToString("0.000") + " km/s\r\nCorrection barycentrique = " + vb.ToString("0.000") + jd,
+                "Heliocentric correction = " + rv.ToString("0.000") + " km/s\r\nBarycentric correction = " + vb.ToString("0.000") + jd);
         }
         #endregion
 

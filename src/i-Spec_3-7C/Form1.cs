@@ -857,10 +857,7 @@ namespace dalsavan
                 || !double.TryParse(txtPrecDeg.Text, out deg) || !double.TryParse(txtPrecMin.Text, out min) || !double.TryParse(txtPrecSec.Text, out sec)
                 || !double.TryParse(txtPrecAnnee.Text, out annee))
             {
-                if (Global.LANGUE == "FR")
-                    txtOut101.Text += "Date ou coordonnées invalides.\r\n";
-                else
-                    txtOut101.Text += "Invalid date or coordinates.\r\n";
+                Message(txtOut101, "Date ou coordonnées invalides.", "Invalid date or coordinates.");
                 return;
             }
             Vhelio vh = new Vhelio();
@@ -871,12 +868,8 @@ namespace dalsavan
             long d = (long)Math.Round(Math.Abs(delta) * 180.0 / Math.PI * 36000.0);        // dixiemes de seconde d'arc
             string ad = (a / 360000) + "h " + (a / 6000 % 60).ToString("00") + "m " + (a % 6000 / 100.0).ToString("00.00") + "s";
             string dc = (delta < 0 ? "-" : "+") + (d / 36000) + "d " + (d / 600 % 60).ToString("00") + "' " + (d % 600 / 10.0).ToString("00.0") + "\"";
-            if (Global.LANGUE == "FR")
-                txtOut101.Text += "Précession J2000 -> " + annee.ToString("0.0") + " : AD = " + ad + "   DEC = " + dc + "\r\n";
-            else
-                txtOut101.Text += "Precession J2000 -> " + annee.ToString("0.0") + ": RA = " + ad + "   Dec = " + dc + "\r\n";
-            txtOut101.SelectionStart = txtOut101.TextLength;
-            txtOut101.ScrollToCaret();
+            Message(txtOut101, "Précession J2000 -> " + annee.ToString("0.0") + " : AD = " + ad + "   DEC = " + dc,
+                "Precession J2000 -> " + annee.ToString("0.0") + ": RA = " + ad + "   Dec = " + dc);
         }
     }
 }
