@@ -765,7 +765,7 @@ namespace dalsavan
             else
             {
                 if ((i < 0) || ((i + 1) > (n - 1)))
-                    vr = 0;
+                    vr = (u == x[n - 1]) ? y[n - 1] : 0;
                 else
                 {
                     double e1 = x[i];

@@ -73,7 +73,6 @@ namespace dalsavan.Tests
         [InlineData("l_convertdat sp o_cd 2", "o_cd.dat")]
         [InlineData("l_limit_mag sp sp 100 o_lim", "o_lim")]
         [InlineData("l_gauss sp o_lg 2", "o_lg")]
-        [InlineData("l_snr sp sp 1 1 2 o_snr", "o_snr")]
         [InlineData("l_rsb sp sp 1 1 2 o_rsb", "o_rsb")]
         [InlineData("perror sp o_perr 1 1", "o_perr.dat")]
         public void SpectrumCommandWritesItsProfile(string line, string output)
@@ -98,6 +97,17 @@ namespace dalsavan.Tests
                 if (x > 6540 && y < min) { min = y; at = x; }
             }
             Assert.Equal(6564.5, at);
+        }
+
+        // l_snr: signal over noise on every sample, the last one included (sp over itself, 1 s, 1 s, 2 pixels: 120)
+        [Fact]
+        public void SnrOnEverySample()
+        {
+            s.RunClean("l_snr sp sp 1 1 2 o_snr");
+            double[,] snr = new double[1, 1];
+            Assert.True(new FileIO().ChargeSpectreFits(s.F("o_snr"), ref snr));
+            Assert.Equal(401, snr.GetLength(1));
+            for (int i = 0; i < 401; i++) Assert.Equal(120, snr[1, i], 3);
         }
 
         // l_correl shows the shift between two profiles, l_mean the mean and median of a band
