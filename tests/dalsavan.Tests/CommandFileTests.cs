@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -134,20 +132,10 @@ namespace dalsavan.Tests
         public void ClearDeletesTemporaryFiles()
         {
             File.WriteAllText(s.Dir + "@tmp.dat", "1 1");
-            MainWindow.NewFolder();
-            Timer closer = (Timer)typeof(MainWindow).GetField("closer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            Timer yes = new Timer { Interval = 50 };
-            bool asked = false;
-            yes.Tick += (o, e) =>
-            {
-                foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-                    if (f.GetType().Name == "MessageBoxForm") { asked = true; f.DialogResult = DialogResult.Yes; }
-            };
-            closer.Stop();
-            yes.Start();
+            MainWindow.Answer = DialogResult.Yes;
             try { s.Run("clear"); }
-            finally { yes.Stop(); yes.Dispose(); closer.Start(); }
-            Assert.True(asked);
+            finally { MainWindow.Answer = null; }
+            Assert.Contains(s.Dialogs, d => d.Contains(s.Dir.TrimEnd('/')));
             Assert.False(File.Exists(s.Dir + "@tmp.dat"));
             Assert.True(File.Exists(s.F("img")));
         }

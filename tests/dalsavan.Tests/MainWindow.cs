@@ -16,6 +16,8 @@ namespace dalsavan.Tests
         // The program's message boxes are modal: a timer on the test's thread closes each one and keeps its text here.
         public static readonly List<string> Messages = new List<string>();
         [ThreadStatic] static Timer closer;
+        // set by a test for the length of a call: every closer answers the boxes with it instead of closing them
+        public static DialogResult? Answer;
 
         static void CloseMessageBoxes()
         {
@@ -29,7 +31,7 @@ namespace dalsavan.Tests
                     foreach (var fi in f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                         if (fi.FieldType == typeof(string) && fi.GetValue(f) is string t && t.Length > 0 && t != f.Text)
                             Messages.Add(t);
-                    f.Close();
+                    if (Answer != null) f.DialogResult = Answer.Value; else f.Close();
                 }
             };
             closer.Start();
