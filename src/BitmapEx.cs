@@ -97,7 +97,18 @@ namespace dalsavan
 
                 if (C > 2)
                     for (int i = 0; i < C; i++) w.Write((ushort)BitDepth);
-                w.Write(data);
+                byte[] output = data;
+                if (IsBGR && C >= 3)
+                {
+                    output = (byte[])data.Clone();
+                    int bpc = BitDepth / 8;
+                    for (int i = 0; i + C * bpc <= output.Length; i += C * bpc)
+                        for (int b = 0; b < bpc; b++)
+                        {
+                            byte t = output[i + b]; output[i + b] = output[i + 2 * bpc + b]; output[i + 2 * bpc + b] = t;
+                        }
+                }
+                w.Write(output);
             }
         }
 
