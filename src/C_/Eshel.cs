@@ -645,6 +645,8 @@ namespace dalsavan
                     ord2 = i;
             }
             int ord3 = ord2 - 1;
+            while (ord3 > ord1 && ordre[ord3].flag != 2)
+                ord3--;
             string filename1 = path + nom_objet + "_" + ord2.ToString() + ".dat";
             string filename2 = path + nom_objet + "_" + ord3.ToString() + ".dat";
             string filename3 = path + nom_out + "_full0.dat";
@@ -673,8 +675,10 @@ namespace dalsavan
                 txtOut.ScrollToCaret();
                 return false;
             }
-            for (int i = ord2 - 2; i >= ord1; i--)
+            for (int i = ord3 - 1; i >= ord1; i--)
             {
+                if (ordre[i].flag != 2)
+                    continue;
                 filename2 = path + nom_objet + "_" + i.ToString() + ".dat";
                 if (!merge_spectre(filename3, filename2, filename3, param.compute_order_mergin))
                 {
@@ -760,7 +764,7 @@ namespace dalsavan
                 }
             }
             double rapport_flux;
-            if (OrderMerging)
+            if (OrderMerging && npi != 0)
                 rapport_flux = s1 / s2;
             else
                 rapport_flux = 1.0;
