@@ -66,7 +66,10 @@ namespace dalsavan
                              data[nn] = p.pic[n + i1 + 1];
                              nn++;
                          }
-                        p.pic[n] = hmedian(ref data);
+                        int[] vals = new int[nn];
+                        Array.Copy(data, vals, nn);
+                        if (nn > 0)
+                            p.pic[n] = hmedian(ref vals);
                     }
                 }
             }
@@ -128,7 +131,10 @@ namespace dalsavan
                              data[nn] = p.pic[n + i1 + 1];
                              nn++;
                          }
-                        p.pic[n] = hmedian(ref data);
+                        int[] vals = new int[nn];
+                        Array.Copy(data, vals, nn);
+                        if (nn > 0)
+                            p.pic[n] = hmedian(ref vals);
                     }
                 }
             }
@@ -890,6 +896,8 @@ namespace dalsavan
                 double a = (signal[nombre - 1] - signal[0]) / (exposition[nombre - 1] - exposition[0]);
                 int i = 0;
                 double pas = max_expo / 100.0;
+                if (pas == 0.0)
+                    return false;
                 for (double xx = 0.0; xx <= (max_expo + pas); xx += pas)
                     i++;
                 file.spectre = new double[i, 2];
@@ -1015,6 +1023,7 @@ namespace dalsavan
             catch (Exception erreur)
             {
                 System.Windows.Forms.MessageBox.Show("Erreur : " + erreur);
+                return false;
             }
 
             return true;
@@ -1079,6 +1088,7 @@ namespace dalsavan
             catch (Exception erreur)
             {
                 System.Windows.Forms.MessageBox.Show("Erreur : " + erreur);
+                return false;
             }
 
             return true;
