@@ -151,7 +151,7 @@ namespace dalsavan
                 StreamWriter fichier = new StreamWriter(path + "@disp_ref.dat");
                 for (double currX = x1; currX <= x2; currX += step)
                 {
-                    double lref = A0ref + A1ref * currX + A2ref * (currX * currX) + A3ref * (currX * currX * currX) ;
+                    double lref = A0ref + A1ref * currX + A2ref * (currX * currX) + A3ref * (currX * currX * currX) + A4ref * (currX * currX * currX * currX);
                     string dataLine = currX.ToString(".0000") + " " + lref.ToString("0.########");
                     fichier.WriteLine(dataLine);
                 }
@@ -160,7 +160,7 @@ namespace dalsavan
                 fichier = new StreamWriter(path + "@disp_comp.dat");
                 for (double currX = x1; currX <= x2; currX += step)
                 {
-                    double lcomp = A0comp + A1comp * currX + A2comp * (currX * currX) + A3comp * (currX * currX * currX) ;
+                    double lcomp = A0comp + A1comp * currX + A2comp * (currX * currX) + A3comp * (currX * currX * currX) + A4comp * (currX * currX * currX * currX);
                     string dataLine = currX.ToString(".0000") + " " + lcomp.ToString("0.########");
                     fichier.WriteLine(dataLine);
                 }
@@ -200,7 +200,7 @@ namespace dalsavan
                 // Vapeur d'eau pour des températures positives
                 double sat = Math.Log((humidite + 0.01) / 100.0);
 
-                double temp4 = 238.3 * ((temperature + 238.3) * (sat) + 17.2694 * (temperature)) / ((temperature + 283.3) * (17.2694 - sat) - 17.2694 * (temperature));
+                double temp4 = 238.3 * ((temperature + 238.3) * (sat) + 17.2694 * (temperature)) / ((temperature + 238.3) * (17.2694 - sat) - 17.2694 * (temperature));
                 double factor = 4.50874 + 0.341724 * temp4 + 0.0106778 * temp4*temp4 + 0.000184889 * temp4*temp4*temp4 + 0.0000238294 * temp4*temp4*temp4*temp4 + 0.0000000203447 * temp4*temp4*temp4*temp4*temp4;
                 double PSH = 1.333224 * factor;
      
