@@ -45,7 +45,9 @@ namespace dalsavan
 
         private void Cst(int type)
         {
-            ((Form1)this.Owner).MakeMath(type, double.Parse(txtValeur.Text));
+            double v;
+            if (!double.TryParse(txtValeur.Text, out v)) { MessageBox.Show("value : valeur numérique attendue."); return; }
+            ((Form1)this.Owner).MakeMath(type, v);
         }
 
         private void Spectre(int flag)

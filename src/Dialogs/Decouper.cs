@@ -13,7 +13,12 @@ namespace dalsavan
             DialogTable t = new DialogTable(1);
             txtW1 = t.Field("W1");
             txtW2 = t.Field("W2");
-            t.Button("Découper", delegate { ((Form1)this.Owner).Cropping(W1, W2); });
+            t.Button("Découper", delegate
+            {
+                double w1, w2;
+                if (!double.TryParse(txtW1.Text, out w1) || !double.TryParse(txtW2.Text, out w2)) { MessageBox.Show("W1, W2 : valeur numérique attendue."); return; }
+                ((Form1)this.Owner).Cropping(w1, w2);
+            });
             t.Button("Fermer", delegate { ((Form1)this.Owner).Fermer_Cropping(); });
             t.Place(this, "Découper");
             DialogTable.OnCross(this, delegate { ((Form1)this.Owner).Fermer_Cropping(); });

@@ -31,7 +31,13 @@ namespace dalsavan
             txtA4 = t.Field("A4");
             chkMode = t.Check("mode");
             chkMode.Checked = true;
-            t.Button("Appliquer", delegate { ((Form1)this.Owner).MakePic2Data(new double[] { A0, A1, A2, A3, A4 }); });
+            t.Button("Appliquer", delegate
+            {
+                double[] coefs;
+                try { coefs = new double[] { A0, A1, A2, A3, A4 }; }
+                catch (Exception) { MessageBox.Show("Coefficients A0..A4 : valeur numérique attendue."); return; }
+                ((Form1)this.Owner).MakePic2Data(coefs);
+            });
             t.Button("Charger polynôme", delegate { ((Form1)this.Owner).LoadPolynom(); });
             t.Button("Sauver polynôme", delegate { ((Form1)this.Owner).SavePolynom(); });
             t.Button("Charger raies", delegate { ((Form1)this.Owner).LoadDispersionLineList(); });

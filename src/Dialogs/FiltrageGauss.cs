@@ -15,7 +15,9 @@ namespace dalsavan
             txtSigma.Text = "1";
             t.Button("Filtrer", delegate
             {
-                ((Form1)this.Owner).coef_sigma = double.Parse(txtSigma.Text);
+                double v;
+                if (!double.TryParse(txtSigma.Text, out v)) { MessageBox.Show("coef_sigma : valeur numérique attendue."); return; }
+                ((Form1)this.Owner).coef_sigma = v;
                 ((Form1)this.Owner).filtre_spectre();
             });
             t.Button("Fermer", delegate { ((Form1)this.Owner).Fermer_Filtrage(); });

@@ -21,8 +21,8 @@ namespace dalsavan
             chkFormat = t.Check("format (FITS)");
             chkFormat.Checked = true;
             chkFormat.CheckedChanged += delegate { ((Form1)this.Owner).ComputeRatioChangeFileType(chkFormat.Checked); };
-            t.Button("Calculer", delegate { Valeurs(); ((Form1)this.Owner).ComputeRatio(chkMode.Checked, chkFormat.Checked); });
-            t.Button("Sauver", delegate { Valeurs(); ((Form1)this.Owner).ComputeRatioSave(chkMode.Checked, chkFormat.Checked); });
+            t.Button("Calculer", delegate { if (Valeurs()) ((Form1)this.Owner).ComputeRatio(chkMode.Checked, chkFormat.Checked); });
+            t.Button("Sauver", delegate { if (Valeurs()) ((Form1)this.Owner).ComputeRatioSave(chkMode.Checked, chkFormat.Checked); });
             t.Button("OK", delegate { ((Form1)this.Owner).OKRatio(); });
             t.Button("Annuler", delegate { ((Form1)this.Owner).CancelRatio(); });
             t.Place(this, "Comparer");
@@ -40,14 +40,18 @@ namespace dalsavan
         }
 
         // passe les champs a Form1
-        private void Valeurs()
+        private bool Valeurs()
         {
             Form1 f = (Form1)this.Owner;
+            double inf, sup, shift;
+            if (!double.TryParse(txtBorneInf.Text, out inf) || !double.TryParse(txtBorneSup.Text, out sup) || !double.TryParse(txtShift.Text, out shift))
+            { MessageBox.Show("BorneInf, BorneSup, ShiftRatio : valeur numérique attendue."); return false; }
             f.NomRatio = txtNom.Text.Trim();
-            f.BorneInf = double.Parse(txtBorneInf.Text);
-            f.BorneSup = double.Parse(txtBorneSup.Text);
-            f.ShiftRatio = double.Parse(txtShift.Text);
+            f.BorneInf = inf;
+            f.BorneSup = sup;
+            f.ShiftRatio = shift;
             f.flagRatio = chkRatio.Checked;
+            return true;
         }
 
         public bool CheckRatio

@@ -27,9 +27,11 @@ namespace dalsavan
             t.Button("Calculer", delegate
             {
                 Form1 f = (Form1)this.Owner;
+                double shift, filtre;
+                if (!double.TryParse(txtShift.Text, out shift) || !double.TryParse(txtFiltre.Text, out filtre)) { MessageBox.Show("ShiftReponse, FiltreReponse : valeur numérique attendue."); return; }
                 f.NomReponse = txtNom.Text.Trim();
-                f.ShiftReponse = double.Parse(txtShift.Text);
-                f.FiltreReponse = double.Parse(txtFiltre.Text);
+                f.ShiftReponse = shift;
+                f.FiltreReponse = filtre;
                 f.flagReponse = chkReponse.Checked;
                 f.ComputeReponse(chkMode.Checked, chkFormat.Checked);
             });

@@ -17,8 +17,8 @@ namespace dalsavan
             txtLissage.Text = "1";
             txtOrdre = t.Field("ordre");
             txtOrdre.Text = "3";
-            t.Button("Lisser", delegate { ((Form1)this.Owner).coef_lissage = double.Parse(txtLissage.Text); ((Form1)this.Owner).lissage_spectre(chemin); });
-            t.Button("Lissage auto", delegate { ((Form1)this.Owner).lissage_spectre_automatique(chemin, int.Parse(txtOrdre.Text)); });
+            t.Button("Lisser", delegate { double v; if (!double.TryParse(txtLissage.Text, out v)) { MessageBox.Show("coef_lissage : valeur numérique attendue."); return; } ((Form1)this.Owner).coef_lissage = v; ((Form1)this.Owner).lissage_spectre(chemin); });
+            t.Button("Lissage auto", delegate { int n; if (!int.TryParse(txtOrdre.Text, out n)) { MessageBox.Show("ordre : valeur numérique attendue."); return; } ((Form1)this.Owner).lissage_spectre_automatique(chemin, n); });
             t.Button("Normaliser", delegate { ((Form1)this.Owner).normalisation_spectre(); });
             t.Button("Défaire", delegate { ((Form1)this.Owner).undo_normalisation(); });
             t.Button("Refaire", delegate { ((Form1)this.Owner).do_normalisation(); });

@@ -15,8 +15,10 @@ namespace dalsavan
             txtLambda2 = t.Field("Lambda2");
             t.Button("Normaliser", delegate
             {
-                ((Form1)this.Owner).Normalise_Lambda1 = Lambda1;
-                ((Form1)this.Owner).Normalise_Lambda2 = Lambda2;
+                double l1, l2;
+                if (!double.TryParse(txtLambda1.Text, out l1) || !double.TryParse(txtLambda2.Text, out l2)) { MessageBox.Show("Lambda1, Lambda2 : valeur numérique attendue."); return; }
+                ((Form1)this.Owner).Normalise_Lambda1 = l1;
+                ((Form1)this.Owner).Normalise_Lambda2 = l2;
                 ((Form1)this.Owner).Make_Normalisation();
             });
             t.Button("Fermer", delegate { ((Form1)this.Owner).Fermer_Normaliser(); });

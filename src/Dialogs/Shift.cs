@@ -17,7 +17,9 @@ namespace dalsavan
             chkMode = t.Check("mode");
             t.Button("Décaler", delegate
             {
-                ((Form1)this.Owner).Shift_Value = double.Parse(txtShift.Text);
+                double v;
+                if (!double.TryParse(txtShift.Text, out v)) { MessageBox.Show("Shift_Value : valeur numérique attendue."); return; }
+                ((Form1)this.Owner).Shift_Value = v;
                 ((Form1)this.Owner).MakeShift(mode);
             });
             t.Button("Annuler", delegate { ((Form1)this.Owner).CancelShift(); });
