@@ -212,7 +212,7 @@ namespace dalsavan
 
                 for (int ll = 0; ll < 7; ll++)
                 {
-                    nombre_adu[ll] = nb_phe_tot[ll] / gain_camera;
+                    nombre_adu[ll] = nb_phe_tot[ll] * Math.Pow(10.0d, 0.4d * (magnitude - magnitude_cible)) / gain_camera;
                 }
 
 
