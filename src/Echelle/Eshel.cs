@@ -343,6 +343,8 @@ namespace dalsavan
                 }
 
 
+                FITS_2D header2 = header;
+
                 // On charge le fichier
                 fichier = path + subpath + nom_offset + Global.FITS;
                 if (!rw.LoadImage(fichier, ref im, ref header)) return false;
@@ -464,6 +466,7 @@ namespace dalsavan
                 }
 
                 fichier = path + nom_sortie + Global.FITS;
+                header = header2;
                 header.exptime = temps;
                 if (!rw.writeFits32(fichier, im, header)) return false;
                 if (Global.LANGUE == "FR") txtOut.Text += "Sauvegarde de l'image somme : " + fichier + Environment.NewLine;
