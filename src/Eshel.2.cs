@@ -212,7 +212,7 @@ namespace dalsavan
                         if (gain < 0.0001)
                         { Varp[k] = RMS * RMS; }
                         else
-                        { Varp[k] = Math.Sqrt(RMS * RMS + (profile[k] * S / gain)); }
+                        { Varp[k] = RMS * RMS + (profile[k] * S / gain); }
                         k++;
                     }
 
