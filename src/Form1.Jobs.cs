@@ -558,6 +558,8 @@ namespace dalsavan
             catch (Exception ex)
             {
                 MessageBox.Show("Erreur : " + ex);
+                this.btnSommeSpectreGo.Enabled = true;
+                this.btnSoustraireSpectreGo.Enabled = true;
                 this.btnExtractProfil.Enabled = true;
             }
         }

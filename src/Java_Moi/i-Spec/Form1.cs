@@ -353,6 +353,8 @@ namespace dalsavan {
             {
                 System.Windows.Forms.MessageBox.Show("Erreur : " + ex);
                 this.btnSommeSpectreGo.Enabled = true;
+                this.btnSoustraireSpectreGo.Enabled = true;
+                this.btnExtractProfil.Enabled = true;
             }
         }
 
@@ -409,6 +411,8 @@ namespace dalsavan {
             {
                 System.Windows.Forms.MessageBox.Show("Erreur : " + ex);
                 this.btnSommeSpectreGo.Enabled = true;
+                this.btnSoustraireSpectreGo.Enabled = true;
+                this.btnExtractProfil.Enabled = true;
             }
         }
 
