@@ -1531,7 +1531,7 @@ namespace dalsavan
                 string object_name = param.nom_objet.Trim();
                 if (!double.TryParse(duree, out exp))
                     exp = 0.0;
-                double date_f1 = double.Parse(exposure3);
+                double date_f1 = date_debut.Day + frac_day;
                 int day2 = (int)date_f1;
                 double time_dou = 24 * (date_f1 - day2);
                 int time_int = (int)time_dou;
@@ -1540,7 +1540,7 @@ namespace dalsavan
                 int seconde = (int)(60 * (time_dou_frac - time_int2));
                 int month2 = int.Parse(s_month);
                 int year2 = int.Parse(s_year);
-                DateTime date_fits48 = new DateTime(year2, month2, day2, time_int, time_int2, seconde);
+                DateTime date_fits48 = new DateTime(date_debut.Year, date_debut.Month, date_debut.Day, date_debut.Hour, date_debut.Minute, date_debut.Second);
                 double time_middle = 0.0;
                 string standard2 = (path + param.nom_objet.Replace(" ", "").ToLower().Trim() + "_full.dat").Replace("*", "_");
                 string profil2 = path + "objet_full.dat";
