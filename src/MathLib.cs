@@ -878,7 +878,7 @@ namespace dalsavan
             c2 = (a * (y2 - y3)) - (b * (y2 - y1));
 
             xm = x2 - c1 / 2 / c2;
-            ym = c0 + c1 * (xm - x2) + c2 * (xm - x2) * (xm - x2);
+            ym = c0 + (c1 * (xm - x2) + c2 * (xm - x2) * (xm - x2)) / (a * b * (a - b));
         }
 
 
