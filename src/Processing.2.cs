@@ -80,7 +80,7 @@ namespace dalsavan
             for (h = 0; h < p.jmax; h++)  // for all lines of the image
             {
                 i_gainx = 0;
-                for (i = x1; i < x2; i++)
+                for (i = x1; i <= x2; i++)
                 {
                     tab[i_gainx] = p.pic[i + h * p.imax];
                     i_gainx++;
@@ -632,6 +632,8 @@ namespace dalsavan
             jmax = p.jmax;
             ymin = posy - 50;
             ymax = posy + 50;
+            if (ymin < 1) ymin = 1;
+            if (ymax > jmax) ymax = jmax;
 
             if (x2 < x1)
             {
@@ -742,7 +744,7 @@ namespace dalsavan
                 int _t = max1; max1 = max2; max2 = _t;
             }
 
-            if (max1 > 0.25 * max2)
+            if (max2 > 0.25 * max1)
             {
                 angle = Math.Atan((middle1 - middle2) / (double)(ymax - ymin)) * 180.0 / 3.141592654;
             }
@@ -757,6 +759,8 @@ namespace dalsavan
                 {
                     ymax = posy + wy / 2;
                 }
+                if (ymin < 1) ymin = 1;
+                if (ymax > jmax) ymax = jmax;
                 max1 = -1000;
                 max2 = -1000;
                 max = -1032768;

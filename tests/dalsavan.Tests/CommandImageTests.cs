@@ -118,6 +118,15 @@ namespace dalsavan.Tests
             Assert.Equal(24, b.jmax);
         }
 
+        // l_gainx brings every line to the level of the zone: rows of 100, 200 ... 600 all come out at 100
+        [Fact]
+        public void GainxLevelsEveryLine()
+        {
+            CommandSession.Image(s.Dir + "rows", 8, 6, (i, j) => 100 * (j + 1));
+            s.RunClean("l_gainx rows o_rows 1 1 2 2");
+            Assert.Equal(100, CommandSession.Pixel(s.F("o_rows"), 7, 5));
+        }
+
         // commands that answer in the output box
         [Theory]
         [InlineData("coef 1 2", "A / B = 0.5")]
