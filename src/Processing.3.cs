@@ -52,6 +52,7 @@ namespace dalsavan
             catch (Exception E)
             {
                 System.Windows.Forms.MessageBox.Show("Erreur : " + E);
+                return false;
             }
             return true;
         }
