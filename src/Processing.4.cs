@@ -146,7 +146,12 @@ namespace dalsavan
                     if (File.Exists(filein))
                     {
 
-                    Bitmap bitmap = new Bitmap(new FileStream(filein, FileMode.Open, FileAccess.Read), true);
+                    Bitmap bitmap;
+                    using (FileStream fs = new FileStream(filein, FileMode.Open, FileAccess.Read))
+                    using (Bitmap src = new Bitmap(fs, true))
+                    {
+                        bitmap = new Bitmap(src);
+                    }
                         int imax = bitmap.Width;
                         int jmax = bitmap.Height;
                         if (Global.LANGUE == "FR")
@@ -175,6 +180,7 @@ namespace dalsavan
                                 k++;
                             }
                         }
+                        bitmap.Dispose();
                         img.date = null;
                         img.imax = imax;
                         img.jmax = jmax;
@@ -398,7 +404,7 @@ namespace dalsavan
                 int scale = i;
                 int step1 = (int)(Math.Pow(2, scale));
                 int step2 = (int)(Math.Pow(2, scale + 1));
-                for (int l = step2; l < (n - step2 - 1); l++)
+                for (int l = step2; l < (n - step2); l++)
                 {
                     if (i == 0)
                     {      // spectre  signal original
