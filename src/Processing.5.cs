@@ -68,6 +68,7 @@ namespace dalsavan
             catch (Exception e)
             {
                 MessageBox.Show("Erreur : " + e);
+                return false;
             }
             return true;
         }
@@ -166,6 +167,7 @@ namespace dalsavan
             catch (Exception e)
             {
                 MessageBox.Show("Erreur : " + e);
+                return false;
             }
             return true;
         }
