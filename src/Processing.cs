@@ -607,7 +607,7 @@ namespace dalsavan
                     if (mode == 2) quadsize = 2;     // 2D Bilinear Interpolation
                     if (mode == 3) quadsize = 4;     // 2D Cubic   Interpolation
 
-                    hq = quadsize / 2;
+                    hq = (quadsize + 1) / 2;
                     int hx = (int)(Math.Floor(x)), hy = (int)(Math.Floor(y));
                     dx = x - hx; dy = y - hy;
                     j = hy + 1 - hq; i = hx + 1 - hq;
