@@ -200,6 +200,7 @@ namespace dalsavan
 			catch (Exception Err)
 			{
 				MessageBox.Show("Erreur : " + Err);
+				return false;
 			}
 
 
@@ -911,6 +912,7 @@ namespace dalsavan
 			catch (Exception Err)
 			{
 				MessageBox.Show("Erreur : " + Err);
+				return false;
 			}
 
    			return true;
