@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 
@@ -59,12 +60,12 @@ namespace dalsavan
                      }
                      if (this.key.CompareTo("BSCALE") == 0)
                      {
-                         bscale = Double.Parse(val);
+                         bscale = Double.Parse(val, CultureInfo.InvariantCulture);
                          header.bscale = bscale;
                      }
                      if (this.key.CompareTo("BZERO") == 0)
                      {
-                         bzero = Double.Parse(val);
+                         bzero = Double.Parse(val, CultureInfo.InvariantCulture);
                          header.bzero = bzero;
                      }
                      if (this.key.CompareTo("BIN1") == 0)
@@ -137,9 +138,11 @@ namespace dalsavan
                      }
                      if (this.key.CompareTo("END") == 0)
                      {
-                         nhdu++;
                          if(extend==0)
+                         {
+                              nhdu++;
                               break;
+                         }
                          extend = 0;
                           
                      }
@@ -165,9 +168,9 @@ namespace dalsavan
 
                 //Se positionner au début du tableau
                 //for extend fits, skip one header unit
-                int ubyte = ((nhdu * 80) % (cpt * 2880));
+                int ubyte = ((nhdu * 80) % 2880);
                 if(ubyte > 0)
-                    ubyte = (cpt * 2880) - ubyte;
+                    ubyte = 2880 - ubyte;
                 if (!dimensionsValides(p.imax, p.jmax, 2, fl.BaseStream.Length - fl.BaseStream.Position - ubyte))
                 {
                     System.Windows.Forms.MessageBox.Show("Erreur : les dimensions de l'image sont incorrectes");
@@ -294,12 +297,12 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                      }
                      if (this.key.CompareTo("BSCALE") == 0)
                      {
-                         bscale = Double.Parse(val);
+                         bscale = Double.Parse(val, CultureInfo.InvariantCulture);
                          header.bscale = bscale;
                      }
                      if (this.key.CompareTo("BZERO") == 0)
                      {
-                         bzero = Double.Parse(val);
+                         bzero = Double.Parse(val, CultureInfo.InvariantCulture);
                          header.bzero = bzero;
                      }
                      if (this.key.CompareTo("BIN1") == 0)
@@ -505,12 +508,12 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                     }
                     if (this.key.CompareTo("BSCALE") == 0)
                     {
-                        bscale = Double.Parse(val);
+                        bscale = Double.Parse(val, CultureInfo.InvariantCulture);
                         header.bscale = bscale;
                     }
                     if (this.key.CompareTo("BZERO") == 0)
                     {
-                        bzero = Double.Parse(val);
+                        bzero = Double.Parse(val, CultureInfo.InvariantCulture);
                         header.bzero = bzero;
                     }
                     if (this.key.CompareTo("BIN1") == 0)
@@ -714,12 +717,12 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                    }
                    if (this.key.CompareTo("BSCALE") == 0)
                    {
-                       bscale = Double.Parse(val);
+                       bscale = Double.Parse(val, CultureInfo.InvariantCulture);
                        header.bscale = bscale;
                    }
                    if (this.key.CompareTo("BZERO") == 0)
                    {
-                       bzero = Double.Parse(val);
+                       bzero = Double.Parse(val, CultureInfo.InvariantCulture);
                        header.bzero = bzero;
                    }
                    if (this.key.CompareTo("BIN1") == 0)
