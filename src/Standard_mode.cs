@@ -260,6 +260,12 @@ namespace dalsavan
                         return (false);
                     }
 
+                    if (flag_crop)
+                    {
+                        int oy1 = param.pos_y - param.wide_y / 2;
+                        if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
+                    }
+
                     for (int i = 0; i < n_spec; i++)
                     {
                         Parallel.For(0, buffer.pic.Length, ii =>
@@ -319,6 +325,11 @@ namespace dalsavan
                     }
 
                     double exp_dark = buffer.exposure;
+                    if (flag_crop)
+                    {
+                        int oy1 = param.pos_y - param.wide_y / 2;
+                        if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
+                    }
 
                     for (int i = 0; i < n_spec; i++)
                     {
@@ -404,6 +415,12 @@ namespace dalsavan
                     txtOut.SelectionStart = txtOut.TextLength;
                     txtOut.ScrollToCaret();
                     Application.DoEvents();
+
+                    if (flag_crop)
+                    {
+                        int oy1 = param.pos_y - param.wide_y / 2;
+                        if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
+                    }
 
                     for (int i = 0; i < n_spec; i++)
                     {
@@ -1532,6 +1549,12 @@ namespace dalsavan
 
                             if (!fileIO.LoadImage(FileName, ref buffer, ref header)) return (false);
 
+                            if (flag_crop)
+                            {
+                                int oy1 = param.pos_y - param.wide_y / 2;
+                                if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
+                            }
+
                             for (int ii = 0; ii < buffer.pic.Length; ii++)
                             {
                                 temp[ii] = temp[ii] - buffer.pic[ii];
@@ -1563,6 +1586,11 @@ namespace dalsavan
                             }
 
                             double exp_dark = buffer.exposure;
+                            if (flag_crop)
+                            {
+                                int oy1 = param.pos_y - param.wide_y / 2;
+                                if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
+                            }
 
                             double coef2 = 1.0;
                             if (exp_dark != 0.0) coef2 = exp_spec / exp_dark;
@@ -1709,8 +1737,8 @@ namespace dalsavan
                             processClass.l_add(buffer, ref rightProfile, y1, y2);
 
                             double[] leftProfile = new double[buffer.imax];
-                            y1 = (int)(yc + 0.5) - BinY3;
-                            y2 = (int)(yc + 0.5) - BinY4;
+                            y1 = (int)(yc + 0.5) + BinY3;
+                            y2 = (int)(yc + 0.5) + BinY4;
                             processClass.l_add(buffer, ref leftProfile, y1, y2);
 
                             for (int i = 0; i < buffer.imax; i++)
@@ -1749,8 +1777,8 @@ namespace dalsavan
                                 processClass.l_add(buffer, ref rightProfile, y1, y2);
 
                                 double[] leftProfile = new double[buffer.imax];
-                                y1 = (int)(yc + 0.5) - BinY3;
-                                y2 = (int)(yc + 0.5) - BinY4;
+                                y1 = (int)(yc + 0.5) + BinY3;
+                                y2 = (int)(yc + 0.5) + BinY4;
                                 processClass.l_add(buffer, ref leftProfile, y1, y2);
 
                                 double[] temp;
