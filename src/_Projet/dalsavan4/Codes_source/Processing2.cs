@@ -328,7 +328,7 @@ namespace dalsavan
 
 			// calcul des indices pour restriction à lambda1, lambda2
 			int ind1 = 0;
-			int ind2 = 0;
+			int ind2 = idx_P2 - 1;
 			for (int l = 0; l < idx_P2; l++)
 			{
 				if (mymesP1[0, l] >= lambda1)
@@ -521,7 +521,7 @@ namespace dalsavan
 
 			// calcul des indices pour restriction à lambda1, lambda2
 			int ind1 = 0;
-			int ind2 = 0;
+			int ind2 = idx_P2 - 1;
 			for (int l = 0; l < idx_P2; l++)
 			{
 				if (mymesP1[0, l] >= lambda1)
