@@ -553,8 +553,11 @@ namespace dalsavan
 					j = 0;
 					for (k = lmin - 1; k < lmax; k++)
 					{
-						c1 = c1 + (flag[j] * profile[j] * p[k * imax + i] / sig[j]);
-						c2 = c2 + (flag[j] * profile[j] * profile[j] / sig[j]);
+						if (sig[j] != 0)
+						{
+							c1 = c1 + (flag[j] * profile[j] * p[k * imax + i] / sig[j]);
+							c2 = c2 + (flag[j] * profile[j] * profile[j] / sig[j]);
+						}
 						j++;
 					}
 
@@ -573,7 +576,7 @@ namespace dalsavan
 			for (i = px1 - 1; i < px2; i++)
 			{
 				profil[0, j] = i + 1;
-				profil[1, j] = var[i];
+				profil[1, j] = var[i] + back[i];
 				j++;
 			}
 

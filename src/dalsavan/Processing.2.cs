@@ -1377,8 +1377,11 @@ namespace dalsavan
                     j = 0;
                     for (n_j = lmin - 1; n_j < lmax; n_j++)
                     {
-                        sum1 += v_pixval[j] * v_pix1[j] * p.pic[n_j * dx + n_i] / v_pix2sigmap[j];
-                        sum2 += v_pixval[j] * v_pix1[j] * v_pix1[j] / v_pix2sigmap[j];
+                        if (v_pix2sigmap[j] != 0)
+                        {
+                            sum1 += v_pixval[j] * v_pix1[j] * p.pic[n_j * dx + n_i] / v_pix2sigmap[j];
+                            sum2 += v_pixval[j] * v_pix1[j] * v_pix1[j] / v_pix2sigmap[j];
+                        }
                         j++;
                     }
 
