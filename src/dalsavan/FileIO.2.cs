@@ -92,12 +92,13 @@ namespace dalsavan
                     }
                     if (key.CompareTo("EXTEND") == 0)
                     {
-                        extend = 1;
+                        if (val.Trim().ToUpper() == "T") extend = 1;
                     }
                     if (key.CompareTo("END") == 0)
                     {
                         card_end++;
-                        if (extend == 0) break;
+                        if (extend == 0 || naxis != 0 ||
+                            fitsReader.BaseStream.Position >= fitsReader.BaseStream.Length) break;
                         else extend = 0;
                     }
 

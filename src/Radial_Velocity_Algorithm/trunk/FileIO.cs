@@ -134,11 +134,11 @@ namespace dalsavan
                      }
                      if (this.key.CompareTo("EXTEND") == 0)
                      {
-                         extend = 1; cpt++;
+                         if (val.Trim().ToUpper() == "T") extend = 1; cpt++;
                      }
                      if (this.key.CompareTo("END") == 0)
                      {
-                         if(extend==0)
+                         if(extend==0 || header.naxis != 0)
                          {
                               nhdu++;
                               break;
