@@ -484,22 +484,22 @@ namespace dalsavan
 				}
 				n_cos = 0;
 
-				k = lmin - 2;
+				k = Math.Max(lmin - 2, 0);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];
 				}
-				k = lmin - 3;
+				k = Math.Max(lmin - 3, 0);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];
 				}
-				k = lmax;
+				k = Math.Min(lmax, jmax - 1);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];
 				}
-				k = lmax + 1;
+				k = Math.Min(lmax + 1, jmax - 1);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];

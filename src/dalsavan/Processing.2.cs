@@ -1308,7 +1308,7 @@ namespace dalsavan
                 {
                     for (int k = -nold; k <= nold; k++)
                     {
-                        bkgprof[j] = p.pic[n_j * dx + n_i + k];
+                        bkgprof[j] = p.pic[Math.Max(n_j, 0) * dx + n_i + k];
                         j++;
                     }
                 }
@@ -1316,7 +1316,7 @@ namespace dalsavan
                 {
                     for (int k = -nold; k <= nold; k++)
                     {
-                        bkgprof[j] = p.pic[n_j * dx + n_i + k];
+                        bkgprof[j] = p.pic[Math.Min(n_j, dy - 1) * dx + n_i + k];
                         j++;
                     }
                 }
@@ -1398,7 +1398,7 @@ namespace dalsavan
             // ******
             for (n_i = 0; n_i < dx; n_i++)
             {
-                profil[n_i] = pxp[n_i];
+                profil[n_i] = (n_i < nold || n_i >= dx - nold) ? l_opt[n_i] : pxp[n_i];
             }
 
             return (true); // success
