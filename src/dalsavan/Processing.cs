@@ -150,6 +150,7 @@ namespace dalsavan
             catch (Exception e)
             {
                 MessageBox.Show("Erreur : " + e);
+                return false;
             }
             return true;
         }
@@ -500,6 +501,7 @@ namespace dalsavan
             catch (Exception e)
             {
                 MessageBox.Show("Erreur : " + e);
+                return false;
             }
             return true;
         }
@@ -592,6 +594,7 @@ namespace dalsavan
             catch (Exception e)
             {
                 MessageBox.Show("Erreur : " + e);
+                return false;
             }
             return true;
         }
@@ -655,6 +658,7 @@ namespace dalsavan
             catch (Exception e)
             {
                 MessageBox.Show("Erreur : " + e);
+                return false;
             }
             return true;
         }
@@ -730,6 +734,7 @@ namespace dalsavan
             catch (Exception e)
             {
                 MessageBox.Show("Erreur : " + e);
+                return false;
             }
             return true;
         }
