@@ -149,6 +149,7 @@ namespace dalsavan
 			    {
 				    MessageBox.Show("Unvalid images size.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			    }
+			    return (false);
 		    }
 
 		    for (int j = 0; j < p.jmax; j++)
@@ -396,6 +397,7 @@ namespace dalsavan
                 {
                     MessageBox.Show("Unvalid images size.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+                return (false);
             }
 
             for (int j = 0; j < p.jmax; j++)
