@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Text;
 using System.Xml;
+using System.Globalization;
 
 namespace dalsavan
 {
@@ -481,7 +482,7 @@ namespace dalsavan
 				double sm = start_date.Minute;
 				double ss = start_date.Second;
 				double since_midnight = (sh + sm / 60.0 + ss / 3600.0) / 24.0;
-				string decimale = since_midnight.ToString(".000");
+				string decimale = since_midnight.ToString(".000", CultureInfo.InvariantCulture);
 				decimale = decimale.Replace(".", "");
 				string date_day = sd + "." + decimale;
 				string smonth = sM;
@@ -1059,7 +1060,7 @@ namespace dalsavan
 				if (! double.TryParse(sexpo,out dtiRes)) dtiRes=0;
 				
 				// ------------------------------
-				double tmid_d = double.Parse(date_day);
+				double tmid_d = double.Parse(date_day, CultureInfo.InvariantCulture);
 				int tmid_days = (int)tmid_d;
 				double tmid_h24 = 24.0 * (tmid_d - tmid_days);
 				int tmid_h = (int)tmid_h24;
@@ -1277,7 +1278,7 @@ namespace dalsavan
 			MathUtil math = new MathUtil();
 			double erreur_rms = 0;
 			double[] A_out = new double[degre + 1];
-			int ngood = n_data;
+			int ngood = k;
 			for (int j = 0; j <= degre; j++) 
 			{
 				A_out[j] = 0;
@@ -2217,7 +2218,7 @@ namespace dalsavan
 				double sm = date.Minute;
 				double ss = date.Second;
 				double since_midnight = (sh + sm / 60.0 + ss / 3600.0) / 24.0;
-				String decimale = since_midnight.ToString(".000");
+				String decimale = since_midnight.ToString(".000", CultureInfo.InvariantCulture);
 				decimale = decimale.Replace(".", "");
 				String time_date = "_" + nom_objet.Replace(" ","").ToLower() + "_" + sy + sM + sd + "_" + decimale + "_";
 
