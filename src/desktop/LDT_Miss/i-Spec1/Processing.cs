@@ -337,6 +337,7 @@ namespace dalsavan
                 }
                 if (expected > (etoile.Length - (sigma * 7.0)))
                 {
+                    lineCount = j;
                     break;
                 }
                 int center = (int)Math.Round(expected);
