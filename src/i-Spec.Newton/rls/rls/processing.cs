@@ -793,7 +793,7 @@ namespace dalsavan
             int[] tm = new int[y2 - y1 + 1];
             for (int px = 0; px < p.imax; px++)
             {
-                for (int py = y1 - 1; py < y2 - 1; py++) // cut the image
+                for (int py = y1 - 1; py < y2; py++) // cut the image
                 {
                     tm[py - y1 + 1] = p.pic[px + py * p.imax]; // lit dans image
                 }
