@@ -469,7 +469,7 @@ namespace dalsavan
 
                         int nombre2 = 0;
                         fio1.ChargeSpectreFits(path_fits, ref nombre2);
-                        if (x1 < fio1.spectre[0, 0] && x2 > fio1.spectre[nombre2 - 1, 0])
+                        if (x1 < fio1.spectre[0, 0] || x2 > fio1.spectre[nombre2 - 1, 0])
                         {
                             if (Global.LANGUE == "FR")
                             {
