@@ -1164,7 +1164,7 @@ namespace dalsavan
 
                         if (col < 0 || col > imaxUp - 1)
                         {
-                            break;
+                            continue;
                         }
 
                         double lowerEdge = Math.Max(undulus - halfwidth, col);

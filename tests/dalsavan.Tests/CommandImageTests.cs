@@ -127,6 +127,15 @@ namespace dalsavan.Tests
             Assert.Equal(100, CommandSession.Pixel(s.F("o_rows"), 7, 5));
         }
 
+        // divfit keeps the level of a frame whose pixels add up past 2^31
+        [Fact]
+        public void DivfitKeepsTheLevelOfABrightFrame()
+        {
+            CommandSession.Image(s.Dir + "bright", 300, 300, (i, j) => 40000);
+            s.RunClean("divfit bright o_dfb");
+            Assert.InRange(CommandSession.Pixel(s.F("o_dfb"), 150, 150), 39900, 40100);
+        }
+
         // commands that answer in the output box
         [Theory]
         [InlineData("coef 1 2", "A / B = 0.5")]

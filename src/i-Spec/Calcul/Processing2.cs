@@ -204,13 +204,13 @@ namespace dalsavan
                             {
                                 y = iy_out + iy;
                                 if (y < 0 || y > ny_out - 1)
-                                    break;
+                                    continue;
                                 l_out = y * nx_out;
                                 for (ix = -1; ix <= 1; ix++)
                                 {
                                     x = ix_out + ix;
                                     if (x < 0 || x > nx_out - 1)
-                                        break;
+                                        continue;
 
                                     x1 = Math.Max(dx - facteur, (double)x);
                                     x2 = Math.Min(dx + facteur, (double)(x + 1));
@@ -400,7 +400,7 @@ namespace dalsavan
                     return (false);
 
                 // Moyenne de l'image
-                int S = 0;
+                long S = 0;
                 for (j = 0; j < yWidth; j++)
                 {
                     for (i = 0; i < xWidth; i++)
