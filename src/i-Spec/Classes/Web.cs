@@ -22,7 +22,7 @@ namespace dalsavan
 		  {
 				string _file = path + "simbad.xml";
 				WebClient webclient = new System.Net.WebClient();
-				string url = dalsavan.Properties.Settings.Default.SimbadUrl + "?submit=submit+script&script=output+script%3Doff%0D%0Aoutput+console%3Doff%0D%0Avotable+vot1+{RA%20DEC%20SP%20FLUX(V)}%0D%0Avotable+open+vot1%0D%0A" + name_star + "%0D%0Avotable+close%0D%0A%0D%0A";
+				string url = dalsavan.Properties.Settings.Default.SimbadUrl + "?submit=submit+script&script=output+script%3Doff%0D%0Aoutput+console%3Doff%0D%0Avotable+vot1+{RA%20DEC%20SP%20FLUX(V)}%0D%0Avotable+open+vot1%0D%0A" + Uri.EscapeDataString(name_star) + "%0D%0Avotable+close%0D%0A%0D%0A";
 				webclient.DownloadFile(url,_file); 
 
 				oReader = new XmlTextReader(_file);
