@@ -90,23 +90,26 @@ namespace dalsavan
                 int[] pic_corrigee = new int[img.pic.Length];
                 img.pic.CopyTo(pic_corrigee, 0);
 
+                var img_calib = new IMAGE() { pic = null, date = null, imax = 0, jmax = 0, jd = 0, exposure = 0, sh = 4095, sb = 0 };
+                var header_calib = new FITS_2D();
+
                 // offset
                 if (offset != "")
                 {
                     f = path_calib + offset + Global.FITS;
-                    if (!oF.LoadImage(f, ref img, ref header))
+                    if (!oF.LoadImage(f, ref img_calib, ref header_calib))
                         return false;
-                    for (int i = 0; i < img.pic.Length; i++)
-                        pic_corrigee[i] = pic_corrigee[i] - img.pic[i];
+                    for (int i = 0; i < img_calib.pic.Length; i++)
+                        pic_corrigee[i] = pic_corrigee[i] - img_calib.pic[i];
                 }
 
                 //dark
                 if (dark != "")
                 {
                     f = path_calib + dark + Global.FITS;
-                    if (!oF.LoadImage(f, ref img, ref header))
+                    if (!oF.LoadImage(f, ref img_calib, ref header_calib))
                         return false;
-                    if (img.exposure == 0)
+                    if (img_calib.exposure == 0)
                     {
                         if (Global.LANGUE == "FR")
                             System.Windows.Forms.MessageBox.Show("Le temps de pose de l'image " + f + " est nul\rou entête FITS non conforme (mot clef EXPTIME absent)", Global.APPLICATION, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
@@ -114,13 +117,13 @@ namespace dalsavan
                             System.Windows.Forms.MessageBox.Show("The exposure time of image " + f + " is null\ror FITS header not valid (EXPTIME key not found)", Global.APPLICATION, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                         return false;
                     }
-                    var exposure_offset = img.exposure;
+                    var exposure_offset = img_calib.exposure;
                     var ccc = 1.0;
                     if (exposure_offset != 0)
                         ccc = exposure_entree / exposure_offset;
 
-                    for (int i = 0; i < img.pic.Length; i++)
-                        pic_corrigee[i] = pic_corrigee[i] - (int)(img.pic[i] * ccc);
+                    for (int i = 0; i < img_calib.pic.Length; i++)
+                        pic_corrigee[i] = pic_corrigee[i] - (int)(img_calib.pic[i] * ccc);
                 }
 
 
