@@ -317,6 +317,7 @@ namespace dalsavan
                     txtOut.ScrollToCaret();
                     System.Windows.Forms.Application.DoEvents();
                 }
+                else { System.Windows.Forms.MessageBox.Show("Erreur : le fichier " + nom_spectre1 + " n'est pas trouvé."); return false; }
 
                 //1) calcul d'un kernel gaussien
                 double[] kernel = new double[900];
