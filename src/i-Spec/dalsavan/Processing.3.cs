@@ -129,6 +129,7 @@ namespace dalsavan
             catch(Exception ex)
             {
                 MessageBox.Show("Erreur : " + ex);
+                return false;
             }
 
             return true;
@@ -153,6 +154,7 @@ namespace dalsavan
             catch(Exception ex)
             {
                 MessageBox.Show("Erreur : " + ex);
+                return false;
             }
 
             return true;
@@ -797,10 +799,16 @@ namespace dalsavan
             }
 
             if (spec2_x[0] <= spec1_x[0])
+            {
                 MessageBox.Show("Les spectres ne sont pas dans le bon ordre.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
 
             if (spec2_x[0] > spec1_x[nbr_element1 - 1])
+            {
                 MessageBox.Show("Les spectres ne se superposent pas.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
 
             double delta_pixel_s1 = (spec1_x[nbr_element1 - 1] - spec1_x[0]) / (nbr_element1 - 1);
             int num_point_depart_chev = (int)((spec2_x[0] - spec1_x[0]) / delta_pixel_s1) + 4;
@@ -926,7 +934,7 @@ namespace dalsavan
             }
 
             nb = somme;
-            return false;
+            return true;
         }
 
         private bool _cosmic_med(ref IMAGE p, int[] map, double coef, int seuil, ref int nb, int limite_y1, int limite_y2)
@@ -971,7 +979,7 @@ namespace dalsavan
             }
 
             nb = somme;
-            return false;
+            return true;
         }
     }
 }
