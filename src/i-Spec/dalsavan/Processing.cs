@@ -669,7 +669,7 @@ namespace dalsavan
                             {
                                 if (k != (L.Length / 2))  // pas le pixel au centre
                                 {
-                                    M[L_k] = Math.Abs(L[L_k] - med1);
+                                    M[L_k] = Math.Abs(L[k] - med1);
                                     L_k++;
                                 }
                                 
@@ -741,7 +741,6 @@ namespace dalsavan
                         
                         for (int t = 0; t < iteration; t++)
                         {
-                            MessageBox.Show(t.ToString());
                             // repetes xx fois le filtre
                             for (int l = 0; l < L.Length; l++)
                                 L[l] = L2[l];
@@ -752,7 +751,7 @@ namespace dalsavan
                             {
                                 if (k != (L.Length / 2))  // pas le pixel au centre
                                 {
-                                    M[L_k] = Math.Abs(L[L_k] - med1);
+                                    M[L_k] = Math.Abs(L[k] - med1);
                                     L_k++;
                                 }
 
