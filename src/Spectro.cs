@@ -549,7 +549,7 @@ namespace dalsavan
                 double datatot_m = dt_d.Minute;
                 double datatot_s = dt_d.Second;
                 double day_fraction = (datatot_h + (datatot_m / 60.0) + (datatot_s / 3600)) / 24;
-                string day_fraction_ = day_fraction.ToString(".000");
+                string day_fraction_ = day_fraction.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 day_fraction_ = day_fraction_.Replace(".", "");
 
                 string data_tot_nom_spectre = "_" + objet.Replace(" ", "").ToLower() + "_" + datatot_a + datatot_mm + datatot_j + "_" + day_fraction_;

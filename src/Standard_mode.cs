@@ -2721,7 +2721,7 @@ namespace dalsavan
                 double m2 = DateRef.Minute;
                 double s2 = DateRef.Second;
                 double ab = (h2 + m2 / 60.0 + s2 / 3600.0) / 24.0;
-                String d1 = ab.ToString(".000");
+                String d1 = ab.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 d1 = d1.Replace(".", "");
                 string final_name = "_" + nom_objet.Replace(" ", "").ToLower() + "_" + ayear + amonth + aday + "_" + d1;
                 if (flag_add_observer_name) final_name = final_name + "_" + observateur.Trim();

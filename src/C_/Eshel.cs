@@ -150,7 +150,7 @@ namespace dalsavan
                 double minutes = date.Minute;
                 double secondes = date.Second;
                 double number = (heures + (minutes / 60.0) + (secondes / 3600.0)) / 24;
-                string number2 = number.ToString(".000");
+                string number2 = number.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 number2 = number2.Replace(".", "");
 
                 string generic_name = "_" + nom_objet.Replace(" ", "").ToLower() + "_" + annee + mois + jour + "_" + number2 + "_";

@@ -606,7 +606,7 @@ namespace dalsavan
                 mm = date_debut.Minute;
                 ss = date_debut.Second;
                 frac_day = (hh + (mm / 60.0) + (ss / 3600.0)) / 24.0;
-                resolution = frac_day.ToString(".000");
+                resolution = frac_day.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 resolution = resolution.Replace(".", "");
                 exposure3 = day + "." + resolution;
                 s_month = month;

@@ -520,7 +520,7 @@ namespace dalsavan
                 scn = date.Second;
                 jj = ((hrs + (mnt / 60.0) + (scn / 3600.0)) / 24.0); // jj en complement au jour
 
-                total_jd = jj.ToString(".000");
+                total_jd = jj.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 total_jd = total_jd.Replace(".", "");
 
                 ordre = "_" + nom_objet.Replace(" ", "").ToLower() + "_" + yr + mth + dy + "_" + total_jd + "_";

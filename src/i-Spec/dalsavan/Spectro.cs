@@ -22,7 +22,7 @@ namespace dalsavan
                 Application.DoEvents();
 
                 double jour2 = jour - (int)jour;
-                string jour2_str = jour2.ToString(".000");
+                string jour2_str = jour2.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 jour2_str = jour2_str.Replace(".", "");
                 int jour1 = (int)jour;
                 string jour1_str = jour1.ToString();
@@ -248,7 +248,7 @@ namespace dalsavan
                 double seconde = debut.Second;
                 heure = heure + minute / 60.0 + seconde / 3600.0;
                 heure = heure / 24.0;
-                string heure_str = heure.ToString(".000");
+                string heure_str = heure.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 heure_str = heure_str.Replace(".", "");
 
                 nom_fichier = "_" + nom_objet.Replace(" ", "").ToLower() + "_" + annee + mois + jour + "_" + heure_str;

@@ -652,7 +652,7 @@ namespace dalsavan
                     double minutes = dt.Minute;
                     double seconds = dt.Second;
                     double somme = (hours + minutes / 60.0 + seconds / 3600.0) / 24.0;
-                    string somme2 = somme.ToString(".000");
+                    string somme2 = somme.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                     somme2 = somme2.Replace(".", "");
 
                     string objname = header_courant.objname;
