@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Diagnostics;
 using System.Windows.Forms;
 
@@ -69,8 +70,8 @@ namespace dalsavan
 
                     fcmd += "'" + (titre ?? "").Replace("'", "''") + "' ";
 
-                    fcmd +=   "'" + x1.ToString() + ":" + x2.ToString() + "' ";
-                    fcmd +=   "'" + y1.ToString() + ":" + y2.ToString() + "' ";
+                    fcmd +=   "'" + x1.ToString(CultureInfo.InvariantCulture) + ":" + x2.ToString(CultureInfo.InvariantCulture) + "' ";
+                    fcmd +=   "'" + y1.ToString(CultureInfo.InvariantCulture) + ":" + y2.ToString(CultureInfo.InvariantCulture) + "' ";
                     fcmd +=  "'" + TailleX.ToString() + ", " + TailleY.ToString() + "' ";
                     fcmd += "'" + name_graph + ".png'";
 
@@ -168,8 +169,8 @@ namespace dalsavan
 
                     fcmd += "'" + (titre ?? "").Replace("'", "''") + "' ";
 
-                    fcmd += "'" + x1.ToString() + ":" + x2.ToString() + "' ";
-                    fcmd += "'" + y1.ToString() + ":" + y2.ToString() + "' ";
+                    fcmd += "'" + x1.ToString(CultureInfo.InvariantCulture) + ":" + x2.ToString(CultureInfo.InvariantCulture) + "' ";
+                    fcmd += "'" + y1.ToString(CultureInfo.InvariantCulture) + ":" + y2.ToString(CultureInfo.InvariantCulture) + "' ";
                     fcmd += "'" + TailleX.ToString() + ", " + TailleY.ToString() + "' ";
                     fcmd += "'" + name_plot + ".png'";
 
@@ -270,9 +271,9 @@ namespace dalsavan
 
                     fcmd += "'" + (titre ?? "").Replace("'", "''") + "' ";
 
-                    fcmd += "'" + x1.ToString() + ":" + x2.ToString() + "' ";
-                    fcmd += "'" + y1.ToString() + ":" + y2.ToString() + "' ";
-                    fcmd += "'" + y3.ToString() + ":" + y4.ToString() + "' ";
+                    fcmd += "'" + x1.ToString(CultureInfo.InvariantCulture) + ":" + x2.ToString(CultureInfo.InvariantCulture) + "' ";
+                    fcmd += "'" + y1.ToString(CultureInfo.InvariantCulture) + ":" + y2.ToString(CultureInfo.InvariantCulture) + "' ";
+                    fcmd += "'" + y3.ToString(CultureInfo.InvariantCulture) + ":" + y4.ToString(CultureInfo.InvariantCulture) + "' ";
                     fcmd += "'" + TailleX.ToString() + ", " + TailleY.ToString() + "' ";
                     fcmd += "'" + name_graph + ".png'";
 
@@ -407,7 +408,7 @@ namespace dalsavan
                 double m = (double)obsdate.Minute;
                 double s = (double)obsdate.Second;
                 double jd = (h + m / 60.0 + s / 3600.0) / 24.0;
-                string jds = jd.ToString(".000");
+                string jds = jd.ToString(".000", CultureInfo.InvariantCulture);
                 jds = jds.Replace(".", "");
 
 
@@ -477,8 +478,8 @@ namespace dalsavan
 
                     fcmd += "'" + (title ?? "").Replace("'", "''") + "' ";
 
-                    fcmd += "'" + x1.ToString() + ":" + x2.ToString() + "' ";
-                    fcmd += "'" + y1.ToString() + ":" + y2.ToString() + "' ";
+                    fcmd += "'" + x1.ToString(CultureInfo.InvariantCulture) + ":" + x2.ToString(CultureInfo.InvariantCulture) + "' ";
+                    fcmd += "'" + y1.ToString(CultureInfo.InvariantCulture) + ":" + y2.ToString(CultureInfo.InvariantCulture) + "' ";
                     fcmd += "'" + TailleX.ToString() + ", " + TailleY.ToString() + "' ";
                     fcmd += "'" + suffix.Replace("'", "''") + ".png'";
 
@@ -613,8 +614,8 @@ namespace dalsavan
                 fcmd += "'" + s2 + "' ";
                 fcmd += "'" + (titre ?? "").Replace("'", "''") + "' ";
 
-                fcmd += "'" + x1.ToString() + ":" + x2.ToString() + "' ";
-                fcmd += "'" + y1.ToString() + ":" + y2.ToString() + "' ";
+                fcmd += "'" + x1.ToString(CultureInfo.InvariantCulture) + ":" + x2.ToString(CultureInfo.InvariantCulture) + "' ";
+                fcmd += "'" + y1.ToString(CultureInfo.InvariantCulture) + ":" + y2.ToString(CultureInfo.InvariantCulture) + "' ";
                 fcmd += "'" + TailleX.ToString() + ", " + TailleY.ToString() + "' ";
 
                 fcmd += "'" + name_plot1 + "' ";
