@@ -136,6 +136,14 @@ namespace dalsavan.Tests
             Assert.InRange(CommandSession.Pixel(s.F("o_dfb"), 150, 150), 39900, 40100);
         }
 
+        // scale's bilinear mode fills the last row and column from the edge pixels (im2 is 10 + i)
+        [Fact]
+        public void ScaleFillsTheLastRowAndColumn()
+        {
+            s.RunClean("scale im2 o_sc2 2 2 2");
+            Assert.Equal(73, CommandSession.Pixel(s.F("o_sc2"), 127, 95));
+        }
+
         // commands that answer in the output box
         [Theory]
         [InlineData("coef 1 2", "A / B = 0.5")]

@@ -874,8 +874,8 @@ namespace dalsavan
         if (jL < (j_min - 1))
         {
           int jin = j * imax;
-          int iij = jL * i_out;
-          int iij1 = jL * i_out;
+          int iij = jL * i_min;
+          int iij1 = jL * i_min;
           yy -= jL;
           double b0 = yy * scale_y;
           double b1 = (1 - yy) * scale_y;
@@ -894,11 +894,11 @@ namespace dalsavan
               tab[iij + ii + 1] += val * var;
               poids[iij1 + ii + 1] += var;
               var = a0[i] * b0;
-              tab[iij + ii + i_out] += val * var;
-              poids[iij1 + ii + i_out] += var;
+              tab[iij + ii + i_min] += val * var;
+              poids[iij1 + ii + i_min] += var;
               var = a1[i] * b0;
-              tab[iij + ii + i_out + 1] += val * var;
-              poids[iij1 + ii + i_out + 1] += var;
+              tab[iij + ii + i_min + 1] += val * var;
+              poids[iij1 + ii + i_min + 1] += var;
             }
             i++;
             jin++;
@@ -1003,22 +1003,24 @@ namespace dalsavan
       {
         double yy = j / scale_y;
         int jin1 = (int)(yy);
-        if (jin1 < (jmax - 1))
+        if (jin1 < jmax)
         {
           ydif = yy - jin1;
           double ydif1 = 1 - ydif;
           int jj = jin1 * imax;
+          int dj = (jin1 < (jmax - 1)) ? imax : 0;
           int iij1 = j * i_min;
           int i = 0;
           while (i < i_min)
           {
             int ii = iin[i];
-            if (ii < (imax - 1))
+            if (ii < imax)
             {
+              int di = (ii < (imax - 1)) ? 1 : 0;
               double p1 = p.pic[jj + ii];
-              double p2 = p.pic[jj + ii + 1];
-              double p3 = p.pic[jj + imax + ii];
-              double p4 = p.pic[jj + imax + ii + 1];
+              double p2 = p.pic[jj + ii + di];
+              double p3 = p.pic[jj + dj + ii];
+              double p4 = p.pic[jj + dj + ii + di];
 
               double a = iy[i] * (ydif1 * p1 + ydif * p3) + ix1[i] * (ydif1 * p2 + ydif * p4);
               tab[iij1] = (int)a;
