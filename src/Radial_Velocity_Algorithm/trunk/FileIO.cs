@@ -101,14 +101,14 @@ namespace dalsavan
                      if (this.key.CompareTo("EXPTIME") == 0)
                      {
                          double dexp;
-                         if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                          else { p.exposure = dexp; }
                          header.exptime = p.exposure;
                      }
                      if (this.key.CompareTo("EXPOSURE") == 0)
                      {
                          double dexp;
-                         if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                          else { p.exposure = dexp; }
                          header.exptime = p.exposure;
                      }
@@ -338,14 +338,14 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                      if (this.key.CompareTo("EXPTIME") == 0)
                      {
                          double dexp;
-                         if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                          else { p.exposure = dexp; }
                          header.exptime = p.exposure;
                      }
                      if (this.key.CompareTo("EXPOSURE") == 0)
                      {
                          double dexp;
-                         if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                          else { p.exposure = dexp; }
                          header.exptime = p.exposure;
                      }
@@ -536,14 +536,14 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                     if (this.key.CompareTo("EXPTIME") == 0)
                     {
                         double dexp;
-                        if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                        if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                         else { p.exposure = dexp; }
                         header.exptime = p.exposure;
                     }
                     if (this.key.CompareTo("EXPOSURE") == 0)
                     {
                         double dexp;
-                        if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                        if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                         else { p.exposure = dexp; }
                         header.exptime = p.exposure;
                     }
@@ -745,14 +745,14 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                    if (this.key.CompareTo("EXPTIME") == 0)
                    {
                        double dexp;
-                       if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                       if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                        else { p.exposure = dexp; }
                        header.exptime = p.exposure;
                    }
                    if (this.key.CompareTo("EXPOSURE") == 0)
                    {
                        double dexp;
-                       if (!Double.TryParse(val, out dexp)) { p.exposure = 0; }
+                       if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
                        else { p.exposure = dexp; }
                        header.exptime = p.exposure;
                    }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Globalization;
 
 namespace dalsavan
 {
@@ -103,12 +104,12 @@ namespace dalsavan
                     }
                     if (key.CompareTo("BSCALE") == 0)
                     {
-                        bscale = double.Parse(val);
+                        bscale = double.Parse(val, CultureInfo.InvariantCulture);
                         header.bscale = bscale;
                     }
                     if (key.CompareTo("BZERO") == 0)
                     {
-                        bzero = double.Parse(val);
+                        bzero = double.Parse(val, CultureInfo.InvariantCulture);
                         header.bzero = bzero;
                     }
                     if (key.CompareTo("BIN1") == 0)
@@ -131,7 +132,7 @@ namespace dalsavan
                     if (key.CompareTo("EXPTIME") == 0)
                     {
                         double exp;
-                        if (!double.TryParse(val, out exp))
+                        if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out exp) && !double.TryParse(val, out exp))
                             p.exposure = 0;
                         else
                             p.exposure = exp;
@@ -140,7 +141,7 @@ namespace dalsavan
                     if (key.CompareTo("EXPOSURE") == 0)
                     {
                         double exp;
-                        if (!double.TryParse(val, out exp))
+                        if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out exp) && !double.TryParse(val, out exp))
                             p.exposure = 0;
                         else
                             p.exposure = exp;
