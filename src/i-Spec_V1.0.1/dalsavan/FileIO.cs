@@ -791,7 +791,7 @@ namespace dalsavan
 
 							for (int i = 0; i < iTotalCount; i++)
 							{
-								img.pic[i] = img.pic[i] / step_file;
+								img.pic[i] = img.pic[i] / Math.Max(1, Math.Min(step_file, iFrameCount - k + 1));
 							}					
 						}
 
@@ -875,6 +875,7 @@ namespace dalsavan
 
 					for (int k = start_file; k <= end_file; k++)
 					{
+						if (Form1.StopPgm) return false;
 						if (!y16bits)
 						{
 							for (int s=1; s<=step_file; s++)
@@ -911,7 +912,7 @@ namespace dalsavan
 							
 							for (int i = 0; i < iTotalCount; i++)
 							{
-								img.pic[i] = img.pic[i] / step_file;
+								img.pic[i] = img.pic[i] / Math.Max(1, Math.Min(step_file, iFrameCount - k + 1));
 							}	
 						}
 
