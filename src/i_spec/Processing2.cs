@@ -1055,7 +1055,7 @@ namespace dalsavan
 
             int j = 0;
 
-            for (int y = y1; y < y2; y++)
+            for (int y = y1; y <= y2; y++)
             {
                 // on récupère le profil suivant
                 for (int i = 0; i < imax; i++)
@@ -1148,7 +1148,7 @@ namespace dalsavan
             double[] pixelFraction = new double[imaxUp];
             int jjj = 0;
 
-            for (int j = y1; j < y2; j++)
+            for (int j = y1; j <= y2; j++)
             {
                 for (int i = 0; i < imax; i++)
                 {
