@@ -1010,7 +1010,7 @@ namespace dalsavan
                 {
                     double xx = jd_[i] - jd_0;
                     if (xx < 0)
-                        xx = P + xx;
+                        xx = P + xx % P;
 
                     xx = xx % P;
                     xx = xx / P;
