@@ -105,6 +105,11 @@ namespace dalsavan
                     {
                         int wide2 = this.profil_courant.Length / 2;
                         int wide3 = this.pos2 - this.pos1 + 1;
+                        if (wide3 < 2)
+                        {
+                            this.picPlot3.Invalidate();
+                            return;
+                        }
                         this.profil_courant_copie = new double[wide3, 2];
                         this.profil_courant_copie2 = new double[wide3];
                         int j = 0;
@@ -658,7 +663,7 @@ namespace dalsavan
                 }
                 return false;
             }
-            if (x2 == 0)
+            if (x2 == 0 || x2 <= x1)
             {
                 if (Global.LANGUE == "FR")
                 {
