@@ -10,7 +10,7 @@ namespace dalsavan
 		/* Contrôle des dimensions de l'en-tête SER ; renvoie le nombre de trames présentes dans le fichier */
 		private static int checkSERHeader(BinaryReader reader,int width,int height,int bitdepth,int anzImg)
 		{
-			long frameSize=(long)width*height*(bitdepth==16?2:1);
+			long frameSize=(long)width*height*(bitdepth>8?2:1);
 			if(width<=0||height<=0||anzImg<0||frameSize>int.MaxValue)
 				throw new IOException("SER header: "+width.ToString()+" X "+height.ToString()+", "+anzImg.ToString()+" frames");
 			long frames=(reader.BaseStream.Length-reader.BaseStream.Position)/frameSize;
@@ -90,7 +90,7 @@ namespace dalsavan
 				image.pic=new int[image.imax*image.jmax];
 				int n_data;
 				int n_frames;
-				if(bitdepth==16)
+				if(bitdepth>8)
 				{
 					ushort ush_data;
 					n_data=image.imax*image.jmax;
@@ -290,7 +290,7 @@ namespace dalsavan
 						mm=new int[anzImg*dim1];
 					int[] nn=new int[dim1*dim2];
 
-					if(bitdepth==16)
+					if(bitdepth>8)
 					{
 						ushort ush_data;
 						n_data=dim1*dim2;
@@ -420,7 +420,7 @@ namespace dalsavan
 				
 					int n_data;
 					int n_frames;
-					if(bitdepth==16)
+					if(bitdepth>8)
 					{
 						ushort ush_data;
 						n_data=image.imax*image.jmax;
@@ -596,7 +596,7 @@ namespace dalsavan
 				
 				int n_data;
 				int n_frames;
-				if(bitdepth==16)
+				if(bitdepth>8)
 				{
 					ushort ush_data;
 					n_data=image.imax*image.jmax;
@@ -655,6 +655,10 @@ namespace dalsavan
 								d[0] = readout[k];
 								ushort ush_data = BitConverter.ToUInt16(d, 0);
 								image.pic[k]=(int)((double)ush_data*scale+bzero[0]);
+							}
+							if(flag_flip==true)
+							{
+								proc.Mirrorxy(ref image);
 							}
 							int x;
 							for(int j=0;j<image.jmax;j++)

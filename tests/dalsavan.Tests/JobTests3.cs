@@ -61,13 +61,13 @@ namespace dalsavan.Tests
                 .Select(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).Select(double.Parse).ToArray()).ToArray();
         }
 
-        // a SER video of n frames w x h in 16 bits, pixel (x, y) of frame k given by f
-        static void Ser(string name, int w, int h, int n, Func<int, int, int, int> f)
+        // a SER video of n frames w x h in 16 bits (or fewer, in two bytes), pixel (x, y) of frame k given by f
+        static void Ser(string name, int w, int h, int n, Func<int, int, int, int> f, int depth = 16)
         {
             using (var b = new BinaryWriter(File.Create(name)))
             {
                 b.Write(Encoding.ASCII.GetBytes("LUCAM-RECORDER"));
-                b.Write(0); b.Write(0); b.Write(0); b.Write(w); b.Write(h); b.Write(16); b.Write(n);
+                b.Write(0); b.Write(0); b.Write(0); b.Write(w); b.Write(h); b.Write(depth); b.Write(n);
                 b.Write(new byte[120]); b.Write(0L); b.Write(0L);
                 for (int k = 1; k <= n; k++)
                     for (int y = 0; y < h; y++)
@@ -415,14 +415,16 @@ namespace dalsavan.Tests
             for (int j = 0; j < 6; j++) Assert.Equal(1000 * 5, Pixel(p, 4, j));
         }
 
-        // Video: one frame of a SER video written as a FITS image.
-        [Fact]
-        public void SerFrameToFits()
+        // Video: one frame of a SER video written as a FITS image, 12-bit videos as 16-bit ones.
+        [Theory]
+        [InlineData(16)]
+        [InlineData(12)]
+        public void SerFrameToFits(int depth)
         {
             string d = MainWindow.NewFolder();
             using (var w = new MainWindow())
             {
-                Ser(d + "video.ser", 6, 4, 3, (k, x, y) => k * 100 + x + 10 * y);
+                Ser(d + "video.ser", 6, 4, 3, (k, x, y) => k * 100 + x + 10 * y, depth);
                 w.Text("txtPath", d);
                 w.Text("txtSERFrameIn", "video");
                 w.Text("txtSERFrameOut", "frame");

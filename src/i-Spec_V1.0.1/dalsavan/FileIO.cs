@@ -628,7 +628,7 @@ namespace dalsavan
 				int iFrameCount = BitConverter.ToInt32(stream.ReadBytes(4), 0);
 
 				// a frame must have a positive size, fit in an array and fit in the file
-				long frameBytes = (long)iImageW * iImageH * (iPixDep == 16 ? 2 : 1);
+				long frameBytes = (long)iImageW * iImageH * (iPixDep > 8 ? 2 : 1);
 				if (iImageW <= 0 || iImageH <= 0 || frameBytes > int.MaxValue
 					|| frameBytes > stream.BaseStream.Length - stream.BaseStream.Position)
 				{
@@ -709,7 +709,7 @@ namespace dalsavan
 
 				int iTotalCount;
 				
-				if (iPixDep == 16)
+				if (iPixDep > 8)
 				{
 					
 					iTotalCount = img.imax * img.jmax;
