@@ -484,22 +484,22 @@ namespace dalsavan
 				}
 				n_cos = 0;
 
-				k = lmin - 2;
+				k = Math.Max(lmin - 2, 0);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];
 				}
-				k = lmin - 3;
+				k = Math.Max(lmin - 3, 0);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];
 				}
-				k = lmax;
+				k = Math.Min(lmax, jmax - 1);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];
 				}
-				k = lmax + 1;
+				k = Math.Min(lmax + 1, jmax - 1);
 				for (int ii = -width; ii <= width; ii++, n_cos++)
 				{
 					coso[n_cos] = p[k * imax + i + ii];
@@ -553,8 +553,11 @@ namespace dalsavan
 					j = 0;
 					for (k = lmin - 1; k < lmax; k++)
 					{
-						c1 = c1 + (flag[j] * profile[j] * p[k * imax + i] / sig[j]);
-						c2 = c2 + (flag[j] * profile[j] * profile[j] / sig[j]);
+						if (sig[j] != 0)
+						{
+							c1 = c1 + (flag[j] * profile[j] * p[k * imax + i] / sig[j]);
+							c2 = c2 + (flag[j] * profile[j] * profile[j] / sig[j]);
+						}
 						j++;
 					}
 
@@ -573,7 +576,7 @@ namespace dalsavan
 			for (i = px1 - 1; i < px2; i++)
 			{
 				profil[0, j] = i + 1;
-				profil[1, j] = var[i];
+				profil[1, j] = var[i] + back[i];
 				j++;
 			}
 

@@ -118,6 +118,32 @@ namespace dalsavan.Tests
             Assert.Equal(24, b.jmax);
         }
 
+        // l_gainx brings every line to the level of the zone: rows of 100, 200 ... 600 all come out at 100
+        [Fact]
+        public void GainxLevelsEveryLine()
+        {
+            CommandSession.Image(s.Dir + "rows", 8, 6, (i, j) => 100 * (j + 1));
+            s.RunClean("l_gainx rows o_rows 1 1 2 2");
+            Assert.Equal(100, CommandSession.Pixel(s.F("o_rows"), 7, 5));
+        }
+
+        // divfit keeps the level of a frame whose pixels add up past 2^31
+        [Fact]
+        public void DivfitKeepsTheLevelOfABrightFrame()
+        {
+            CommandSession.Image(s.Dir + "bright", 300, 300, (i, j) => 40000);
+            s.RunClean("divfit bright o_dfb");
+            Assert.InRange(CommandSession.Pixel(s.F("o_dfb"), 150, 150), 39900, 40100);
+        }
+
+        // scale's bilinear mode fills the last row and column from the edge pixels (im2 is 10 + i)
+        [Fact]
+        public void ScaleFillsTheLastRowAndColumn()
+        {
+            s.RunClean("scale im2 o_sc2 2 2 2");
+            Assert.Equal(73, CommandSession.Pixel(s.F("o_sc2"), 127, 95));
+        }
+
         // commands that answer in the output box
         [Theory]
         [InlineData("coef 1 2", "A / B = 0.5")]

@@ -628,7 +628,7 @@ namespace dalsavan
 				int iFrameCount = BitConverter.ToInt32(stream.ReadBytes(4), 0);
 
 				// a frame must have a positive size, fit in an array and fit in the file
-				long frameBytes = (long)iImageW * iImageH * (iPixDep == 16 ? 2 : 1);
+				long frameBytes = (long)iImageW * iImageH * (iPixDep > 8 ? 2 : 1);
 				if (iImageW <= 0 || iImageH <= 0 || frameBytes > int.MaxValue
 					|| frameBytes > stream.BaseStream.Length - stream.BaseStream.Position)
 				{
@@ -709,7 +709,7 @@ namespace dalsavan
 
 				int iTotalCount;
 				
-				if (iPixDep == 16)
+				if (iPixDep > 8)
 				{
 					
 					iTotalCount = img.imax * img.jmax;
@@ -791,7 +791,7 @@ namespace dalsavan
 
 							for (int i = 0; i < iTotalCount; i++)
 							{
-								img.pic[i] = img.pic[i] / step_file;
+								img.pic[i] = img.pic[i] / Math.Max(1, Math.Min(step_file, iFrameCount - k + 1));
 							}					
 						}
 
@@ -875,6 +875,7 @@ namespace dalsavan
 
 					for (int k = start_file; k <= end_file; k++)
 					{
+						if (Form1.StopPgm) return false;
 						if (!y16bits)
 						{
 							for (int s=1; s<=step_file; s++)
@@ -911,7 +912,7 @@ namespace dalsavan
 							
 							for (int i = 0; i < iTotalCount; i++)
 							{
-								img.pic[i] = img.pic[i] / step_file;
+								img.pic[i] = img.pic[i] / Math.Max(1, Math.Min(step_file, iFrameCount - k + 1));
 							}	
 						}
 
