@@ -18,29 +18,29 @@ namespace dalsavan
             int[] pic_flat;
             string nom;
             double[,] ew;
-            IMAGE beta;
+            IMAGE spectre;
             FileIO F = new FileIO();
        
             try
             {
-                beta.pic = null;
-                beta.date = null;
-                beta.imax = 0;
-                beta.jmax = 0;
-                beta.jd = 0.0;
-                beta.exposure = 0.0;
-                beta.sh = param.sh;
-                beta.sb = param.sb;
+                spectre.pic = null;
+                spectre.date = null;
+                spectre.imax = 0;
+                spectre.jmax = 0;
+                spectre.jd = 0.0;
+                spectre.exposure = 0.0;
+                spectre.sh = param.sh;
+                spectre.sb = param.sb;
 
                 nom = path + nom_spectre + Global.FITS;
-                if (F.LoadImage(nom, ref beta, ref header) == false)
+                if (F.LoadImage(nom, ref spectre, ref header) == false)
                     return (false);
 
-                pic_debias = new int[beta.pic.Length];
-                beta.pic.CopyTo(pic_debias, 0);
+                pic_debias = new int[spectre.pic.Length];
+                spectre.pic.CopyTo(pic_debias, 0);
 
-                largeur = beta.imax;
-                hauteur = beta.jmax;
+                largeur = spectre.imax;
+                hauteur = spectre.jmax;
 
                 //Filtre median de l'image
                 if (param.median_filter && param.sum_before == false)
@@ -60,7 +60,7 @@ namespace dalsavan
                         return (false);
                 }
 
-                n = beta.imax;
+                n = spectre.imax;
                 h = param.crop_y;
                 pic_out = new int[n * h];
                 pic_flat = new int[n * h];
@@ -68,10 +68,10 @@ namespace dalsavan
                 for (int p = param.min_order; p <= param.max_order; p++)
                 {
                     nom = path + "flat_" + p + Global.FITS;
-                    if (F.LoadImage(nom, ref beta, ref header) == false)
+                    if (F.LoadImage(nom, ref spectre, ref header) == false)
                         return (false);
 
-                    beta.pic.CopyTo(pic_flat, 0);
+                    spectre.pic.CopyTo(pic_flat, 0);
                     for (n2=0; n2<pic_out.Length; n2++)
                         pic_out[n2]= 0;
 
@@ -98,10 +98,10 @@ namespace dalsavan
                             return (false);
 
                         nom = path + nom_out + "_" + p + Global.FITS;
-                        pic_out.CopyTo(beta.pic, 0);
-                        beta.imax = n;
-                        beta.jmax = h;
-                        if (F.writeFits32(nom, beta, header) == false)
+                        pic_out.CopyTo(spectre.pic, 0);
+                        spectre.imax = n;
+                        spectre.jmax = h;
+                        if (F.writeFits32(nom, spectre, header) == false)
                             return (false);
 
                         if (Global.LANGUE == "FR")

@@ -533,9 +533,9 @@ namespace dalsavan
 
                 // Recopie les données de l'image en mode 32 bits
 
-                int same = p.imax * p.jmax;
-                buf = new byte[4 * same];
-                Parallel.For(0, same, k =>
+                int size = p.imax * p.jmax;
+                buf = new byte[4 * size];
+                Parallel.For(0, size, k =>
                 {
                     int j = 4 * k;
                     byte[] b = BitConverter.GetBytes(p.pic[k]);
@@ -544,7 +544,7 @@ namespace dalsavan
                     buf[j + 1] = b[2];
                     buf[j + 2] = b[1];
                 });
-                binWrite.Write(buf, 0, 4 * same);
+                binWrite.Write(buf, 0, 4 * size);
 
                 // Ajout des blancs
 

@@ -639,11 +639,10 @@ public partial class Form1 : System.Windows.Forms.Form
             FitsUtil fitutil = new FitsUtil();
             int n = 0;
             string nom;
-            string plugins = Global.DATABASE;
 
-            nom = plugins + "mybase\\" + nom_spectre + ".fits";
+            nom = Global.DATABASE + "mybase\\" + nom_spectre + ".fits";
             if (File.Exists(nom) == false)
-                nom = plugins + "mybase\\" + nom_spectre + ".fit";
+                nom = Global.DATABASE + "mybase\\" + nom_spectre + ".fit";
 
             Clear_Header_Profil();
             bool ok = fitutil.readFits_Bess(nom, ref n, ref header_courant);

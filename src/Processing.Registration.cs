@@ -671,18 +671,18 @@ namespace dalsavan
                 int[] x = new int[nmaxpoints];
                 int[] y = new int[nmaxpoints];
                 int[] v = new int[nmaxpoints];
-                int hauteur = level.imax;
-                int largeur = level.jmax;
+                int largeur = level.imax;
+                int hauteur = level.jmax;
 
                 int larg = dimx + 1;
                 int haut = dimy + 1;
-                int xsup = hauteur - dimx - 2;
-                int ysup = largeur - dimy - 2;
+                int xsup = largeur - dimx - 2;
+                int ysup = hauteur - dimy - 2;
 
                 double[] noise = new double[301];
 
                 Random rand = new Random();
-                int size = hauteur * largeur;
+                int size = largeur * hauteur;
                 double somme_pix = 0;
                 for (int i = 0; i < size; i++)
                     somme_pix = somme_pix + level.pic[i];
@@ -852,18 +852,18 @@ namespace dalsavan
                 int[] x = new int[nmaxpoints];
                 int[] y = new int[nmaxpoints];
                 int[] v = new int[nmaxpoints];
-                int hauteur = level.imax;
-                int largeur = level.jmax;
+                int largeur = level.imax;
+                int hauteur = level.jmax;
 
                 int larg = dimx + 1;
                 int haut = dimy + 1;
-                int xsup = hauteur - dimx - 2;
-                int ysup = largeur - dimy - 2;
+                int xsup = largeur - dimx - 2;
+                int ysup = hauteur - dimy - 2;
 
                 double[] noise = new double[301];
 
                 Random rand = new Random();
-                int size = hauteur * largeur;
+                int size = largeur * hauteur;
                 double somme_pix = 0l;
                 for (int i = 0; i < size; i++)
                     somme_pix = somme_pix + level.pic[i];
@@ -875,7 +875,7 @@ namespace dalsavan
                 {
                     int x1 = rand.Next(larg, xsup);
                     int y1 = rand.Next(haut, ysup);
-                    int position = y1 * hauteur + x1;
+                    int position = y1 * largeur + x1;
                     if (mask.pic[position] == 255)
                     {
 
@@ -920,7 +920,7 @@ namespace dalsavan
                     int y2 = y1 - dimy;
                     int y3 = y1 + dimy;
                     double sigm = 0, mean = 0;
-                    int position = y1 * hauteur + x1;
+                    int position = y1 * largeur + x1;
                     if (mask.pic[position] == 255)
                     {
                         calc_sig_moy(level, x2, y2, x3, y3, ref sigm, ref mean);

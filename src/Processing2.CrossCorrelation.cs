@@ -1154,9 +1154,9 @@ namespace dalsavan
                 {
                     double ADUcount = image.pic[i + imax * j];
 
-                    double undulus = resolution * (i - shift[jjj]) + 0.5;
+                    double centre = resolution * (i - shift[jjj]) + 0.5;
 
-                    int lowerPixel = (int)undulus;
+                    int lowerPixel = (int)centre;
                     
                     for (int k = -1; k <= 1; k++)
                     {
@@ -1167,8 +1167,8 @@ namespace dalsavan
                             continue;
                         }
 
-                        double lowerEdge = Math.Max(undulus - halfwidth, col);
-                        double upperEdge = Math.Min(undulus + halfwidth, col + 1);
+                        double lowerEdge = Math.Max(centre - halfwidth, col);
+                        double upperEdge = Math.Min(centre + halfwidth, col + 1);
 
                         if (upperEdge > lowerEdge)
                         {

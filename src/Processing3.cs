@@ -2726,7 +2726,7 @@ namespace dalsavan
                     {
                         double real_out = pm1[i];
                         double imag_out = pm2[i];
-                        double hire_module = Math.Sqrt(real_out * real_out + imag_out * imag_out);
+                        double my_module = Math.Sqrt(real_out * real_out + imag_out * imag_out);
                         double my_phase = 0.0;
 
                         if (real_out == 0)
@@ -2738,7 +2738,7 @@ namespace dalsavan
                             my_phase = (float)Math.Atan(imag_out / real_out) + (1 - Math.Sign(real_out)) * Math.PI / 2.0;
                         }
 
-                        pm1[i] = hire_module;
+                        pm1[i] = my_module;
                         pm2[i] = my_phase;
                     }
 

@@ -152,9 +152,7 @@ namespace dalsavan
                     oP.Slant22(ref img, pos_y, slant, true);
                 else
                 {
-                    int iort = (int)radius_y;
-                    double krot = radius_value;
-                    oP.Smile(ref img, iort, krot, flag_interpol);
+                    oP.Smile(ref img, (int)radius_y, radius_value, flag_interpol);
                 }
 
                 oP.Tilt(ref img, img.imax / 2, tilt);

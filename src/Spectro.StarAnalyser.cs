@@ -36,11 +36,11 @@ namespace dalsavan
 
 
             // Image and background summarized
-            double effectif;
-            double alcaline;
-            double eau;
-            double po2;
-            double nanometres = 0;
+            double fwhmx;
+            double fwhmy;
+            double posx;
+            double posy;
+            double intensite = 0;
 
 
             // Counters
@@ -581,20 +581,20 @@ namespace dalsavan
                 xmax = (Int32)x0 + 8;
                 ymin = (Int32)y0 - 8;
                 ymax = (Int32)y0 + 8;
-                effectif = 0.0;
-                alcaline = 0.0;
-                eau = 0.0;
-                po2 = 0.0;
+                fwhmx = 0.0;
+                fwhmy = 0.0;
+                posx = 0.0;
+                posy = 0.0;
                 Ytmp = 0;
-                TraitementClasseur.l_fwhm(image, xmin, ymin, xmax, ymax, ref effectif, ref alcaline, ref eau, ref po2, ref nanometres);
+                TraitementClasseur.l_fwhm(image, xmin, ymin, xmax, ymax, ref fwhmx, ref fwhmy, ref posx, ref posy, ref intensite);
 
 
                 // Case when horizontal spectra : X and Y inverted !
-                int Y0 = (Int32)(po2 + 0.5);
+                int Y0 = (Int32)(posy + 0.5);
                 posy0 = Y0;
 
                 // Affichage Pos Abscisse Ordre 0
-                txtOut.Text = txtOut.Text + "Coordonnées de l'ordre 0 : (" + eau.ToString("0.0") + ", " + po2.ToString("0.0") + ")\r\n";
+                txtOut.Text = txtOut.Text + "Coordonnées de l'ordre 0 : (" + posx.ToString("0.0") + ", " + posy.ToString("0.0") + ")\r\n";
                 txtOut.SelectionStart = txtOut.TextLength;
                 txtOut.ScrollToCaret();
                 System.Windows.Forms.Application.DoEvents();

@@ -495,7 +495,7 @@ namespace dalsavan
 				Vhelio vhelio = new Vhelio();
 				double day_jd = start_date.Day + since_midnight + (expo / 2.0 / 86400.0);
 				double jd = vhelio.date2jd(day_jd, start_date.Month, start_date.Year);
-				double sujd = vhelio.date2jd(start_date.Day + since_midnight, start_date.Month, start_date.Year);
+				double jd_start = vhelio.date2jd(start_date.Day + since_midnight, start_date.Month, start_date.Year);
 				double rvh = 0;
 				double myday = 0;
 				int mymonth = 0, myyear = 0;
@@ -951,7 +951,6 @@ namespace dalsavan
 							}
 						}
 
-						Eshel junko = new Eshel();
 						if (flag_conserve_energie) 
 						{
 							double dat = 0;
@@ -959,13 +958,13 @@ namespace dalsavan
 							double TEXT = 4700.0;					
 							for (int i = 0; i < data_size2; i++) 
 							{
-								dat = junko.compute_black_body(resultat2[0, i], TEXT);
+								dat = eshel.compute_black_body(resultat2[0, i], TEXT);
 								mydata = mydata + dat;
 							}
 							mydata = mydata / data_size2;
 							for (int i = 0; i < data_size2; i++) 
 							{
-								dat = junko.compute_black_body(resultat2[0, i], TEXT);
+								dat = eshel.compute_black_body(resultat2[0, i], TEXT);
 								resultat2[1, i] = resultat2[1, i] * dat / mydata;
 							}
 						}
@@ -1045,7 +1044,7 @@ namespace dalsavan
 				// --------------------------------------
 				// Ecriture des fichiers spectre par ordre
 				// --------------------------------------
-				int officier=0;
+				int nb_ordre=0;
 
 
 				string so_instrument=param.instrument.Trim();
@@ -1102,9 +1101,9 @@ namespace dalsavan
 					string res_pow = (resolution).ToString("0");
 					string gen_out = "";
 					if (! MakeFits_vhires(orderToBeFlattenedFromCalib, path, calib_directory, so_object, i0, dtiRes, 
-						date, date_fits, sujd, jd, rvh, chaine, so_instrument,
+						date, date_fits, jd_start, jd, rvh, chaine, so_instrument,
 						so_site, so_observer, so_longitude, so_latitude, so_altitude,
-						res_pow, ref officier, ref gen_out, ref gen_out1, FlagAddObserver)) return false;
+						res_pow, ref nb_ordre, ref gen_out, ref gen_out1, FlagAddObserver)) return false;
 					if (Global.LANGUE == "FR")
 						txtOut.Text = txtOut.Text + "Ecriture de : " + gen_out + "\r\n"; 
 					else
@@ -1179,7 +1178,7 @@ namespace dalsavan
 				if( param.compute_CCF )
 				{
 					txtOut.Text = txtOut.Text + "--------------------------------------------------------------------------\r\n";
-					Exoplanete expcss=new Exoplanete();
+					Exoplanete exo=new Exoplanete();
 					String rad_mask_type = "G2";
 					String rad_object_name = gen_out1 + "CCF";
 					double mask_width = 18.0;
@@ -1189,7 +1188,7 @@ namespace dalsavan
 					double rv1=0;
 					double rv2=0;
 
-					expcss.appel_correl_CCF3(path, gen_out1, "mask_" + rad_mask_type + "_", rad_object_name + "", 
+					exo.appel_correl_CCF3(path, gen_out1, "mask_" + rad_mask_type + "_", rad_object_name + "", 
 						rad_vel, mask_width, rad_step, rad_range, ref rv1, ref rv2, txtOut);
 					if (Global.LANGUE == "FR")
 					{
@@ -1491,14 +1490,14 @@ namespace dalsavan
 				// Extraction de l'ordre
 				int py1 = jmax2 / 2 - wide_y / 2;
 				int py2 = jmax2 / 2 + wide_y / 2;
-				Eshel junko = new Eshel();
+				Eshel eshel = new Eshel();
 				if (flag_opt == 0) 
 				{
-					if (! junko.l_opt(p2, imax2, jmax2, py1, py2, min_x, max_x, profil)) return false;
+					if (! eshel.l_opt(p2, imax2, jmax2, py1, py2, min_x, max_x, profil)) return false;
 				}
 				else 
 				{
-					if (! junko.l_opt2(p2, imax2, jmax2, py1, py2, 2, imax - 2, profil)) return false;
+					if (! eshel.l_opt2(p2, imax2, jmax2, py1, py2, 2, imax - 2, profil)) return false;
 				}
 				return true;
 			}
@@ -1701,14 +1700,14 @@ namespace dalsavan
 				// Extraction de l'ordre
 				int py1 = jmax2 / 2 - wide_y / 2;
 				int py2 = jmax2 / 2 + wide_y / 2;
-				Eshel junko = new Eshel();
+				Eshel eshel = new Eshel();
 				if (flag_opt == 0) 
 				{
-					if (! junko.l_opt(p2, p_tung, imax2, jmax2, py1, py2, min_x, max_x, profil)) return false;
+					if (! eshel.l_opt(p2, p_tung, imax2, jmax2, py1, py2, min_x, max_x, profil)) return false;
 				}
 				else 
 				{
-					if (! junko.l_opt2(p2, imax2, jmax2, py1, py2, 2, imax - 2, profil)) return false;
+					if (! eshel.l_opt2(p2, imax2, jmax2, py1, py2, 2, imax - 2, profil)) return false;
 				}
 				return true;
 			}
@@ -2035,7 +2034,7 @@ namespace dalsavan
 			liste_position = new double[nombrededonnees];
 
 			// ---------------------------------------
-			Processing fing = new Processing();
+			Processing processing = new Processing();
 			double max = 0.0;
 			double y1 = 0.0;
 			int itest = 0;
@@ -2070,7 +2069,7 @@ namespace dalsavan
 				x1 = (int)(exacte + 154.36 / pixel_size * focale / 450.0);
 
 				// Ameliore la position au pixel pres
-				fing.line_pos_emission(neon, x0, x1, ref itest);
+				processing.line_pos_emission(neon, x0, x1, ref itest);
 
 				if( ! mode_quick) 
 				{
@@ -2085,7 +2084,7 @@ namespace dalsavan
 
 				x0 = (int)(itest - 54.48 / pixel_size * focale / 450.0);
 				x1 = (int)(itest + 54.48 / pixel_size * focale / 450.0);
-				fing.line_pos(neon, x0, x1, ref max, ref y1);
+				processing.line_pos(neon, x0, x1, ref max, ref y1);
 				
 				X1_s[i] = y1;
 				Y1_s[i] = 1;
@@ -2102,7 +2101,7 @@ namespace dalsavan
 			math.fitPoly(nombrededonnees, k, X1_s, data_lambda, Y1_s, A, ref rms);
 			if (taille_finale == 0) 
 			{
-				fing.pic2data3(
+				processing.pic2data3(
 					etoile, 
 					ref resultat,
 					A[4], A[3], A[2], A[1], A[0],
@@ -2113,7 +2112,7 @@ namespace dalsavan
 				taille_finale = resultat.Length / 2;
 			}
 			else
-				fing.pic2data3(etoile, ref resultat,
+				processing.pic2data3(etoile, ref resultat,
 					A[4], A[3], A[2], A[1], A[0],
 					0, A[0] + 0.02,
 					dispersion / 2.0,
@@ -2123,7 +2122,7 @@ namespace dalsavan
 			a2 = A[2];
 			a1 = A[1];
 			a0 = A[0];
-			fing.compute_resolution(A[4], A[3], A[2], A[1], A[0], 0.0, maxmean, etoile.Length, ref resolution);
+			processing.compute_resolution(A[4], A[3], A[2], A[1], A[0], 0.0, maxmean, etoile.Length, ref resolution);
 			return true;
 		}
 

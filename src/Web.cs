@@ -16,7 +16,7 @@ namespace dalsavan
 		public bool GetRaDec(String path,String name_star,ref String heure,ref String minute,ref String seconde,ref String deg,ref String min,ref String sec,ref String type,ref String magnitude)
 		{
 		  XmlTextReader oReader = null;
-		  bool boef=true;
+		  bool ok=true;
 
 		  try
 		  {
@@ -45,25 +45,25 @@ namespace dalsavan
 					  if(num_td==4){magnitude=oReader.Value;}
 					break;						
 				  }  
-				  boef=true;				
+				  ok=true;				
 				}
 				}
 		   catch(Exception) 
 		   {
 			   MessageBox.Show("Echec de requette sur Simbad.",Global.APPLICATION,MessageBoxButtons.OK,MessageBoxIcon.Error);
 			   if(oReader!=null){oReader.Close();}
-			   boef=false;			   
+			   ok=false;			   
 		   }
 		   finally
 		   {
 			   if(oReader!=null){oReader.Close();}
 		   }	
-		   return boef;			  
+		   return ok;			  
 		}
 		public bool GetRaDec2(String path,String name_star,ref String heure,ref String minute,ref String seconde,ref String deg,ref String min,ref String sec,ref String type,ref String magnitude)
 		{
 		  XmlTextReader oReader = null;
-		  bool boef=true;
+		  bool ok=true;
 
 		  try
 		  {
@@ -95,19 +95,19 @@ namespace dalsavan
 					  if(num_td==4){magnitude=oReader.Value;}
 					break;						
 				  }  
-				  boef=true;									  
+				  ok=true;									  
 				}
 				}
 		   catch(Exception) 
 		   {
 			   if(oReader!=null){oReader.Close();}
-			   boef=false;			   
+			   ok=false;			   
 		   }
 		   finally
 		   {
 			   if(oReader!=null){oReader.Close();}
 		   }	
-		   return boef;			  
+		   return ok;			  
 		}		
 		public void MilesDataBase(ref FITS_2D header,TextBox txtOut)
 		{
