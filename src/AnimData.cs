@@ -1065,7 +1065,7 @@ namespace dalsavan
                     }
                 }
                 string path_out = path + "@" + nom + ".gif";
-                AnimateGifEncoder encoder1 = new AnimateGifEncoder();
+                AnimatedGifEncoder encoder1 = new AnimatedGifEncoder();
                 encoder1.Start(path_out);
                 encoder1.SetDelay(delai);
                 encoder1.SetRepeat(0);

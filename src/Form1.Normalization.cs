@@ -626,7 +626,7 @@ namespace dalsavan
                 wb[0] = 0;
                 double Rms = 0.0D;
                 alglib.barycentricinterpolant bar=new alglib.barycentricinterpolant();
-                Mmath1.interpolPoly_algib(taille, ordre, xx, yy, bar, ref Rms);
+                Mmath1.interpolPoly_alglib(taille, ordre, xx, yy, bar, ref Rms);
 
                 for (int i = 0; i < taille1 - 1; i++)
                 {

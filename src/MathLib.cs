@@ -39,7 +39,7 @@ namespace dalsavan
             }
         }
 
-        public bool fitPoly_algib(int numpts, int degree, double[] x, double[] y,ref double[] a,ref double  rms) 
+        public bool fitPoly_alglib(int numpts, int degree, double[] x, double[] y,ref double[] a,ref double  rms) 
         {
             alglib.barycentricinterpolant p;
             alglib.polynomialfitreport rep;
@@ -70,7 +70,7 @@ namespace dalsavan
          
         }
 
-        public bool interpolPoly_algib(int numpts, int degree, double[] x, double[] y, alglib.barycentricinterpolant p,ref double rms)
+        public bool interpolPoly_alglib(int numpts, int degree, double[] x, double[] y, alglib.barycentricinterpolant p,ref double rms)
         {
             
             alglib.polynomialfitreport rep;
