@@ -40,7 +40,7 @@ namespace dalsavan
                 IO = new FileIO();
                 sous_rep = "calib\\";
 
-                eshel.sh = 32767;                           // High value to saturation value (typical 32767 for a 16 bits encoding image)
+                eshel.sh = Global.PIXEL_SATURE;                           // High value to saturation value (typical 32767 for a 16 bits encoding image)
                 eshel.sb = 0;                               // Low value to minimum image value (typical = 0)
                 eshel.spline_degre = 2;                     // degré du spline pour la compensation du blaze
                 eshel.calib_degre = 3;                      // degré du polynome pour la calibration en longueur d'onde
@@ -519,7 +519,7 @@ namespace dalsavan
                 fit.jmax = 0;
                 fit.jd = 0;
                 fit.exposure = 0;
-                fit.sh = 32767;
+                fit.sh = Global.PIXEL_SATURE;
                 fit.sb = 0;
                 d = new DateTime[nb_img_input];
                 exposure = new double[nb_img_input];

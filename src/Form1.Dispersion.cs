@@ -173,7 +173,7 @@ namespace dalsavan
                 this.profil_courant_copie[j, 1] = this.profil_courant[j, 1];
                 this.profil_courant_copie2[j] = this.profil_courant[j, 1];
             }
-            this.m_scale_profil = ((double)this.m_panWidthNorm) / ((double)this.m_profilWidth);
+            this.m_scale_profil = (double)this.m_panWidthNorm / this.m_profilWidth;
             if (this.m_scale_profil > 1.0)
             {
                 this.m_scale_profil = 1.0;

@@ -173,10 +173,10 @@ namespace dalsavan
         #region Data drop
         void listDataDrop_DragDrop(object sender, DragEventArgs e)
         {
-            string[] fileList = ((string[])e.Data.GetData(DataFormats.FileDrop, false));
+            string[] fileList = (string[])e.Data.GetData(DataFormats.FileDrop, false);
             for (int i = 0; i < fileList.Length; i++)
             {
-                this.listDataDrop.Items.Add(System.IO.Path.GetFullPath(fileList[i]).ToString());
+                this.listDataDrop.Items.Add(System.IO.Path.GetFullPath(fileList[i]));
             }
             if (this.listDataDrop.Items.Count > 0)
                 this.listDataDrop.SelectedIndex = 0;

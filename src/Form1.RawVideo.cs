@@ -383,7 +383,7 @@ namespace dalsavan {
                      (Path.GetExtension(fileList[i]).ToLower() == ".dng") ||
                      (Path.GetExtension(fileList[i]).ToLower() == ".mrw"))
                 {
-                    this.listRawDrop.Items.Add(Path.GetFullPath(fileList[i]).ToString());
+                    this.listRawDrop.Items.Add(Path.GetFullPath(fileList[i]));
                 }
             }
         }
@@ -681,7 +681,7 @@ namespace dalsavan {
                     (Path.GetExtension(fileList[i]).ToLower() == ".fits") ||
                     (Path.GetExtension(fileList[i]).ToLower() == ".fts"))
                 {
-                    this.listDropRename.Items.Add(Path.GetFullPath(fileList[i]).ToString());
+                    this.listDropRename.Items.Add(Path.GetFullPath(fileList[i]));
                 }
             }
             if (this.listDropRename.Items.Count > 0)

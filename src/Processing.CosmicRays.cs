@@ -778,7 +778,7 @@ namespace dalsavan
                 p.jmax = 0;
                 p.jd = 0.0;
                 p.exposure = 0.0;
-                p.sh = 32767;
+                p.sh = Global.PIXEL_SATURE;
                 p.sb = 0;
                 fileOut = nom_in + "1" + Global.FITS;
                 if (!fileIo.readFitsHeader(fileOut, ref p))
@@ -1053,7 +1053,7 @@ namespace dalsavan
                 p.jmax = 0;
                 p.jd = 0.0;
                 p.exposure = 0.0;
-                p.sh = 32767;
+                p.sh = Global.PIXEL_SATURE;
                 p.sb = 0;
                 fileOut = nom_in + "1" + Global.FITS;
                 if (!fileIo.readFitsHeader(fileOut, ref p))

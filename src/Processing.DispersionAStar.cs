@@ -18,7 +18,7 @@ namespace dalsavan
                 Im.jmax = 0;
                 Im.jd = 0.0;
                 Im.exposure = 0.0;
-                Im.sh = 32767;
+                Im.sh = Global.PIXEL_SATURE;
                 Im.sb = 0;
 
                 nom = nom_in + Global.FITS;

@@ -129,7 +129,7 @@ namespace dalsavan
                 for (int k = 0; k < nombre; k++)
                 {
                     if (Median[k] == 0) continue;
-                    double coef = (double)Median[nombre - 1] / (double)Median[k];
+                    double coef = (double)Median[nombre - 1] / Median[k];
                     for (int i = 0; i < img.pic.Length; i++)
                         Buffer[k, i] = (int)(Buffer[k, i] * coef);
                 }
@@ -289,7 +289,7 @@ namespace dalsavan
                     double vb = p.pic[j * p.imax + xb];
                     for (int i = x1 - 1; i < x2; i++)
                     {
-                        double v = (xb == xa) ? va : va + (vb - va) * (i - xa) / (double)(xb - xa);
+                        double v = (xb == xa) ? va : va + (vb - va) * (i - xa) / (xb - xa);
                         p.pic[j * p.imax + i] = (int)Math.Round(v);
                     }
                 }

@@ -683,7 +683,7 @@ namespace dalsavan
 				Application.DoEvents();
 				IMAGE buffer;
 				buffer.pic = null; buffer.date = null; buffer.jd = 0; buffer.exposure = 0;
-				buffer.imax = imax; buffer.jmax = jmax; buffer.sh = 32767; buffer.sb = 0;
+				buffer.imax = imax; buffer.jmax = jmax; buffer.sh = Global.PIXEL_SATURE; buffer.sb = 0;
 				buffer.pic = new Int32[buffer.imax*buffer.jmax];
 				FileIO fileio= new FileIO();
 				string file = path+nom+Global.FITS;

@@ -30,7 +30,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Fichier d'entrée
@@ -126,7 +126,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Fichier d'entrée
@@ -221,7 +221,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Fichier d'entrée
@@ -281,7 +281,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Fichier d'entrée
@@ -366,7 +366,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Fichier d'entrée
@@ -491,7 +491,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Fichier d'entrée
@@ -678,7 +678,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
                 string fic = path + nom_in + "1" + Global.FITS;
 
@@ -1845,7 +1845,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Numéro du fichier
@@ -2023,7 +2023,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // fichier d'entrée
@@ -2138,7 +2138,7 @@ namespace dalsavan
                 image.jmax = 0;
                 image.jd = 0;
                 image.exposure = 0;
-                image.sh = 32767;
+                image.sh = Global.PIXEL_SATURE;
                 image.sb = 0;
 
                 // Controle
@@ -2448,7 +2448,7 @@ namespace dalsavan
             image.jmax = size_y;
             image.jd = 0;
             image.exposure = 0;
-            image.sh = 32767;
+            image.sh = Global.PIXEL_SATURE;
             image.sb = 0;
             image.pic = new int[image.imax * image.jmax];
 
@@ -2873,7 +2873,7 @@ namespace dalsavan
                 buffer.jmax = 0;
                 buffer.jd = 0;
                 buffer.exposure = 0;
-                buffer.sh = 32767;
+                buffer.sh = Global.PIXEL_SATURE;
                 buffer.sb = 0;
 
                 // Fichier d'entrée

@@ -53,7 +53,7 @@ namespace dalsavan.Tests
             for (int y = 0; y < JMAX; y++)
                 for (int x = 0; x < IMAX; x++)
                     im.pic[x + y * IMAX] = (int)f(x, y);
-            im.sh = 32767; im.sb = 0;
+            im.sh = Global.PIXEL_SATURE; im.sb = 0;
             Assert.True(new FileIO().writeFits32(file, im, Header(date, exptime)));
         }
 
@@ -252,7 +252,7 @@ namespace dalsavan.Tests
             for (int y = 0; y < VJMAX; y++)
                 for (int x = 0; x < VIMAX; x++)
                     im.pic[x + y * VIMAX] = (int)f(x, y);
-            im.sh = 32767; im.sb = 0;
+            im.sh = Global.PIXEL_SATURE; im.sb = 0;
             Assert.True(new FileIO().writeFits32(file, im, Header(date, exptime)));
         }
 
