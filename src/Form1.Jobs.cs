@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace dalsavan
 {
-    // Handlers of the main window's buttons that had none (gaps.md §3)
+    // Handlers of the main window's buttons
     public partial class Form1 : System.Windows.Forms.Form
     {
         private TextBox txtTransSeuil;
@@ -48,7 +48,7 @@ namespace dalsavan
             this.btnDataClear.Click += new System.EventHandler(this.btnDataClear_Click);
             this.btnBasePath.Click += new System.EventHandler(this.btnBasePath_Click);
 
-            // seuil et coefficient de la correction du transversalium (aucun champ ne les donnait)
+            // seuil et coefficient de la correction du transversalium
             this.txtTransSeuil = new TextBox();
             this.txtTransSeuil.Name = "txtTransSeuil";
             this.txtTransSeuil.Text = "0";

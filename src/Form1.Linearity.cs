@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace dalsavan
 {
-    // Handlers of the main window's buttons that had none (gaps.md §3), second part:
+    // Handlers of the main window's buttons, second part:
     // linéarité (onglet Reglages), vitesses radiales / période / éphémérides (Exoplanete)
     public partial class Form1 : System.Windows.Forms.Form
     {
@@ -21,7 +21,7 @@ namespace dalsavan
             this.btnGoLin.Click += new System.EventHandler(this.btnGoLin_Click);
             this.btnLinGo.Click += new System.EventHandler(this.btnLinGo_Click);
 
-            // sortie des calculs de linéarité (l'onglet n'en avait pas)
+            // sortie des calculs de linéarité
             this.txtLinInfo = new TextBox();
             this.txtLinInfo.Name = "txtLinInfo";
             this.txtLinInfo.Multiline = true;
@@ -30,7 +30,7 @@ namespace dalsavan
             this.txtLinInfo.Size = new Size(630, 150);
             this.Reglages.Controls.Add(this.txtLinInfo);
 
-            // valeurs des calculs Exoplanete, à droite des boutons (aucun champ ne les donnait)
+            // valeurs des calculs Exoplanete, à droite des boutons
             int y = 921;
             txtRVSpectre = Champ("txtRVSpectre", "RV spectre", "", ref y);
             txtRVReference = Champ("txtRVReference", "RV reference", "", ref y);

@@ -4,11 +4,11 @@ using Xunit;
 
 namespace dalsavan.Tests
 {
-    // Jobs that ran but gave a wrong result through a one-line slip (issue 12), each checked on its own small input.
-    public class SlipTests : IClassFixture<CommandSession>
+    // Jobs each checked on its own small input: fill corners, merge tail, PSF background, animation limits.
+    public class SmallInputTests : IClassFixture<CommandSession>
     {
         readonly CommandSession s;
-        public SlipTests(CommandSession session) { s = session; }
+        public SmallInputTests(CommandSession session) { s = session; }
 
         // fill x1 y1 x2 y2 (1-based, inclusive): (10, 3) is in the box
         [Fact]
