@@ -100,16 +100,12 @@ namespace dalsavan
                      }
                      if (this.key.CompareTo("EXPTIME") == 0)
                      {
-                         double dexp;
-                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                         else { p.exposure = dexp; }
+                         p.exposure = DoubleFits(val);
                          header.exptime = p.exposure;
                      }
                      if (this.key.CompareTo("EXPOSURE") == 0)
                      {
-                         double dexp;
-                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                         else { p.exposure = dexp; }
+                         p.exposure = DoubleFits(val);
                          header.exptime = p.exposure;
                      }
                      if (this.key.CompareTo("SWCREATE") == 0)
@@ -337,16 +333,12 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                      }
                      if (this.key.CompareTo("EXPTIME") == 0)
                      {
-                         double dexp;
-                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                         else { p.exposure = dexp; }
+                         p.exposure = DoubleFits(val);
                          header.exptime = p.exposure;
                      }
                      if (this.key.CompareTo("EXPOSURE") == 0)
                      {
-                         double dexp;
-                         if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                         else { p.exposure = dexp; }
+                         p.exposure = DoubleFits(val);
                          header.exptime = p.exposure;
                      }
                      if (this.key.CompareTo("SWCREATE") == 0)
@@ -535,16 +527,12 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                     }
                     if (this.key.CompareTo("EXPTIME") == 0)
                     {
-                        double dexp;
-                        if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                        else { p.exposure = dexp; }
+                        p.exposure = DoubleFits(val);
                         header.exptime = p.exposure;
                     }
                     if (this.key.CompareTo("EXPOSURE") == 0)
                     {
-                        double dexp;
-                        if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                        else { p.exposure = dexp; }
+                        p.exposure = DoubleFits(val);
                         header.exptime = p.exposure;
                     }
                     if (this.key.CompareTo("OBSERVER") == 0)
@@ -744,16 +732,12 @@ public bool readFits16(string path, ref IMAGE p, ref FITS_2D header)
                    }
                    if (this.key.CompareTo("EXPTIME") == 0)
                    {
-                       double dexp;
-                       if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                       else { p.exposure = dexp; }
+                       p.exposure = DoubleFits(val);
                        header.exptime = p.exposure;
                    }
                    if (this.key.CompareTo("EXPOSURE") == 0)
                    {
-                       double dexp;
-                       if (!Double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out dexp) && !Double.TryParse(val, out dexp)) { p.exposure = 0; }
-                       else { p.exposure = dexp; }
+                       p.exposure = DoubleFits(val);
                        header.exptime = p.exposure;
                    }
                    if (this.key.CompareTo("OBSERVER") == 0)

@@ -131,20 +131,12 @@ namespace dalsavan
                     }
                     if (key.CompareTo("EXPTIME") == 0)
                     {
-                        double exp;
-                        if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out exp) && !double.TryParse(val, out exp))
-                            p.exposure = 0;
-                        else
-                            p.exposure = exp;
+                        p.exposure = DoubleFits(val);
                         header.exptime = p.exposure;
                     }
                     if (key.CompareTo("EXPOSURE") == 0)
                     {
-                        double exp;
-                        if (!double.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out exp) && !double.TryParse(val, out exp))
-                            p.exposure = 0;
-                        else
-                            p.exposure = exp;
+                        p.exposure = DoubleFits(val);
                         header.exptime = p.exposure;
                     }
                     if (key.CompareTo("OBSERVER") == 0)
