@@ -590,7 +590,7 @@ namespace dalsavan
                         MessageBox.Show("Le fichier " + name + " est introuvable.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     else
                         MessageBox.Show("File " + name + " not found.", Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    closeWriters(fic1, fic2, fic3, fic4);
+                    fic1.Close(); fic2.Close(); fic3.Close(); fic4.Close();
                     return false;
                 }
 
@@ -778,7 +778,7 @@ namespace dalsavan
                         MessageBox.Show("Impossible d'image RAW " + name, Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     else
                         MessageBox.Show("Unable to read RAW image " + name, Global.APPLICATION, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    closeWriters(fic1, fic2, fic3, fic4);
+                    fic1.Close(); fic2.Close(); fic3.Close(); fic4.Close();
                     return false;
                 }
                 n += 5;
@@ -797,15 +797,6 @@ namespace dalsavan
             fic4.Close();
 
             return true;
-        }
-
-        private static void closeWriters(params StreamWriter[] writers)
-        {
-            foreach (StreamWriter w in writers)
-            {
-                w.Flush();
-                w.Close();
-            }
         }
     }
 }
