@@ -260,11 +260,7 @@ namespace dalsavan
                         return (false);
                     }
 
-                    if (flag_crop)
-                    {
-                        int oy1 = param.pos_y - param.wide_y / 2;
-                        if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
-                    }
+                    if (flag_crop && !CropBand(processClass, ref buffer, param)) return (false);
 
                     for (int i = 0; i < n_spec; i++)
                     {
@@ -325,11 +321,7 @@ namespace dalsavan
                     }
 
                     double exp_dark = buffer.exposure;
-                    if (flag_crop)
-                    {
-                        int oy1 = param.pos_y - param.wide_y / 2;
-                        if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
-                    }
+                    if (flag_crop && !CropBand(processClass, ref buffer, param)) return (false);
 
                     for (int i = 0; i < n_spec; i++)
                     {
@@ -416,11 +408,7 @@ namespace dalsavan
                     txtOut.ScrollToCaret();
                     Application.DoEvents();
 
-                    if (flag_crop)
-                    {
-                        int oy1 = param.pos_y - param.wide_y / 2;
-                        if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
-                    }
+                    if (flag_crop && !CropBand(processClass, ref buffer, param)) return (false);
 
                     for (int i = 0; i < n_spec; i++)
                     {
@@ -1549,11 +1537,7 @@ namespace dalsavan
 
                             if (!fileIO.LoadImage(FileName, ref buffer, ref header)) return (false);
 
-                            if (flag_crop)
-                            {
-                                int oy1 = param.pos_y - param.wide_y / 2;
-                                if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
-                            }
+                            if (flag_crop && !CropBand(processClass, ref buffer, param)) return (false);
 
                             for (int ii = 0; ii < buffer.pic.Length; ii++)
                             {
@@ -1586,11 +1570,7 @@ namespace dalsavan
                             }
 
                             double exp_dark = buffer.exposure;
-                            if (flag_crop)
-                            {
-                                int oy1 = param.pos_y - param.wide_y / 2;
-                                if (!processClass.Crop(ref buffer, 1, oy1, buffer.imax, oy1 + param.wide_y - 1)) return (false);
-                            }
+                            if (flag_crop && !CropBand(processClass, ref buffer, param)) return (false);
 
                             double coef2 = 1.0;
                             if (exp_dark != 0.0) coef2 = exp_spec / exp_dark;
@@ -4203,6 +4183,13 @@ namespace dalsavan
                 MessageBox.Show("Erreur : " + erreur);
                 return (false);
             }
+        }
+
+        // the band of wide_y lines around pos_y that flag_crop keeps of each frame
+        static bool CropBand(Processing processClass, ref IMAGE buffer, STANDARD_PARAM param)
+        {
+            int y1 = param.pos_y - param.wide_y / 2;
+            return processClass.Crop(ref buffer, 1, y1, buffer.imax, y1 + param.wide_y - 1);
         }
     }
 }
