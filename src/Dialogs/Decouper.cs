@@ -16,7 +16,8 @@ namespace dalsavan
             t.Button("Découper", delegate
             {
                 double w1, w2;
-                if (!double.TryParse(txtW1.Text, out w1) || !double.TryParse(txtW2.Text, out w2)) { MessageBox.Show("W1, W2 : valeur numérique attendue."); return; }
+                try { w1 = W1; w2 = W2; }
+                catch (Exception) { MessageBox.Show("W1, W2 : valeur numérique attendue."); return; }
                 ((Form1)this.Owner).Cropping(w1, w2);
             });
             t.Button("Fermer", delegate { ((Form1)this.Owner).Fermer_Cropping(); });

@@ -16,7 +16,8 @@ namespace dalsavan
             t.Button("Normaliser", delegate
             {
                 double l1, l2;
-                if (!double.TryParse(txtLambda1.Text, out l1) || !double.TryParse(txtLambda2.Text, out l2)) { MessageBox.Show("Lambda1, Lambda2 : valeur numérique attendue."); return; }
+                try { l1 = Lambda1; l2 = Lambda2; }
+                catch (Exception) { MessageBox.Show("Lambda1, Lambda2 : valeur numérique attendue."); return; }
                 ((Form1)this.Owner).Normalise_Lambda1 = l1;
                 ((Form1)this.Owner).Normalise_Lambda2 = l2;
                 ((Form1)this.Owner).Make_Normalisation();
