@@ -204,7 +204,7 @@ namespace dalsavan
                 double delta_s, helio_jd;
                 string year, month, day;
                 double hh, mm, ss, frac_day, helio_jd_mid_day, helio_jd_coef;
-                string exposure3, s_year, s_month, nom_obj, resolution;
+                string nom_obj, resolution;
                 double decimal_day = 0.0;
                 double new_jd = 0.0;
                 int new_month = 0, new_year = 0;
@@ -608,9 +608,6 @@ namespace dalsavan
                 frac_day = (hh + (mm / 60.0) + (ss / 3600.0)) / 24.0;
                 resolution = frac_day.ToString(".000", System.Globalization.CultureInfo.InvariantCulture);
                 resolution = resolution.Replace(".", "");
-                exposure3 = day + "." + resolution;
-                s_month = month;
-                s_year = year;
                 duree = delta_s.ToString("#.#");
                 date_obs = date_debut.ToString("s");
                 nom_obj = "_" + param.nom_objet.Replace(" ", "").ToLower() + "_" + year + month + day + "_" + resolution;
@@ -1531,15 +1528,6 @@ namespace dalsavan
                 string object_name = param.nom_objet.Trim();
                 if (!double.TryParse(duree, out exp))
                     exp = 0.0;
-                double date_f1 = date_debut.Day + frac_day;
-                int day2 = (int)date_f1;
-                double time_dou = 24 * (date_f1 - day2);
-                int time_int = (int)time_dou;
-                double time_dou_frac = 60 * (time_dou - time_int);
-                int time_int2 = (int)time_dou_frac;
-                int seconde = (int)(60 * (time_dou_frac - time_int2));
-                int month2 = int.Parse(s_month);
-                int year2 = int.Parse(s_year);
                 DateTime date_fits48 = new DateTime(date_debut.Year, date_debut.Month, date_debut.Day, date_debut.Hour, date_debut.Minute, date_debut.Second);
                 double time_middle = 0.0;
                 string standard2 = (path + param.nom_objet.Replace(" ", "").ToLower().Trim() + "_full.dat").Replace("*", "_");
